@@ -1,0 +1,32 @@
+namespace Brarenix.Musketeer.Server.Messages
+{
+    internal enum HlxNetworkOperation
+    {
+        AcknowledgeReceived,
+        AutomationConfigurationReceived,
+        AutomationKeyOptionReceived,
+        EnrollingReceived,
+        EraseEndedReceived,
+        GlobalCommunicationSettingsReceived,
+        GPRSSettingsReceived,
+        InstallerCodeReceived,
+        MessagesConfigurationReceived,
+        PanelInformationReceived,
+        RSSIReceived,
+        SearchStatusChanged,
+        StatusChanged,
+        SystemStatusReceived,
+        WrongBlockReceived,
+        WrongDateReceived,
+        ZoneInformationReceived,
+        TimeoutNow,
+        CommunicationNumbersAndCodesReceived,
+        SecurityConfigurationReceived,
+        LinkedMessageFinished,
+        EventsReceived,
+        DownloadStatusChanged,
+        WrongTypeDetected,
+        KeepAliveStatusReceived,
+        SystemBypassStatusReceived,
+    }
+}

@@ -1,0 +1,29 @@
+namespace Brarenix.Musketeer.Server.Messages
+{
+    internal enum NetworkOperation
+    {
+        AnswerFirmVer,
+        TimeOutNow,
+        TransportState,
+        PanelFailed,
+        PanelFailCanceled,
+        AnswerAck80,
+        AnswerUsersStatus,
+        AnswerTime,
+        AnswerFirmware,
+        AnswerEvents,
+        NetworkFailed,
+        EventNumChanged,
+        PanelPassword,
+        ManualOperationState,
+        PanelDetected,
+        PanelStatusChanged,
+        NetworkStatusChanged,
+        LinkedMessageFinished,
+        ModemCommandEvent,
+        DownloadStatusChanged,
+        FirmwareProgrammingStatus,
+        FullUploadStatus,
+        PanelsUpdated,
+    }
+}

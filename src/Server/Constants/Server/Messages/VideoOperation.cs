@@ -1,0 +1,22 @@
+namespace Brarenix.Musketeer.Server.Messages
+{
+    internal enum VideoOperation
+    {
+        VitraxServerConnected,
+        VitraxServerDisconnected,
+        VitraxMotionStatus,
+        VitraxConnectionFailed,
+        VitraxRecordStatus,
+        HikVisionServerConnected,
+        HikVisionServerDisconnected,
+        HikVisionMotionStart,
+        HikVisionMotionStop,
+        HikVisionRecordStatusChanged,
+        DahuaServerConnected,
+        DahuaServerDisconnected,
+        DahuaMotionStart,
+        DahuaMotionStop,
+        DahuaRecordStatusChanged,
+        LuxriotPlateDetected,
+    }
+}
