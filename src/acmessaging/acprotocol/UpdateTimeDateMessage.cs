@@ -52,7 +52,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
 			: base(id, netid, pnlid, new BaseAcProtocolMessage[]
 				{
 					new UpdateTimeDateMessage(0, netid, pnlid),
-					new RequestFirmwareMessage(0, netid, pnlid, true)
+					new RequestFirmwareMessage(0, netid, pnlid, true, false)
 				})
 		{
 			Priority = 10;

@@ -10,7 +10,6 @@ using System.Globalization;
 #region MUSKETEER
 
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Server.Messages.Commands;
 
 #endregion
 
@@ -68,7 +67,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         /// Returns the byte array which represents the message itself
         /// </summary>
         /// <returns></returns>
-        public override sealed byte[] GetMessage(byte ver)
+        public override byte[] GetMessage(byte ver)
         {
             bytVersion = ver;
             return CreateMessage((byte)PanelType, (byte)PanelId, 1, 1, ver, (byte)Command);
@@ -229,7 +228,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
     #endregion
 
     #region LINKED
-    public abstract class LinkedMessage : BaseAcProtocolMessage, Brarenix.Musketeer.Server.Messages.ILinkedMessage<BaseAcProtocolMessage>
+    public abstract class LinkedMessage : BaseAcProtocolMessage, ILinkedMessage<BaseAcProtocolMessage>
     {
         #region PROPERTIES
         public bool HasMessages { get { return this.lstLinkedMessages.Count > 0; } }

@@ -9,6 +9,8 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
         SingleDoor  = 0x02,
         TwoDoors    = 0x03,
         FourDoors   = 0x04,
-        MultiPanel  = DoesntExist
+        MultiPanel  = DoesntExist,
+        SinglePanel = SingleDoor,
+        DoublePanel = TwoDoors
     }
 }

@@ -48,7 +48,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
         public UpdateTimeLinkedMessage(int id, int netid, int pnlid)
             : base(id, netid, pnlid, new BaseAc825ProtocolMessage[]{
                 new UpdateTimeDateMessage(0, netid), 
-                new RequestFirmwareMessage(0,netid,pnlid)
+                new RequestFirmwareMessage(0,netid,pnlid, true, false)
             })
         {
             Priority = 10;

@@ -1,5 +1,4 @@
 using System;
-using ACUtility.BaseClasses;
 
 namespace Brarenix.Musketeer.Server.Messages.Protocol825
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using ServerUtility;
 
 namespace Brarenix.Musketeer.Server.Messages.Protocol825
 {

@@ -25,7 +25,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
 
             for (int i = 0; i < gr.Length; i += GROUPS_PER_MESSAGE)
             {
-                AddMessage(new UpdateInputsGroupsMessage(id, netid, pnlid, rr.Skip(i).Take(GROUPS_PER_MESSAGE).Where(r => r != null).SelectMany(r => r).ToArray(), i + 1));
+                AddMessage(new UpdateInputsGroupsMessage(id, netid, pnlid, rr.Skip(i).Take(GROUPS_PER_MESSAGE).ToList<System.Collections.Generic.IEnumerable<InOutPanelInfo>>(), i + 1));
             }
         }
     }

@@ -1,0 +1,26 @@
+using System;
+
+namespace Brarenix.Musketeer.Shared.ACEntities
+{
+    /// <summary>
+    /// Base of every entity the server stores and hands to its clients: a row of one table, keyed by ID.
+    /// </summary>
+    [Serializable]
+    public class BaseEntityInfo
+    {
+        public int ID;
+        public string tDesc = "";
+
+        public BaseEntityInfo() { }
+
+        public BaseEntityInfo(int id)
+        {
+            ID = id;
+        }
+
+        public override string ToString()
+        {
+            return GetType().Name + " " + ID + " " + tDesc;
+        }
+    }
+}
