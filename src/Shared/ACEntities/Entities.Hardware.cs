@@ -16,16 +16,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     }
 
     [Serializable]
-    public class CardInfo : BaseEntityInfo
-    {
-        public int iSiteCode;
-        public int IdCardSlot;
-        public int IdUserSlot;
-        public byte eCardType;
-        public ulong iCardCode;
-    }
-
-    [Serializable]
     public class DoorInfo : BaseEntityInfo
     {
         public bool bRex;
@@ -40,57 +30,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public bool bHeldAlert;
         public bool bForced;
         public bool Input425Monitor;
-    }
-
-    [Serializable]
-    public class EmployeeInfo : BaseEntityInfo
-    {
-        public int iEmpSlot;
-        public string tCodePIN;
-        public DateTime dtStartDate;
-        public DateTime dtStopDate;
-        public int IdOutputsGroup;
-        public bool bExtended;
-        public bool bHandicap;
-        public bool bAccessDenied;
-        public bool bMasterUser;
-        public bool bEnabledCount;
-        public byte[] IdTZReader;
-        public bool bNewCounter;
-        public int iCounter;
-        public bool bValidDate;
-        public string tCodePINDuress;
-        public byte wParkingSubGroup;
-        public byte wCardAndCardGroup;
-        public int iAntipassbackImmunity;
-        public Dictionary<int, int> Counters;
-    }
-
-    [Serializable]
-    public class GlobalAntipReaderInfo : BaseEntityInfo
-    {
-        public bool bSoft;
-        public int IdTimeZone;
-    }
-
-    [Serializable]
-    public class GlobalAntipUserSlotInfo : BaseEntityInfo
-    {
-        public int UserSlot;
-        public int ReaderNum;
-        public int Blocked;
-    }
-
-    [Serializable]
-    public class HikVisionCameraInfo : BaseEntityInfo
-    {
-    }
-
-    [Serializable]
-    public class HolidayInfo : BaseEntityInfo
-    {
-        public DateTime dtDate;
-        public bool bEvery;
     }
 
     [Serializable]
@@ -147,20 +86,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     }
 
     [Serializable]
-    public class ReaderFormatInfo : BaseEntityInfo
-    {
-        public ReaderRuleDataInfo[] Rules;
-        public ReaderFormatRuleInfo[] Formats;
-        public byte wNumberOfBytes;
-        public eAuxTypeReaderFormat eAuxType;
-    }
-
-    [Serializable]
-    public class ReaderFormatRuleInfo : BaseEntityInfo
-    {
-    }
-
-    [Serializable]
     public class ReaderInfo : BaseEntityInfo
     {
         public byte wReader;
@@ -181,38 +106,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public ReaderFormatInfo[] ReaderFormats;
         public List<SiteCodeInfo> SiteCodes;
         public bool IsRuleType;
-    }
-
-    [Serializable]
-    public class ReaderRuleDataInfo : BaseEntityInfo
-    {
-        public eRuleType eRuleType;
-        public byte[] wByte;
-    }
-
-    [Serializable]
-    public class SiteCodeInfo : BaseEntityInfo
-    {
-        public int IdSiteCode;
-    }
-
-    [Serializable]
-    public class TimezoneDayInfo : BaseEntityInfo
-    {
-        public DayOfWeek eDay;
-        public DateTime tStart;
-        public DateTime tEnd;
-    }
-
-    [Serializable]
-    public class TimezoneInfo : BaseEntityInfo
-    {
-        public List<TimezoneDayInfo> arrDays;
-    }
-
-    [Serializable]
-    public class UserStatusInfo : BaseEntityInfo
-    {
     }
 
 }
