@@ -104,6 +104,29 @@ namespace Brarenix.Musketeer.Server.ACDAL
             }
         }
 
+        /// <summary>Creates the tables of the schema file (ACDAL/Schema.sql, embedded) in the database of the connection string.</summary>
+        public static void CreateSchema(string connectionString)
+        {
+            string sql;
+            using (var s = typeof(BaseDB).Assembly.GetManifestResourceStream("Brarenix.Musketeer.Server.ACDAL.Schema.sql"))
+            using (var r = new System.IO.StreamReader(s))
+            {
+                sql = r.ReadToEnd();
+            }
+            using (var con = new SqliteConnection(connectionString))
+            {
+                con.Open();
+                using (var tr = con.BeginTransaction())
+                {
+                    using (var cmd = new SqliteCommand(sql, con, tr))
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
+                    tr.Commit();
+                }
+            }
+        }
+
         /// <summary>Inserts the entity in the table; an ID of 0 or less takes the next free one. Returns the ID.</summary>
         protected int InsertEntity(string table, BaseEntityInfo info)
         {
