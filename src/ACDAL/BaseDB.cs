@@ -70,7 +70,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return o == null ? 0 : Convert.ToInt32(o, CultureInfo.InvariantCulture);
         }
 
-        protected TInfo[] Query<TInfo>(string sql, params object[] args) where TInfo : new()
+        protected TInfo[] Query<TInfo>(string sql, params object[] args)
         {
             using (var con = Open())
             using (var cmd = Command(con, sql, args))
@@ -104,15 +104,20 @@ namespace Brarenix.Musketeer.Server.ACDAL
             }
         }
 
-        /// <summary>Creates the tables of the schema file (ACDAL/Schema.sql, embedded) in the database of the connection string.</summary>
-        public static void CreateSchema(string connectionString)
+        /// <summary>The text of the schema file (ACDAL/Schema.sql, embedded).</summary>
+        internal static string Schema()
         {
-            string sql;
             using (var s = typeof(BaseDB).Assembly.GetManifestResourceStream("Brarenix.Musketeer.Server.ACDAL.Schema.sql"))
             using (var r = new System.IO.StreamReader(s))
             {
-                sql = r.ReadToEnd();
+                return r.ReadToEnd();
             }
+        }
+
+        /// <summary>Creates the tables of the schema file in the database of the connection string.</summary>
+        public static void CreateSchema(string connectionString)
+        {
+            string sql = Schema();
             using (var con = new SqliteConnection(connectionString))
             {
                 con.Open();
@@ -169,14 +174,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
                    t == typeof(decimal) || t == typeof(byte[]);
         }
 
-        private static TInfo Read<TInfo>(IDataRecord rdr) where TInfo : new()
+        /// <summary>A row as an entity, or its first column as a value of a simple type.</summary>
+        private static TInfo Read<TInfo>(IDataRecord rdr)
         {
-            object o = new TInfo();
-            if (o is IConvertible || typeof(TInfo).IsPrimitive)
-            {
-                return (TInfo)FromDb(rdr.GetValue(0), typeof(TInfo));
-            }
             Type type = typeof(TInfo);
+            if (IsColumnType(type))
+            {
+                return (TInfo)FromDb(rdr.GetValue(0), type);
+            }
+            object o = Activator.CreateInstance(type);
             for (int i = 0; i < rdr.FieldCount; i++)
             {
                 FieldInfo f = type.GetField(rdr.GetName(i), BindingFlags.Public | BindingFlags.Instance);

@@ -5,9 +5,12 @@
 
 -- core
 
-CREATE TABLE Run (ID INTEGER PRIMARY KEY, iVersionDB INTEGER, iVersionServer INTEGER, iLanguage INTEGER, Culture TEXT, NeitralCulture TEXT,
-    bExternalPhotos INTEGER, bShowdownloadSucceed INTEGER, bSavePanelFailedMessages INTEGER, bPopupOnCommunicationLost INTEGER,
-    bTimeKeeper INTEGER, bUseEventBuffer INTEGER);
+CREATE TABLE Run (ID INTEGER PRIMARY KEY, tDesc TEXT, iVersionDB INTEGER, iVersionServer INTEGER, iLanguage INTEGER, Culture TEXT,
+    NeitralCulture TEXT, tPCName TEXT, bExternalPhotos INTEGER, bShowdownloadSucceed INTEGER, bSavePanelFailedMessages INTEGER,
+    bPopupOnCommunicationLost INTEGER, bTimeKeeper INTEGER, bUseEventBuffer INTEGER);
+CREATE TABLE Backup (ID INTEGER PRIMARY KEY, tDesc TEXT, eDataBaseAction INTEGER, iPeriodDays INTEGER, dtDataBaseAction DATETIME,
+    dtLastAction DATETIME, tBackUpFolder TEXT, tFilePrefix TEXT, tExportDBName TEXT, bExportAccDenied INTEGER, bExportAccGrant INTEGER,
+    bExportAccRecord INTEGER);
 
 -- people and credentials
 
