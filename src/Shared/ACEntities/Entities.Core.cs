@@ -40,4 +40,22 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public bool bExportAccGrant;
         public bool bExportAccRecord;
     }
+
+    /// <summary>The licence limits read from the HASP dongle; bEnabled when a valid dongle was read.</summary>
+    [Serializable]
+    public class HASPInfo : BaseEntityInfo
+    {
+        public bool bEnabled;
+        public int iACPanels;
+        public bool bAxTime;
+        public bool bInterlink;
+        public bool bHikvision;
+        public int iHikvisionDVRs;
+        public int iHikvisionChannels;
+        public bool bDahua;
+        public int iDahuaDVRs;
+        public int iDahuaChannels;
+        public string tOrderNumber;
+        public string tIndex;
+    }
 }
