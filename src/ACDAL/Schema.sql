@@ -14,6 +14,26 @@ CREATE TABLE Run (ID INTEGER PRIMARY KEY, iVersionDB INTEGER, iVersionServer INT
 
 -- access rules
 
+CREATE TABLE AccGrp (ID INTEGER PRIMARY KEY, tDesc TEXT);
+CREATE TABLE AccReaderTZ (ID INTEGER PRIMARY KEY, tDesc TEXT, IdAccGrp INTEGER, IdReader INTEGER, IdTimeZone INTEGER);
+CREATE TABLE Timezones (ID INTEGER PRIMARY KEY, tDesc TEXT);
+CREATE TABLE TimezoneDay (ID INTEGER PRIMARY KEY, tDesc TEXT, IdTimezone INTEGER, eDay INTEGER, tStart DATETIME, tEnd DATETIME);
+CREATE TABLE Holiday (ID INTEGER PRIMARY KEY, tDesc TEXT, dtDate DATETIME, bEvery INTEGER);
+CREATE TABLE AccArea (ID INTEGER PRIMARY KEY, tDesc TEXT, IdParent INTEGER, iLevel INTEGER, IsParking INTEGER, tDescCarParking TEXT,
+    bCarParkingByGroup INTEGER, iCarParkingCurrCounter INTEGER, iCarParkingMaxCounter INTEGER);
+CREATE TABLE AccAreaReader (ID INTEGER PRIMARY KEY, tDesc TEXT, IdAccessArea INTEGER, IdReader INTEGER, IdPanel INTEGER, bExit INTEGER);
+CREATE TABLE GlobalAp (ID INTEGER PRIMARY KEY, tDesc TEXT, IdAccessArea INTEGER, bSoft INTEGER, IdTimeZone INTEGER);
+CREATE TABLE Slot (ID INTEGER PRIMARY KEY, tDesc TEXT, IdPanel INTEGER, iSlot INTEGER, IdUser INTEGER, IdCard INTEGER);
+CREATE TABLE ReaderAccess (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReader INTEGER, tPcName TEXT);
+CREATE TABLE DoorWarning (ID INTEGER PRIMARY KEY, tDesc TEXT, IdDoor INTEGER, tPcName TEXT, bPopupEnabled INTEGER);
+CREATE TABLE ReaderFormat (ID INTEGER PRIMARY KEY, tDesc TEXT, wNumberOfBytes INTEGER, eAuxType INTEGER, bFasility INTEGER,
+    iMaxFasility INTEGER, iMaxCardID INTEGER);
+CREATE TABLE ReaderFormatRules (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReaderFormat INTEGER);
+CREATE TABLE ReaderRuleData (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReaderFormat INTEGER, eRuleType INTEGER, wByte BLOB);
+CREATE TABLE ExtraAction (ID INTEGER PRIMARY KEY, tDesc TEXT, eAction INTEGER, tPath TEXT, iPeriodDays INTEGER, dtLastAction DATETIME);
+CREATE TABLE UserGroupCarParking (ID INTEGER PRIMARY KEY, tDesc TEXT, iAccessAreaId INTEGER, UserGroupId INTEGER,
+    iCarParkingCurrCount INTEGER, iCarParkingMaxCount INTEGER);
+
 
 -- networks, panels, readers, doors, inputs, outputs, links and downloads
 
