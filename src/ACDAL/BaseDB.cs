@@ -22,6 +22,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
         public static string MasterConnectionString { get; set; }
 
+        /// <summary>Entities that a table class changed, for DB to hand on to the engine and the clients.</summary>
+        public static event EventHandler<Brarenix.Musketeer.Shared.ACCSInterface.EntitiesChangedEventArgs> EntitiesChanged;
+
+        protected void RaiseEntitiesChanged(Brarenix.Musketeer.Shared.ACCSInterface.EntityType type, EntityAction action, params BaseEntityInfo[] infos)
+        {
+            var h = EntitiesChanged;
+            if (h != null)
+            {
+                h(this, new Brarenix.Musketeer.Shared.ACCSInterface.EntitiesChangedEventArgs(infos, type, action, false, false));
+            }
+        }
+
         /// <summary>Connection string this table class works on.</summary>
         protected virtual string ConnectionString
         {
