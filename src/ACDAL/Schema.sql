@@ -20,6 +20,27 @@ CREATE TABLE Run (ID INTEGER PRIMARY KEY, iVersionDB INTEGER, iVersionServer INT
 
 -- events, system messages, reports and alarms
 
+CREATE TABLE Event (ID INTEGER PRIMARY KEY, tDesc TEXT, iEventType INTEGER, iEventSubType INTEGER, iEventSource INTEGER, iEventNum INTEGER,
+    IdPanel INTEGER, IdNetwork INTEGER, IdReader INTEGER, IdEmpNum INTEGER, IdEmpSlot INTEGER, IdCardSlot INTEGER, CameraId INTEGER,
+    dtEventUpload TEXT, dtEventReal TEXT, tFullName TEXT, iCardCode INTEGER, iSiteCode INTEGER, wCarParkingSubGroup INTEGER, cColor INTEGER,
+    IdLink INTEGER, bHandled INTEGER, dtHandled TEXT, IdOperator INTEGER, tOperator TEXT, tHandleDesc TEXT);
+CREATE INDEX IX_Event_Real ON Event (dtEventReal);
+CREATE INDEX IX_Event_Panel ON Event (IdPanel, dtEventReal);
+CREATE INDEX IX_Event_Emp ON Event (IdEmpNum, dtEventReal);
+CREATE TABLE EventFilter (ID INTEGER PRIMARY KEY, tDesc TEXT, IdPanel INTEGER, tPCName TEXT, iEventType INTEGER);
+CREATE TABLE Messages (ID INTEGER PRIMARY KEY, tDesc TEXT, eMessageType INTEGER, dtDate TEXT, bSuccess INTEGER, tAction TEXT, tActionEng TEXT,
+    tEntity TEXT, tEntityEng TEXT, tDescEng TEXT, IdPanel INTEGER, tOperator TEXT, IdOperator INTEGER, tLocation TEXT, tDetails TEXT, tDetailsEng TEXT);
+CREATE INDEX IX_Messages_Date ON Messages (dtDate);
+CREATE TABLE Report (ID INTEGER PRIMARY KEY, tDesc TEXT, dtDate TEXT, dtFirst TEXT, dtLast TEXT, tsTotal INTEGER, iCount INTEGER, IdEmpNum INTEGER,
+    tFullName TEXT, tDepartment TEXT, tAccessGroup TEXT, dtStartDate TEXT, dtStopDate TEXT, IdReader INTEGER, tReader TEXT, IdPanel INTEGER,
+    tPanel TEXT, IdArea INTEGER, tArea TEXT, bExit INTEGER, iEventType INTEGER, iEventSubType INTEGER, iCardCode INTEGER, iSiteCode INTEGER,
+    IdOperator INTEGER, tOperator TEXT, tAction TEXT, tDetails TEXT, IdTimezone INTEGER, tTimezone TEXT);
+CREATE TABLE ReportObject (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReport TEXT UNIQUE, tPath TEXT, tComp TEXT, tReportType TEXT, tObj TEXT,
+    iType INTEGER, iReportNumber INTEGER);
+CREATE TABLE ReportAuto (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReport TEXT UNIQUE, bEnabled INTEGER, ePeriod INTEGER, iInterval INTEGER,
+    dtStart TEXT, dtNextTime TEXT, tEmail TEXT, tExportPath TEXT);
+CREATE TABLE LogonServer (ID INTEGER PRIMARY KEY, tDesc TEXT, LogonTime TEXT, LastInLiveTime TEXT);
+
 
 -- HLX alarm panels
 

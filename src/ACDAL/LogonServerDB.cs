@@ -1,0 +1,19 @@
+using Brarenix.Musketeer.Shared.ACEntities;
+
+namespace Brarenix.Musketeer.Server.ACDAL
+{
+    /// <summary>The starts of the server and when each was last seen alive (table LogonServer).</summary>
+    public sealed class LogonServerDB : BaseDB<LogonServerDB>
+    {
+        public int InsertLogonServer(LogonServerInfo info)
+        {
+            info.ID = 0;
+            return InsertEntity("LogonServer", info);
+        }
+
+        public void UpdateLogonServer(LogonServerInfo info)
+        {
+            if (UpdateEntity("LogonServer", info) == 0) throw new System.ArgumentException("No server logon " + info.ID);
+        }
+    }
+}
