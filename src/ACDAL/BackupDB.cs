@@ -221,8 +221,8 @@ namespace Brarenix.Musketeer.Server.ACDAL
         {
             string target = FileOf(connectionString);
             if (!File.Exists(target)) CreateSchema(connectionString);
-            CopyRows(target, "INSERT INTO dst.{0} SELECT * FROM main.{0} WHERE ID NOT IN (SELECT ID FROM dst.{0})" +
-                             EventKindCondition(denied, granted, recorded) + ";", "dst");
+            CopyRows(target, "INSERT INTO dst." + EVENTS + " SELECT * FROM main." + EVENTS + " WHERE ID NOT IN (SELECT ID FROM dst." + EVENTS + ")" +
+                             EventKindCondition(denied, granted, recorded), "dst");
             Done(eDataBaseAction.Export);
         }
 
@@ -263,10 +263,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
             }
         }
 
-        /// <summary>Condition on the events of the kinds chosen for an export.</summary>
+        /// <summary>Condition on the events of the kinds chosen for an export: access denied, access granted, recorded by a camera.</summary>
         private static string EventKindCondition(bool denied, bool granted, bool recorded)
         {
-            return "";
+            var kinds = new System.Collections.Generic.List<string>();
+            if (denied) kinds.Add("iEventType BETWEEN " + (int)eEventCategory.Access_Denied + " AND " + (int)eEventCategory.Access_Denied_Disabled_User);
+            if (granted) kinds.Add("iEventType BETWEEN " + (int)eEventCategory.Access_Granted + " AND " + (int)eEventCategory.Access_Granted_AndDisableAlarm);
+            if (recorded) kinds.Add("CameraId > 0");
+            return " AND (" + (kinds.Count == 0 ? "0" : string.Join(" OR ", kinds)) + ")";
         }
         #endregion
 

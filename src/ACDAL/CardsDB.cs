@@ -8,7 +8,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 {
     /// <summary>
     /// Cards. A card is used when an existing employee holds it (IdEmpNum), free otherwise. A card exists when a row has
-    /// its code and site code. Its slots in a panel come from the Slot table (IdPanel, iSlot, IdCard / IdEmp).
+    /// its code and site code. Its slots in a panel come from the Slot table (IdPanel, iSlot, IdCard / IdUser).
     /// </summary>
     public sealed class CardsDB : BaseDB<CardsDB>
     {
@@ -16,7 +16,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
         /// <summary>The card's slot and its holder's slot in panel @p0, as columns IdCardSlot and IdUserSlot.</summary>
         private const string SlotCols = "IFNULL((SELECT s.iSlot FROM Slot s WHERE s.IdPanel = @p0 AND s.IdCard = c.ID), 0) AS IdCardSlot, " +
-                                        "IFNULL((SELECT s.iSlot FROM Slot s WHERE s.IdPanel = @p0 AND s.IdEmp = c.IdEmpNum AND c.IdEmpNum > 0), 0) AS IdUserSlot";
+                                        "IFNULL((SELECT s.iSlot FROM Slot s WHERE s.IdPanel = @p0 AND s.IdUser = c.IdEmpNum AND c.IdEmpNum > 0), 0) AS IdUserSlot";
 
         public bool CardExist(ulong card, int site) => ScalarInt("SELECT COUNT(*) FROM Cards WHERE iCardCode = @p0 AND iSiteCode = @p1", card, site) > 0;
 

@@ -21,8 +21,8 @@ namespace Brarenix.Musketeer.Server.ACDAL
         private static readonly FieldInfo[] Saved = Columns(typeof(EmployeeInfo)).Where(f => f.Name != "arrPicture").ToArray();
         private static readonly string Cols = string.Join(", ", Saved.Select(f => "e." + f.Name));
 
-        /// <summary>Slot of the employee in panel @p0 (Slot table: IdPanel, iSlot, IdEmp), as column iEmpSlot.</summary>
-        private const string SlotCol = ", IFNULL((SELECT s.iSlot FROM Slot s WHERE s.IdPanel = @p0 AND s.IdEmp = e.ID), 0) AS iEmpSlot";
+        /// <summary>Slot of the employee in panel @p0 (Slot table: IdPanel, iSlot, IdUser), as column iEmpSlot.</summary>
+        private const string SlotCol = ", IFNULL((SELECT s.iSlot FROM Slot s WHERE s.IdPanel = @p0 AND s.IdUser = e.ID), 0) AS iEmpSlot";
 
         /// <summary>Whether pictures are files (ID.jpg) in the Photos folder beside the database rather than in the table.</summary>
         public bool bExternalFiles { get; set; }

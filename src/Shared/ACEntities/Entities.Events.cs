@@ -423,15 +423,4 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     {
     }
 
-    // shared: owned by networks, panels, readers, doors, inputs, outputs, links and downloads
-    [Serializable]
-    public class DoorWarningInfo : BaseEntityInfo
-    {
-    }
-
-    // shared: owned by access rules
-    [Serializable]
-    public class AccAreaInfo : BaseEntityInfo
-    {
-    }
 }

@@ -232,10 +232,4 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         Users = 1,
         Visitors = 2,
     }
-
-    // shared: owned by access rules
-    [Serializable]
-    public class AccGrpInfo : BaseEntityInfo
-    {
-    }
 }
