@@ -417,10 +417,4 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         eEventLocation_DahuaDC = 202,
     }
 
-    // shared: owned by cameras, plate readers, vehicles and interlinks
-    [Serializable]
-    public class CameraSnapshotsInfo : BaseEntityInfo
-    {
-    }
-
 }
