@@ -88,10 +88,15 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         Failure = 1,
     }
 
+    /// <summary>Kind of the source of a panel link (LinksPanelInfo.eSourceType).</summary>
     public enum eLinkSorce : byte
     {
+        Input = 0,
         Output = 1, INPUT_GROUP = Output,
         GUARD = 2, BIOMETRIC = GUARD,
+        Reader = 3,
+        Door = 4,
+        Panel = 5,
     }
 
     public enum eAuxTypeReaderFormat : byte
