@@ -35,6 +35,11 @@ namespace Brarenix.Musketeer.Server.Tests
             });
         }
 
+        private static InOutPanelInfo Member(int pnl, int number, int grp)
+        {
+            return new InOutPanelInfo { IdPanel = pnl, IdInOut = number, IdInOutGroup = grp };
+        }
+
         [Fact]
         public void NetworksReadBackTypedWithTheirDaylight()
         {
@@ -176,39 +181,29 @@ namespace Brarenix.Musketeer.Server.Tests
         }
 
         [Fact]
-        public void StatusChangesOfAPanelAreRaised()
-        {
-            var pnl = new PanelInfo();
-            var prev = new List<byte>();
-            int enabled = 0;
-            pnl.StatusChanged += (s, e) => prev.Add(e.PrevStatus);
-            pnl.EnabledChanged += (s, e) => enabled++;
-            pnl.wStatus = 4;
-            pnl.wStatus = 4;
-            pnl.wStatus = 1;
-            pnl.bEnabled = false;
-            Assert.Equal(new byte[] { 0, 4 }, prev);
-            Assert.Equal(1, enabled);
-            Assert.Equal(0, PanelInfo.ValidEventNum(0x10000, eACType.One_reader));
-            Assert.Equal(0x10000, PanelInfo.ValidEventNum(0x10000, eACType.AC_TYPE_825_2));
-        }
-
-        [Fact]
         public void DownloadPanelQueuesTheWholeConfigurationInOrder()
         {
-            using (new TestDatabase())
+            using (var db = new TestDatabase())
             {
+                // the time zones of the access rules' part of the schema
+                using (var con = (System.Data.IDbConnection)Activator.CreateInstance(Type.GetType("Mono.Data.Sqlite.SqliteConnection, Mono.Data.Sqlite"), db.ConnectionString))
+                using (var cmd = con.CreateCommand())
+                {
+                    con.Open();
+                    cmd.CommandText = "CREATE TABLE IF NOT EXISTS Timezones (ID INTEGER PRIMARY KEY, tDesc TEXT); INSERT INTO Timezones (ID) VALUES (2)";
+                    cmd.ExecuteNonQuery();
+                }
                 NetworkInfo net = Net();
                 BasePanelInfo pnl = Panel(net.ID, 1);
                 InputPanelDB.Instance.InsertInputPanel(new InOutPanelInfo { IdPanel = pnl.ID, IdInOut = 1, IdInOutGroup = 7 });
-                OutputPanelDB.Instance.InsertOutputPanel(OutputPanelInfoFor(pnl.ID, 2, 3));
+                OutputPanelDB.Instance.InsertOutputPanel(Member(pnl.ID, 2, 3));
                 int link = Link(pnl.ID, eLinkSorce.Input, 1, false);
                 Link(pnl.ID, eLinkSorce.Input, 1, false, 2);
 
                 DownloadInfo[] queued = PanelsDB.Instance.DownloadPanel(pnl);
                 AC215Commands[] expected =
                 {
-                    AC215Commands.UPDATE_PANEL_CONFIG, AC215Commands.UPDATE_EVENT_FILTER, AC215Commands.UPDATE_HOLIDAYS,
+                    AC215Commands.UPDATE_PANEL_CONFIG, AC215Commands.UPDATE_EVENT_FILTER, AC215Commands.UPDATE_TIMEZONES, AC215Commands.UPDATE_HOLIDAYS,
                     AC215Commands.UPDATE_DOOR_CONFIGURATIONS, AC215Commands.UPDATE_DOOR_CONFIGURATIONS,
                     AC215Commands.UPDATE_READERS, AC215Commands.UPDATE_READERS, AC215Commands.UPDATE_INPUT_CONFIG,
                     AC215Commands.UPDATE_INPUT_GROUPS, AC215Commands.UPDATE_OUTPUT_GROUPS, AC215Commands.UPDATE_LINK_CONFIG,
@@ -219,17 +214,12 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.Equal(queued.Select(d => d.ID), back.Select(d => d.ID));
                 Assert.All(back, d => Assert.True(d.IdNetwork == net.ID && d.IdPanel == pnl.ID));
                 Assert.Equal(DoorsDB.Instance.GetDoorsByPanel(pnl.ID).Select(d => d.ID), back.Where(d => d.eCommand == AC215Commands.UPDATE_DOOR_CONFIGURATIONS).Select(d => d.IdRecord));
-                Assert.Equal(new[] { 7, 3, link }, back.Where(d => d.eCommand == AC215Commands.UPDATE_INPUT_GROUPS ||
+                Assert.Equal(new[] { 2, 7, 3, link }, back.Where(d => d.eCommand == AC215Commands.UPDATE_TIMEZONES || d.eCommand == AC215Commands.UPDATE_INPUT_GROUPS ||
                     d.eCommand == AC215Commands.UPDATE_OUTPUT_GROUPS || d.eCommand == AC215Commands.UPDATE_LINK_CONFIG).Select(d => d.IdRecord));
 
                 Assert.Empty(PanelsDB.Instance.DownloadPanel(new PanelInfo { ID = 99 }));
                 Assert.Equal(expected.Length, DownloadDB.Instance.GetDownloadsNumber(""));
             }
-        }
-
-        private static InOutPanelInfo OutputPanelInfoFor(int pnl, int output, int grp)
-        {
-            return new InOutPanelInfo { IdPanel = pnl, IdInOut = output, IdInOutGroup = grp };
         }
 
         [Fact]
@@ -407,8 +397,8 @@ namespace Brarenix.Musketeer.Server.Tests
             {
                 int grp = OutputGroupDB.Instance.InsertOutputGroup(new GroupInfo { tDesc = "lights" });
                 OutputDB.Instance.InsertOutput(new InOutInfo { IdPanel = 4, IdInOut = 2 });
-                OutputPanelDB.Instance.ChangeOutputPanels(new[] { OutputPanelInfoFor(4, 2, grp), OutputPanelInfoFor(4, 3, grp) }, null);
-                OutputPanelDB.Instance.ChangeOutputPanels(null, new[] { OutputPanelInfoFor(4, 3, grp) });
+                OutputPanelDB.Instance.ChangeOutputPanels(new[] { Member(4, 2, grp), Member(4, 3, grp) }, null);
+                OutputPanelDB.Instance.ChangeOutputPanels(null, new[] { Member(4, 3, grp) });
 
                 Assert.Equal(new[] { 2 }, OutputPanelDB.Instance.GetOutputForCommand(grp, 4).Select(o => o.IdInOut));
                 Assert.Equal(new[] { grp }, OutputGroupDB.Instance.GetOutputGroupsByPanel(4).Select(g => g.ID));

@@ -321,6 +321,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public byte wInputArmed;
         public byte wStatus;
         public byte wStatusManual;
+
+        public InOutInfo Clone()
+        {
+            return (InOutInfo)MemberwiseClone();
+        }
     }
 
     /// <summary>An input group or output group (tables InputGroup, OutputGroup).</summary>
