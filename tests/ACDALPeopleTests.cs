@@ -109,10 +109,10 @@ namespace Brarenix.Musketeer.Server.Tests
         public void PanelSlotsAndDownloadsGiveEmployeesAndCards()
         {
             Sql("CREATE TABLE IF NOT EXISTS Slot (ID INTEGER PRIMARY KEY, IdPanel INTEGER, iSlot INTEGER, IdUser INTEGER, IdCard INTEGER);" +
-                "CREATE TABLE IF NOT EXISTS Download (ID INTEGER PRIMARY KEY, MassIds TEXT);");
+                "CREATE TABLE IF NOT EXISTS Download (ID INTEGER PRIMARY KEY, tMassIds TEXT);");
             int card = Cards.InsertCard(Card(10));
             int emp = Emp("A", "B", 1, 0, Cards.GetCardById(card));
-            Sql($"INSERT INTO Slot (IdPanel, iSlot, IdUser, IdCard) VALUES (5, 3, {emp}, 0), (5, 8, 0, {card}); INSERT INTO Download (ID, MassIds) VALUES (9, '{emp}'), (10, '{card}');");
+            Sql($"INSERT INTO Slot (IdPanel, iSlot, IdUser, IdCard) VALUES (5, 3, {emp}, 0), (5, 8, 0, {card}); INSERT INTO Download (ID, tMassIds) VALUES (9, '{emp}'), (10, '{card}');");
 
             Assert.Equal(3, Emps.GetUserByPanel(emp, 5).iEmpSlot);
             Assert.Equal(0, Emps.GetUserByPanel(emp, 6).iEmpSlot);

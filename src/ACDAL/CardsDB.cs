@@ -115,9 +115,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// <summary>IDs written into SQL (integers only, so nothing to escape).</summary>
         internal static string IdList(IEnumerable<int> ids) => string.Join(",", ids ?? new int[0]);
 
-        /// <summary>The IDs a download lists: Download.MassIds, comma-separated.</summary>
+        /// <summary>The IDs a download lists: Download.tMassIds, comma-separated.</summary>
         internal int[] DownloadIds(int dwn) =>
-            (Scalar("SELECT MassIds FROM Download WHERE ID = @p0", dwn) as string ?? "")
+            (Scalar("SELECT tMassIds FROM Download WHERE ID = @p0", dwn) as string ?? "")
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
     }
 }

@@ -567,22 +567,4 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         AC_TYPE_825_2_RELAY = 22,
         AC_TYPE_825_4_IO_PDU = 23,
     }
-
-    // shared: owned by events
-    [Serializable]
-    public class EventPanelInfo : BaseEntityInfo
-    {
-        public int IdNetwork;
-        public int IdPanel;
-        public byte iEventType;
-        public byte iEventSource;
-    }
-
-    // shared: owned by tavideo
-    public enum eCameraType : byte
-    {
-        ViTrax = 0,
-        HikVision = 1,
-        Dahua = 2,
-    }
 }
