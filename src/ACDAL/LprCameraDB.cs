@@ -1,0 +1,7 @@
+namespace Brarenix.Musketeer.Server.ACDAL
+{
+    /// <summary>Cameras of the plate-recognition server (LprCameraInfo); DB.LPRCamera hands this class to the plate agents.</summary>
+    public sealed class LprCameraDB : BaseDB<LprCameraDB>
+    {
+    }
+}
