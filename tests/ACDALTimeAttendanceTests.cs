@@ -8,11 +8,11 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>Plain SQL on a database of the tests' choice.</summary>
-    internal sealed class TestSql : BaseDB
+    internal sealed class TaVideoSql : BaseDB
     {
         private readonly string connectionString;
 
-        public TestSql(string connectionString)
+        public TaVideoSql(string connectionString)
         {
             this.connectionString = connectionString;
         }
@@ -22,9 +22,9 @@ namespace Brarenix.Musketeer.Server.Tests
             get { return connectionString ?? MyConnectionString; }
         }
 
-        public static TestSql Main
+        public static TaVideoSql Main
         {
-            get { return new TestSql(null); }
+            get { return new TaVideoSql(null); }
         }
 
         public int Run(string sql, params object[] args)
@@ -70,7 +70,7 @@ namespace Brarenix.Musketeer.Server.Tests
 
         private static void Clock(int user, int reader, string when, int type = (int)eEventCategory.Access_Granted)
         {
-            TestSql.Main.Run("INSERT INTO Event (ID, IdEmpNum, IdReader, dtEventReal, iEventType) VALUES (@p0, @p1, @p2, @p3, @p4)",
+            TaVideoSql.Main.Run("INSERT INTO Event (ID, IdEmpNum, IdReader, dtEventReal, iEventType) VALUES (@p0, @p1, @p2, @p3, @p4)",
                              ++eventId, user, reader, DateTime.Parse(when), type);
         }
 
@@ -82,8 +82,8 @@ namespace Brarenix.Musketeer.Server.Tests
         /// </summary>
         private static TAReportInfo Week(bool except)
         {
-            TestSql.OtherAreasTables();
-            TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany, IdDepartment) VALUES (1, 'Ann', 101, 3), (2, 'Guest', 102, 10000)");
+            TaVideoSql.OtherAreasTables();
+            TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany, IdDepartment) VALUES (1, 'Ann', 101, 3), (2, 'Guest', 102, 10000)");
             int schedule = TAScheduleDB.Instance.InsertSchedule(new TAScheduleInfo { tsStart = H(8), tsEnd = H(17), iGraceMinutes = 5 });
             TABreakDB.Instance.InsertBreak(new TABreakInfo { IdSchedule = schedule, wLevel = 1, tsStart = H(12), tsEnd = H(12.5) });
             TABreakDB.Instance.InsertBreak(new TABreakInfo { IdSchedule = schedule, wLevel = 2, tsStart = H(15), tsEnd = H(15.25), bPaid = true });
@@ -137,8 +137,8 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (new TestDatabase())
             {
-                TestSql.OtherAreasTables();
-                TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, IdDepartment) VALUES (1, 'Ann', 3), (2, 'Bob', 4), (3, 'Cid', 3)");
+                TaVideoSql.OtherAreasTables();
+                TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, IdDepartment) VALUES (1, 'Ann', 3), (2, 'Bob', 4), (3, 'Cid', 3)");
                 int group = TATimegroupDB.Instance.InsertTimegroup(new TATimegroupInfo { IdSchedule = 1, IdDepartment = 3 });
                 TAReadersDB.Instance.InsertTAReaders(new TAReadersInfo { IdTimegroup = group, IdReader = 10 });
                 TAReadersDB.Instance.InsertTAReaders(new TAReadersInfo { IdTimegroup = group, IdReader = 10, bEntry = false });
@@ -159,8 +159,8 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (new TestDatabase())
             {
-                TestSql.OtherAreasTables();
-                TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, IdDepartment) VALUES (1, 'Ann', 3), (2, 'Guest', 10000), (3, 'Cid', 4); " +
+                TaVideoSql.OtherAreasTables();
+                TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, IdDepartment) VALUES (1, 'Ann', 3), (2, 'Guest', 10000), (3, 'Cid', 4); " +
                                  "INSERT INTO Department (ID, tDesc) VALUES (3, 'Sales'), (4, 'Stock'), (10000, 'Visitors')");
                 var byDepartment = new TAReportInfo { IdDepartment = 3 };
                 var byList = new TAReportInfo { tUsers = "3, 2", bExcept = true };
@@ -175,12 +175,12 @@ namespace Brarenix.Musketeer.Server.Tests
 
                 foreach (int report in new[] { byDepartment.ID, byList.ID })
                 {
-                    TestSql.Main.Run("INSERT INTO TAPreview (IdReport) VALUES (@p0); INSERT INTO TADetail (IdPreview) VALUES (last_insert_rowid()); " +
+                    TaVideoSql.Main.Run("INSERT INTO TAPreview (IdReport) VALUES (@p0); INSERT INTO TADetail (IdPreview) VALUES (last_insert_rowid()); " +
                                      "INSERT INTO TAEvents (IdReport) VALUES (@p0)", report);
                 }
                 TAReportDB.Instance.DeleteTAReport(byDepartment.ID);
                 Assert.Equal(new[] { byList.ID }, TAReportDB.Instance.GetTAReports().Select(r => r.ID));
-                Assert.Equal(3, TestSql.Main.Int("SELECT (SELECT COUNT(*) FROM TAPreview) + (SELECT COUNT(*) FROM TADetail) + (SELECT COUNT(*) FROM TAEvents)"));
+                Assert.Equal(3, TaVideoSql.Main.Int("SELECT (SELECT COUNT(*) FROM TAPreview) + (SELECT COUNT(*) FROM TADetail) + (SELECT COUNT(*) FROM TAEvents)"));
             }
         }
 
@@ -254,7 +254,7 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (new TestDatabase())
             {
-                TestSql.OtherAreasTables();
+                TaVideoSql.OtherAreasTables();
                 int group = TATimegroupDB.Instance.InsertTimegroup(new TATimegroupInfo { IdSchedule = 9 });
                 var report = new TAReportInfo { IdTimegroup = group, dtFrom = DateTime.Today, dtTo = DateTime.Today };
 
@@ -268,10 +268,10 @@ namespace Brarenix.Musketeer.Server.Tests
             return Path.Combine(db.Folder, "AxTraxNGTimeKeeper.sqlite");
         }
 
-        private static TestSql UseTimeKeeper(TestDatabase db)
+        private static TaVideoSql UseTimeKeeper(TestDatabase db)
         {
             TimeKeeperDB.TimeKeeperConnectionString = "Data Source=" + TimeKeeperFile(db) + ";Version=3;";
-            return new TestSql(TimeKeeperDB.TimeKeeperConnectionString);
+            return new TaVideoSql(TimeKeeperDB.TimeKeeperConnectionString);
         }
 
         [Fact]
@@ -294,7 +294,7 @@ namespace Brarenix.Musketeer.Server.Tests
 
                 File.WriteAllText(TimeKeeperFile(db), "not a database");
                 Assert.True(tk.IsTimeKeeperDBExists());
-                Assert.False(tk.IsTimeKeeperDBValid());
+                Assert.False(tk.IsTimeKeeperDBValid() || tk.ImportToTimeKeeper());
             }
         }
 
@@ -303,15 +303,15 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (var db = new TestDatabase())
             {
-                TestSql.OtherAreasTables();
-                TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, tFirstName, EmpNumCompany, IdDepartment) VALUES (1, 'Ann', 'Ann', 5, 3), (2, 'Bob', 'Bob', 0, 3); " +
+                TaVideoSql.OtherAreasTables();
+                TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, tFirstName, EmpNumCompany, IdDepartment) VALUES (1, 'Ann', 'Ann', 5, 3), (2, 'Bob', 'Bob', 0, 3); " +
                                  "INSERT INTO Cards (ID, tDesc, iCardCode, IdEmpNum) VALUES (7, 'c7', 1001, 1); INSERT INTO AccGrp (ID, tDesc) VALUES (1, 'All'); " +
                                  "INSERT INTO Department (ID, tDesc) VALUES (3, 'Sales'); INSERT INTO Panels (ID, tDesc) VALUES (1, 'P1'); " +
                                  "INSERT INTO Reader (ID, tDesc) VALUES (1, 'R1'), (2, 'R2')");
-                TestSql tk = UseTimeKeeper(db);
+                TaVideoSql tk = UseTimeKeeper(db);
 
                 Assert.True(TimeKeeperDB.Instance.ImportToTimeKeeper());
-                TestSql.Main.Run("DELETE FROM Reader WHERE ID = 2");
+                TaVideoSql.Main.Run("DELETE FROM Reader WHERE ID = 2");
                 Assert.True(TimeKeeperDB.Instance.ImportToTimeKeeper());
 
                 Assert.True(TimeKeeperDB.Instance.IsTimeKeeperDBValid());
@@ -328,10 +328,10 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (var db = new TestDatabase())
             {
-                TestSql.OtherAreasTables();
-                TestSql tk = UseTimeKeeper(db);
+                TaVideoSql.OtherAreasTables();
+                TaVideoSql tk = UseTimeKeeper(db);
                 TimeKeeperDB.Instance.ImportToTimeKeeper();
-                TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany) VALUES (1, 'Ann', 5); INSERT INTO Cards (ID, tDesc, iCardCode, IdEmpNum) VALUES (7, 'c7', 1001, 1)");
+                TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany) VALUES (1, 'Ann', 5); INSERT INTO Cards (ID, tDesc, iCardCode, IdEmpNum) VALUES (7, 'c7', 1001, 1)");
 
                 TimeKeeperDB.Instance.InsertATUser(new EmployeeInfo { ID = 1 });
                 TimeKeeperDB.Instance.InsertATCard(new CardInfo { ID = 7 });
@@ -355,10 +355,10 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             using (var db = new TestDatabase())
             {
-                TestSql.OtherAreasTables();
-                TestSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany) VALUES (1, 'Ann', 5), (2, 'Bob', 6); " +
+                TaVideoSql.OtherAreasTables();
+                TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, EmpNumCompany) VALUES (1, 'Ann', 5), (2, 'Bob', 6); " +
                                  "INSERT INTO Cards (ID, tDesc, iCardCode, IdEmpNum) VALUES (1, 'c1', 1001, 1), (3, 'c3', 1003, 2)");
-                TestSql tk = UseTimeKeeper(db);
+                TaVideoSql tk = UseTimeKeeper(db);
                 TimeKeeperDB.Instance.ImportToTimeKeeper();
                 tk.Run("UPDATE TKUser SET tDesc = 'Anna' WHERE ID = 5; INSERT INTO TKUser (ID, tDesc) VALUES (7, 'Carl'); " +
                        "INSERT INTO TKCard (ID, tDesc, iCardCode, IdEmpNum) VALUES (2, 'c2', 1002, 7); " +
@@ -375,8 +375,8 @@ namespace Brarenix.Musketeer.Server.Tests
                     Assert.Equal(first ? new[] { "c1" } : new string[0], k.CardsDetachFromUserByTK().Select(c => c.tDesc));
                 }
 
-                Assert.Equal("1 Anna 5, 3 Carl 7", TestSql.Main.Value("SELECT GROUP_CONCAT(ID || ' ' || tDesc || ' ' || EmpNumCompany, ', ') FROM (SELECT * FROM Employees ORDER BY ID)"));
-                Assert.Equal("1 0, 2 3", TestSql.Main.Value("SELECT GROUP_CONCAT(ID || ' ' || IdEmpNum, ', ') FROM (SELECT * FROM Cards ORDER BY ID)"));
+                Assert.Equal("1 Anna 5, 3 Carl 7", TaVideoSql.Main.Value("SELECT GROUP_CONCAT(ID || ' ' || tDesc || ' ' || EmpNumCompany, ', ') FROM (SELECT * FROM Employees ORDER BY ID)"));
+                Assert.Equal("1 0, 2 3", TaVideoSql.Main.Value("SELECT GROUP_CONCAT(ID || ' ' || IdEmpNum, ', ') FROM (SELECT * FROM Cards ORDER BY ID)"));
                 Assert.Equal(0, tk.Int("SELECT COUNT(*) FROM TimeKeeper WHERE bTaken = 0"));
             }
         }

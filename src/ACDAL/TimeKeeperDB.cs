@@ -60,16 +60,23 @@ namespace Brarenix.Musketeer.Server.ACDAL
             }
         }
 
-        /// <summary>Makes the TimeKeeper database when it does not exist and copies into it the server's users, cards, access groups, departments, panels and readers.</summary>
+        /// <summary>
+        /// Makes the TimeKeeper database when it does not exist (or is an empty file) and copies into it the server's users, cards,
+        /// access groups, departments, panels and readers; false when there is no TimeKeeper database to name or the file is no TimeKeeper database.
+        /// </summary>
         public bool ImportToTimeKeeper()
         {
             if (string.IsNullOrEmpty(FileOf(TimeKeeperConnectionString)) || string.IsNullOrEmpty(FileOf(MyConnectionString)))
             {
                 return false;
             }
-            if (!IsTimeKeeperDBExists())
+            if (!IsTimeKeeperDBExists() || new FileInfo(FileOf(TimeKeeperConnectionString)).Length == 0)
             {
                 CreateSchema(TimeKeeperConnectionString);
+            }
+            else if (!IsTimeKeeperDBValid())
+            {
+                return false;
             }
             WithMain(con =>
             {
