@@ -161,7 +161,7 @@ namespace Brarenix.Musketeer.Server.Tests
             {
                 TaVideoSql.OtherAreasTables();
                 TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, IdDepartment) VALUES (1, 'Ann', 3), (2, 'Guest', 10000), (3, 'Cid', 4); " +
-                                 "INSERT INTO Department (ID, tDesc) VALUES (3, 'Sales'), (4, 'Stock'), (10000, 'Visitors')");
+                                 "INSERT OR REPLACE INTO Department (ID, tDesc) VALUES (3, 'Sales'), (4, 'Stock'), (10000, 'Visitors')");
                 var byDepartment = new TAReportInfo { IdDepartment = 3 };
                 var byList = new TAReportInfo { tUsers = "3, 2", bExcept = true };
                 TAReportDB.Instance.InsertTAReport(byDepartment);
@@ -306,7 +306,7 @@ namespace Brarenix.Musketeer.Server.Tests
                 TaVideoSql.OtherAreasTables();
                 TaVideoSql.Main.Run("INSERT INTO Employees (ID, tDesc, tFirstName, EmpNumCompany, IdDepartment) VALUES (1, 'Ann', 'Ann', 5, 3), (2, 'Bob', 'Bob', 0, 3); " +
                                  "INSERT INTO Cards (ID, tDesc, iCardCode, IdEmpNum) VALUES (7, 'c7', 1001, 1); INSERT INTO AccGrp (ID, tDesc) VALUES (1, 'All'); " +
-                                 "INSERT INTO Department (ID, tDesc) VALUES (3, 'Sales'); INSERT INTO Panels (ID, tDesc) VALUES (1, 'P1'); " +
+                                 "DELETE FROM Department; INSERT INTO Department (ID, tDesc) VALUES (3, 'Sales'); INSERT INTO Panels (ID, tDesc) VALUES (1, 'P1'); " +
                                  "INSERT INTO Reader (ID, tDesc) VALUES (1, 'R1'), (2, 'R2')");
                 TaVideoSql tk = UseTimeKeeper(db);
 

@@ -66,14 +66,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         ServerRemoteAcRelay = 2,
     }
 
-    // shared: owned by cameras, plate readers, vehicles and interlinks
-    public enum eCameraType : byte
-    {
-        Vitrax = 0,
-        HikVision = 1,
-        Dahua = 2,
-    }
-
     // shared: owned by events, system messages, reports and alarms
     public enum eCameraPopupOption : byte
     {
@@ -1221,13 +1213,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     {
         public int iBlockNumber;
         public byte[] fwdata;
-    }
-
-    // shared: owned by cameras, plate readers, vehicles and interlinks
-    [Serializable]
-    public class CameraSnapshotsInfo : BaseEntityInfo
-    {
-        public int IdHlxEvent;
     }
 
     #endregion

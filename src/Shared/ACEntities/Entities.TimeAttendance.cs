@@ -115,28 +115,4 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public int iMinutes;
         public int iRatePercent = 100;
     }
-
-    // shared: owned by people (the TA report queries return departments)
-    [Serializable]
-    public class DepartmentInfo : BaseEntityInfo
-    {
-    }
-
-    // shared: owned by events (the columns of the Event table that the TA and TimeKeeper queries read)
-    [Serializable]
-    public class EventPanelInfo : BaseEntityInfo
-    {
-        public int IdEmpNum;
-        public int IdReader;
-        public int iEventType;
-        public DateTime dtEventReal;
-    }
-
-    // shared: owned by events (the access-granted categories that count as clockings)
-    public enum eEventCategory
-    {
-        Access_Granted = 1,
-        Access_Granted_for_RT_PIN = 2,
-        Access_Granted_AndDisableAlarm = 3,
-    }
 }
