@@ -8,8 +8,8 @@ using System.Windows.Forms;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Shared.SOLLERAShared;
 using Brarenix.Musketeer.Shared.SharedResources;
+using Brarenix.Musketeer.Shared.RILShared;
 using System.ServiceModel.Channels;
 using System.Runtime.CompilerServices;
 
@@ -158,7 +158,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception ex)
             {
-                SOLLERACommonDebug.ErrorLog(ex);
+                RILCommonDebug.ErrorLog(ex);
             }
             return 0;
         }
@@ -184,7 +184,7 @@ namespace Brarenix.Musketeer.Server
             }
             catch (Exception ex)
             {
-                SOLLERACommonDebug.ErrorLog(ex);
+                RILCommonDebug.ErrorLog(ex);
             }
             return false;
         }

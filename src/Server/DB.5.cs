@@ -10,12 +10,10 @@ using System.Reflection;
 using System.Drawing;
 
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.Database;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.SharedResources;
-using Brarenix.Musketeer.Shared.VitraxLib;
+using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
 using ACCSInterface = Brarenix.Musketeer.Shared.ACCSInterface;
 
 namespace Brarenix.Musketeer.Server

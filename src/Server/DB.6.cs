@@ -3,20 +3,8 @@ using System.Data;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.Common;
-using Brarenix.Musketeer.Shared.CommunicationInterface;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Server.Hardware.LPR_Shared;
-using Brarenix.Musketeer.Server.General;
-using Brarenix.Musketeer.Server.Hardware.ViTrax;
-using Brarenix.Musketeer.Server.Hardware.ICR;
-using Brarenix.Musketeer.Server.Hardware.HikVision;
 using System.ServiceModel;
-using MconCommonTypes = Brarenix.Musketeer.Shared.CommunicationInterface.MconCommonTypes;
-using Brarenix.Musketeer.Server.Hardware.LPR;
-using Brarenix.Musketeer.Server.Hardware.HardLockKey;
-using Brarenix.Musketeer.Shared.HardLockKeyCommon;
-using wcf_LPRServices.Clients;
 
 
 

@@ -553,9 +553,9 @@ namespace Brarenix.Musketeer.Server
                     if (info.IsCameraOutputEvent() || bUseEventBuffer == false || info.iEventType < 17)
                     {
                         info = EventDB.Instance.InsertEvent(info);
-                        if (ho != null)
+                        if (EventInserted != null)
                         {
-                            ho(this, new EntityEventArgs(new BaseEntityInfo[] { info }, info.ID));
+                            EventInserted(this, new EntityEventArgs(new BaseEntityInfo[] { info }, info.ID));
                         }
                     }
                     else

@@ -16,20 +16,11 @@ using Microsoft.Win32;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.ACRDLib;
-using Brarenix.Musketeer.Shared.Resources;
-using Brarenix.Musketeer.Shared.BuildConstants;
 
 using Brarenix.Musketeer.Server.ACDAL;
-using LprServerLib;
 
-using Vitrax.Viidoo.CCWithPannels.MngrVicFncs;
-using HaspLibrary;
 
-using Brarenix.Musketeer.Shared.HikVisionWmi.ACCSInterface;
-using Brarenix.Musketeer.Shared.HikVision.ACEntities;
 using System.IO.Ports;
-using Controllers.lpr;
 
 
 namespace Brarenix.Musketeer.Server

@@ -5,7 +5,6 @@ using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using DahuaCamera.Rule;
 
 namespace Brarenix.Musketeer.Server
 {

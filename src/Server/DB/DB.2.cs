@@ -477,8 +477,8 @@ namespace Brarenix.Musketeer.Server
                 }
 
                 // Notify change
-                if (jf != null)
-                    jf(this, 
+                if (VitraxServerUpdated != null)
+                    VitraxServerUpdated(this, 
                         new Shared.ACCSInterface.EntityEventArgs(VitraxServer, VitraxServer.ID));
             }
             catch (Exception ex)

@@ -17,20 +17,20 @@ namespace Brarenix.Musketeer.Server
 
         public void SendRequest(int hlxid, eHlxActions[] actions)
         {
-            if (this.SendRequestHlx != null)
-                SendRequestHlx(this, new HlxRequestEventArgs(hlxid, actions));
+            if (ht != null)
+                ht(this, new HlxRequestEventArgs(hlxid, actions));
         }
 
         public void SendUpdate(AbstractHlxPanelInfo hlx, eHlxActions[] actions)
         {
-            if (this.SendUpdateHlx != null)
-                SendUpdateHlx(this, new HlxUpdateEventArgs(hlx, actions));
+            if (hu != null)
+                hu(this, new HlxUpdateEventArgs(hlx, actions));
         }
 
         public void StartSearchBaudrate(int hlxid)
         {
-            if (this.StartSearchBaudHlx != null)
-                this.StartSearchBaudHlx(this, new DeviceIdEventArgs(hlxid));
+            if (hv != null)
+                hv(this, new DeviceIdEventArgs(hlxid));
         }
 
 
@@ -47,8 +47,8 @@ namespace Brarenix.Musketeer.Server
 
         public void StartReceiveEvents(int hlxid)
         {
-            if(StartReceiveEventsHlx != null)
-                StartReceiveEventsHlx(this, new DeviceIdEventArgs(hlxid));
+            if(hw != null)
+                hw(this, new DeviceIdEventArgs(hlxid));
         }
 
         public void StartFirmwareUpgrade(int hlxid, byte[] firmware, byte blocklen)

@@ -1,8 +1,6 @@
 using System;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Shared.ACEnums;
-using Brarenix.Musketeer.Shared.Pub;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.RILShared;
 

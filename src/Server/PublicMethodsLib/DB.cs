@@ -1,9 +1,7 @@
 using System;
-using System.Data.Linq;
 using System.Linq;
 using System.ServiceModel;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ACDAL.DTO;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACCSInterface;

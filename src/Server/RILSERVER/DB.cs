@@ -8,14 +8,9 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Resources;
 using System.ServiceModel;
-using Brarenix.Musketeer.Server.RILSERVER;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.Wcf_LPRClients;
-using Brarenix.Musketeer.Shared.VitraxLib;
-using Brarenix.Musketeer.Shared.HikVisionLib;
-using Brarenix.Musketeer.Shared.DahuaCamera;
 
 
 namespace Brarenix.Musketeer.Server

@@ -3,15 +3,9 @@ using System.ServiceModel;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server.ACDAL;
-using AccessRights;
 using System.Data.Common;
-using Brarenix.Musketeer.License;
-using Brarenix.Musketeer.Hardware.Vitrax;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Hardware.HikVision;
 using Brarenix.Musketeer.Shared.ACEntities.HLX;
-using Brarenix.Musketeer.Shared.ACEntities.TimeAttendance;
-using Brarenix.Musketeer.Shared.UtilitiesEntities;
 using Wcf_LPRClients;
 
 namespace Brarenix.Musketeer.Server

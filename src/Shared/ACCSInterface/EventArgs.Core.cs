@@ -133,4 +133,49 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
             NoDownload = nodownload;
         }
     }
+
+    /// <summary>A full upload of a panel's events: asked from a date or an event number, started or finished.</summary>
+    [Serializable]
+    public class FullUploadEventArgs : EventArgs
+    {
+        public BasePanelInfo Panel { get; private set; }
+        public bool Finished { get; private set; }
+        public DateTime FromDate { get; private set; }
+        public int FromNum { get; private set; }
+
+        public FullUploadEventArgs(BasePanelInfo panel, bool finished)
+        {
+            Panel = panel;
+            Finished = finished;
+            FromDate = BaseEntityInfo.DEFAULT_DATE;
+        }
+
+        public FullUploadEventArgs(BasePanelInfo panel, bool finished, DateTime from) : this(panel, finished)
+        {
+            FromDate = from;
+        }
+
+        public FullUploadEventArgs(BasePanelInfo panel, bool finished, int from) : this(panel, finished)
+        {
+            FromNum = from;
+        }
+    }
+
+    /// <summary>A ViTrax camera started or stopped recording, on a client's PC.</summary>
+    [Serializable]
+    public class RecordStatusEventArgs : EventArgs
+    {
+        public CameraViTraxInfo Camera { get; private set; }
+        public bool Recording { get; private set; }
+        public DateTime Date { get; private set; }
+        public string CompName { get; private set; }
+
+        public RecordStatusEventArgs(CameraViTraxInfo camera, bool recording, DateTime date, string compname)
+        {
+            Camera = camera;
+            Recording = recording;
+            Date = date;
+            CompName = compname;
+        }
+    }
 }

@@ -8,6 +8,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     [Serializable]
     public class BaseEntityInfo
     {
+        /// <summary>The date that stands for "no date".</summary>
+        public static readonly DateTime DEFAULT_DATE = DateTime.MinValue;
+
         public int ID;
         public string tDesc = "";
 

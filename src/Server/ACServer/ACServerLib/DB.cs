@@ -6,11 +6,8 @@ using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using System.Threading;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Shared.RILShared.ACTimeAndAttendance;
-using Brarenix.Wizard.Share;
 using System.Runtime.Remoting.Activation;
 using System.Data.SqlClient;
-using Brarenix.Musketeer.Server.LPR_ServerLib.DB;
 
 namespace Brarenix.Musketeer.Server
 {

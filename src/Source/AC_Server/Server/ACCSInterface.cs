@@ -1,17 +1,8 @@
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.ADODb;
-using Brarenix.Musketeer.Server.Alarms;
-using Brarenix.Musketeer.Server.CameraSnapshots;
-using Brarenix.Musketeer.Server.Services.HikVision;
-using Brarenix.Musketeer.Server.ViTrax;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.RILShared;
 using System;
-using Brarenix.Musketeer.Server.Hardware.Hlx;
-using Brarenix.Musketeer.Server.Services.Dahua;
-using Brarenix.Musketeer.Server.Services.Lpr;
-using Brarenix.Musketeer.Server.Services.WcfLprClient;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -2,16 +2,12 @@
 
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
 using Microsoft.CSharp;
-using Brarenix.Musketeer.DAL;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Common.ExtendedMethods;
 using Brarenix.Musketeer.Server;
-using Brarenix.Musketeer.Common.ExtendedDelegates;
 
 #endregion
 

@@ -1,27 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brarenix.Musketeer.Server.ACCS;
 using Brarenix.Musketeer.Server.ACDAL;
-using Brarenix.Musketeer.Server.RILShared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
+using ACCSInterface = Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using VitraxLib;
-using Brarenix.Musketeer.Enums.ACCS;
 using System.Collections;
 using System.Data.SqlClient;
 using System.ServiceModel.Channels;
 using System.ComponentModel;
-using Brarenix.Musketeer.Server.ACCS.PanelInterlinks;
-using Brarenix.Musketeer.Server.ACCS.PanelAdapters.LPR;
-using Brarenix.Musketeer.Interlink.ENUM;
-using Brarenix.Musketeer.Server.WCFServices;
-using Brarenix.Musketeer.Server.ACCS.Objects;
-using LPR_Server;
 using Wcf_LPRClients;
 using System.ServiceModel;
-using DahuaController;
 
 namespace Brarenix.Musketeer.Server
 {
