@@ -10,11 +10,19 @@ namespace Brarenix.Musketeer.Server.Tests
         public string Folder { get; private set; }
         public string ConnectionString { get; private set; }
 
-        public TestDatabase()
+        /// <param name="start">start the database as the server does (DB.Instance.InitDB on this folder) instead of only creating the schema</param>
+        public TestDatabase(bool start = false)
         {
             Folder = Path.Combine(Path.GetTempPath(), "musketeer-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
             ConnectionString = "Data Source=" + Path.Combine(Folder, "AxTrax1.sqlite") + ";Version=3;";
+            if (start)
+            {
+                DB.DataFolder = Folder;
+                DB.Instance.InitDB();
+                Xunit.Assert.True(DB.Instance.Started, "the database starts");
+                return;
+            }
             BaseDB.MyConnectionString = ConnectionString;
             BaseDB.CreateSchema(ConnectionString);
         }

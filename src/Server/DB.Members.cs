@@ -89,6 +89,7 @@ namespace Brarenix.Musketeer.Server
         static DB()
         {
             DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+            IniFile.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, INI_FILE));
         }
 
         private DB()
@@ -108,7 +109,6 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
-                IniFile.Init(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, INI_FILE));
                 Directory.CreateDirectory(DataFolder);
                 RenewConnectionStrings();
                 string file = Path.Combine(DataFolder, DatabaseName + ".sqlite");
