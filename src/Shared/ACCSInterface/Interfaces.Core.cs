@@ -21,4 +21,16 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
     {
     }
 
+    // the Dahua and LPR camera tables that RemotingServer hands out (DB.DahuaCamera, DB.DahuaServer, DB.LPRCamera)
+    public interface IDahuaCamera : IACComm
+    {
+    }
+
+    public interface IDahuaServer : IACComm
+    {
+    }
+
+    public interface ILprCamera : IACComm
+    {
+    }
 }
