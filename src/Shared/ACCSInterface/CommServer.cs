@@ -129,6 +129,11 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         public virtual IDahuaServer DahuaServer { get; set; }
         public virtual IVehicleAccessGroup VehicleAccessGroup { get; set; }
         public virtual IVehicleAccessGrpCameraTZ VehicleAccessGrpCameraTZ { get; set; }
+        public virtual ICompanyDetails CompanyDetails { get; set; }
+        public virtual IViTraxServer ViTraxServers { get; set; }
+        public virtual ICameraOptions CameraOptions { get; set; }
+        public virtual ICameraSnapshots CameraSnapshots { get; set; }
+        public virtual IReaderAccess ReaderAccess { get; set; }
         #endregion
 
         #region events to the clients
