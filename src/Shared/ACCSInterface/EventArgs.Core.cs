@@ -167,14 +167,14 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
     {
         public CameraViTraxInfo Camera { get; private set; }
         public bool Recording { get; private set; }
-        public DateTime Date { get; private set; }
+        public DateTime Real { get; private set; }
         public string CompName { get; private set; }
 
         public RecordStatusEventArgs(CameraViTraxInfo camera, bool recording, DateTime date, string compname)
         {
             Camera = camera;
             Recording = recording;
-            Date = date;
+            Real = date;
             CompName = compname;
         }
     }
