@@ -8,7 +8,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// Dahua cameras (DahuaCameraInfo); DB.DahuaCamera hands this class out and uses its generic members. The engine
     /// subscribes to its events: a command for a camera, and a recording to pass to the clients.
     /// </summary>
-    public sealed class DaCameraDB : BaseDB<DaCameraDB>
+    public sealed class DaCameraDB : BaseDB<DaCameraDB>, IDahuaCamera
     {
         public event EventHandler<DahuaCommandEventArgs> DahuaCommand;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Brarenix.Musketeer.Shared.ACEntities;
 
 namespace Brarenix.Musketeer.Server.ACDAL
@@ -7,16 +6,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// <summary>The clockings of the reports, taken from the access events.</summary>
     public sealed class TAEventsDB : BaseDB<TAEventsDB>
     {
-        /// <summary>The event categories that count as clockings: granted accesses.</summary>
-        internal static readonly int[] ClockingCategories =
-        {
-            (int)eEventCategory.Access_Granted, (int)eEventCategory.Access_Granted_for_RT_PIN, (int)eEventCategory.Access_Granted_AndDisableAlarm,
-        };
-
         /// <summary>
         /// Takes again the clockings of the report for the employees (none given: the report's own): their granted
-        /// accesses at the readers of the report's time group during the report's days (as TAReportDB.DayStart counts them),
-        /// entry or exit as the reader is.
+        /// accesses (the Event rows of EventPanelInfo.GrantedTypes) at the readers of the report's time group during the
+        /// report's days (as TAReportDB.DayStart counts them), entry or exit as the reader is.
         /// </summary>
         public void ComputeTAEvents(TAReportInfo report, EmployeeInfo[] employees)
         {
@@ -32,7 +25,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
                         "INSERT INTO TAEvents (tDesc, IdReport, IdUser, IdEvent, IdReader, bEntry, dtEvent) " +
                         "SELECT '', @p0, e.IdEmpNum, e.ID, e.IdReader, r.bEntry, e.dtEventReal FROM Event e " +
                         "JOIN TAReaders r ON r.IdReader = e.IdReader AND r.IdTimegroup = @p2 WHERE e.IdEmpNum = @p1 AND e.iEventType IN (" +
-                        string.Join(", ", ClockingCategories) + ") AND e.dtEventReal >= @p3 AND e.dtEventReal < @p4 ORDER BY e.dtEventReal, e.ID",
+                        string.Join(", ", EventPanelInfo.GrantedTypes) + ") AND e.dtEventReal >= @p3 AND e.dtEventReal < @p4 ORDER BY e.dtEventReal, e.ID",
                         report.ID, employee.ID, report.IdTimegroup, from, to);
             }
         }

@@ -102,20 +102,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return Main.Get<EmployeeInfo>("Employees", "EmpNumCompany", nums);
         }
 
-        /// <summary>Deletes the users TimeKeeper deleted (their cards are left without holder) and returns them as they were.</summary>
+        /// <summary>Deletes the users TimeKeeper deleted as the server deletes a user (EmployeesDB.DeleteEmployee) and returns them as they were.</summary>
         public EmployeeInfo[] EmployeesDeleteByTK()
         {
             int last;
             int[] nums = Pending(eTKChange.EmployeeDelete, out last);
             EmployeeInfo[] deleted = Main.Get<EmployeeInfo>("Employees", "EmpNumCompany", nums);
-            Take(eTKChange.EmployeeDelete, last, nums, (con, num) =>
+            foreach (EmployeeInfo employee in deleted)
             {
-                if (Columns(con, "Cards").Contains("IdEmpNum"))
-                {
-                    Run(con, "UPDATE ax.Cards SET IdEmpNum = 0 WHERE IdEmpNum IN (SELECT ID FROM ax.Employees WHERE EmpNumCompany = @p0)", num);
-                }
-                Run(con, "DELETE FROM ax.Employees WHERE EmpNumCompany = @p0", num);
-            });
+                EmployeesDB.Instance.DeleteEmployee(employee.ID);
+            }
+            Take(eTKChange.EmployeeDelete, last, new int[0], null);
             return deleted;
         }
 
@@ -254,8 +251,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
             if (IsTimeKeeperDBValid())
             {
                 WithMain(con => Run(con, "INSERT OR REPLACE INTO TKEvent (ID, tDesc, dtEvent, IdReader, iEventType, EmpNumCompany, iCardCode) " +
-                    "VALUES (@p0, @p1, @p2, @p3, @p4, " +
-                    (Columns(con, "Employees").Contains("EmpNumCompany") ? "IFNULL((SELECT EmpNumCompany FROM ax.Employees WHERE ID = @p5), 0)" : "0") + ", @p6)",
+                    "VALUES (@p0, @p1, @p2, @p3, @p4, IFNULL((SELECT EmpNumCompany FROM ax.Employees WHERE ID = @p5), 0), @p6)",
                     info.ID, info.tDesc, info.dtEventReal, info.IdReader, info.iEventType, employee == null ? 0 : employee.ID,
                     card == null ? 0L : (long)card.iCardCode));
             }
@@ -308,14 +304,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
             });
         }
 
-        /// <summary>Copies the TK row of that ID into the server's table row of that key (new when none), in the columns the table has.</summary>
+        /// <summary>Copies the TK row of that ID into the server's table row of that key (new when none); nothing when TimeKeeper has no such row.</summary>
         private static void Upsert(SqliteConnection con, string table, string key, int id, string tkTable, params string[] columnAndSource)
         {
-            HashSet<string> columns = Columns(con, table);
-            string[] sets = Enumerable.Range(0, columnAndSource.Length / 2).Where(i => columns.Contains(columnAndSource[2 * i]))
-                                      .Select(i => columnAndSource[2 * i] + " = (SELECT " + columnAndSource[2 * i + 1] + " FROM " + tkTable + " t WHERE t.ID = @p0)")
-                                      .ToArray();
-            if (!columns.Contains(key) || sets.Length == 0 || Int(con, "SELECT COUNT(*) FROM " + tkTable + " WHERE ID = @p0", id) == 0)
+            if (Int(con, "SELECT COUNT(*) FROM " + tkTable + " WHERE ID = @p0", id) == 0)
             {
                 return;
             }
@@ -324,60 +316,29 @@ namespace Brarenix.Musketeer.Server.ACDAL
                 Run(con, key == "ID" ? "INSERT INTO ax." + table + " (ID) VALUES (@p0)"
                                      : "INSERT INTO ax." + table + " (ID, " + key + ") VALUES ((SELECT IFNULL(MAX(ID), 0) + 1 FROM ax." + table + "), @p0)", id);
             }
+            string[] sets = Enumerable.Range(0, columnAndSource.Length / 2)
+                                      .Select(i => columnAndSource[2 * i] + " = (SELECT " + columnAndSource[2 * i + 1] + " FROM " + tkTable + " t WHERE t.ID = @p0)")
+                                      .ToArray();
             Run(con, "UPDATE ax." + table + " SET " + string.Join(", ", sets) + " WHERE " + key + " = @p0", id);
         }
 
+        /// <summary>Copies the users that have a company number (their TK ID) into TKUser.</summary>
         private static void CopyUsers(SqliteConnection con, string where, params object[] args)
         {
-            HashSet<string> columns = Columns(con, "Employees");
-            if (columns.Contains("EmpNumCompany"))
-            {
-                Run(con, "INSERT OR REPLACE INTO TKUser (ID, tDesc, tFirstName, tLastName, IdDepartment) SELECT " +
-                    Pick(columns, "", "EmpNumCompany", "tDesc", "tFirstName", "tLastName", "IdDepartment") +
-                    " FROM ax.Employees WHERE EmpNumCompany > 0 AND " + where, args);
-            }
+            Run(con, "INSERT OR REPLACE INTO TKUser (ID, tDesc, tFirstName, tLastName, IdDepartment) SELECT EmpNumCompany, tDesc, tFirstName, tLastName, " +
+                "IdDepartment FROM ax.Employees WHERE EmpNumCompany > 0 AND " + where, args);
         }
 
+        /// <summary>Copies the cards into TKCard with their holder's company number.</summary>
         private static void CopyCards(SqliteConnection con, string where, params object[] args)
         {
-            HashSet<string> columns = Columns(con, "Cards");
-            if (columns.Count > 0)
-            {
-                string holder = columns.Contains("IdEmpNum") && Columns(con, "Employees").Contains("EmpNumCompany")
-                    ? "IFNULL((SELECT e.EmpNumCompany FROM ax.Employees e WHERE e.ID = c.IdEmpNum), 0)"
-                    : "0";
-                Run(con, "INSERT OR REPLACE INTO TKCard (ID, tDesc, iCardCode, iSiteCode, eCardType, IdEmpNum) SELECT " +
-                    Pick(columns, "c.", "ID", "tDesc", "iCardCode", "iSiteCode", "eCardType") + ", " + holder + " FROM ax.Cards c WHERE " + where, args);
-            }
+            Run(con, "INSERT OR REPLACE INTO TKCard (ID, tDesc, iCardCode, iSiteCode, eCardType, IdEmpNum) SELECT c.ID, c.tDesc, c.iCardCode, c.iSiteCode, " +
+                "c.eCardType, IFNULL((SELECT e.EmpNumCompany FROM ax.Employees e WHERE e.ID = c.IdEmpNum), 0) FROM ax.Cards c WHERE " + where, args);
         }
 
         private static void CopyNamed(SqliteConnection con, string tkTable, string table)
         {
-            HashSet<string> columns = Columns(con, table);
-            if (columns.Count > 0)
-            {
-                Run(con, "INSERT OR REPLACE INTO " + tkTable + " (ID, tDesc) SELECT " + Pick(columns, "", "ID", "tDesc") + " FROM ax." + table);
-            }
-        }
-
-        private static string Pick(HashSet<string> columns, string alias, params string[] names)
-        {
-            return string.Join(", ", names.Select(n => columns.Contains(n) ? alias + n : "NULL"));
-        }
-
-        /// <summary>The columns of the server's table (none when it has no such table).</summary>
-        private static HashSet<string> Columns(SqliteConnection con, string table)
-        {
-            var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            using (var cmd = Command(con, "PRAGMA ax.table_info(" + table + ")", new object[0]))
-            using (var rdr = cmd.ExecuteReader())
-            {
-                while (rdr.Read())
-                {
-                    columns.Add(rdr.GetString(1));
-                }
-            }
-            return columns;
+            Run(con, "INSERT OR REPLACE INTO " + tkTable + " (ID, tDesc) SELECT ID, tDesc FROM ax." + table);
         }
 
         /// <summary>Runs the work on the TimeKeeper database with the server's database attached as "ax", in one transaction.</summary>

@@ -179,4 +179,35 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         void DeleteLPROutputbyCameraId(int outnum);
     }
 
+    /// <summary>Dahua recorders as RemotingServer hands them to clients (DB.DahuaServer, the data layer's DaServerDB): the table's generic members.</summary>
+    public interface IDahuaServer : IACComm
+    {
+        TInfo[] GetEntitys<TInfo>() where TInfo : BaseEntityInfo, new();
+        TInfo GetEntityById<TInfo>(int id) where TInfo : BaseEntityInfo, new();
+        int GetEntityCount();
+        int GetFreeID();
+    }
+
+    /// <summary>
+    /// Dahua cameras as RemotingServer hands them to clients (DB.DahuaCamera, the data layer's DaCameraDB): the table's generic
+    /// members, and the commands and recordings that the engine, subscribed to DaCameraDB's events, carries out.
+    /// </summary>
+    public interface IDahuaCamera : IACComm
+    {
+        TInfo[] GetEntitys<TInfo>() where TInfo : BaseEntityInfo, new();
+        TInfo GetEntityById<TInfo>(int id) where TInfo : BaseEntityInfo, new();
+        int GetEntityCount();
+        int GetFreeID();
+        void DoDahuaCommand(DahuaCameraInfo info, eDahuaCommand command, TimeSpan duration);
+        void RaiseDahuaRecording(BaseEntityInfo evnt);
+    }
+
+    /// <summary>Cameras of the plate-recognition server as RemotingServer hands them out (DB.LPRCamera, the data layer's LprCameraDB).</summary>
+    public interface ILprCamera : IACComm
+    {
+        TInfo[] GetEntitys<TInfo>() where TInfo : BaseEntityInfo, new();
+        TInfo GetEntityById<TInfo>(int id) where TInfo : BaseEntityInfo, new();
+        int GetEntityCount();
+        int GetFreeID();
+    }
 }

@@ -1,28 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
+using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Xunit;
 
 namespace Brarenix.Musketeer.Server.Tests
 {
-    [Collection("database")]
-    public sealed class ACDALHlxTests : IDisposable
+    /// <summary>A fully set HLX-40 panel, and comparison of whole panels.</summary>
+    internal static class HlxSample
     {
-        private static readonly byte[] Auth = { 0x12, 0x34 };
-        private readonly TestDatabase db = new TestDatabase();
-
-        public void Dispose()
-        {
-            db.Dispose();
-        }
-
-        #region helpers
+        internal static readonly byte[] Auth = { 0x12, 0x34 };
 
         /// <summary>Compares the public fields of two object graphs, but for the names given.</summary>
-        private static void AssertSame(object e, object a, string path, params string[] skip)
+        internal static void AssertSame(object e, object a, string path, params string[] skip)
         {
             if (e == null || a == null)
             {
@@ -50,12 +44,12 @@ namespace Brarenix.Musketeer.Server.Tests
             }
         }
 
-        private static byte[] Payload(BaseHlxMessage msg)
+        internal static byte[] Payload(BaseHlxMessage msg)
         {
             return msg.Data.Skip(2).ToArray();
         }
 
-        private static HLX40PanelInfo Hlx40(string name)
+        internal static HLX40PanelInfo Hlx40(string name)
         {
             var p = new HLX40PanelInfo
             {
@@ -185,197 +179,38 @@ namespace Brarenix.Musketeer.Server.Tests
             return p;
         }
 
-        #endregion
+    }
 
-        #region whole panel
+    /// <summary>HLX panels through DB.Instance, on a database started as the server starts it.</summary>
+    [Collection("database")]
+    public sealed class HlxTests : IDisposable
+    {
+        private readonly TestDatabase db = new TestDatabase(true);
+
+        public void Dispose()
+        {
+            db.Dispose();
+        }
 
         [Fact]
-        public void PanelIsWrittenAndReadWithItsWholeConfiguration()
+        public void HlxPanelIsStoredWithItsZonesAndSettingsAndReadBackWhole()
         {
-            HLX40PanelInfo p = Hlx40("North");
-            HlxPanelDB.Instance.InsertHlxPanelInfo(p);
-            Assert.True(p.ID > 0);
-            AssertSame(p, HlxPanelDB.Instance.GetHlxPanelInfo(p.ID), "panel");
+            HLX40PanelInfo p = HlxSample.Hlx40("North");
+            Assert.Same(p, DB.Instance.InsertHlxPanelInfo(p));
+            HlxSample.AssertSame(p, DB.Instance.GetHlxPanelInfo(p.ID), "panel");
 
             p.ZoneInfo[5].eZoneDesc = (eZoneDesc)99;
             p.securityInfo.autoArming[2].iArmDuration = 1;
             p.commInfo.PagerReporting.arrPhoneNumber[1] = "777";
             p.enrollmentInfo.Detectors[39].iRFID = 4242;
             p.tOwnerName = "New owner";
-            Assert.Same(p, HlxPanelDB.Instance.UpdateHlxPanelInfo(p, false));
-            var read = (HLX40PanelInfo)HlxPanelDB.Instance.GetHlxPanelInfos().Single();
-            AssertSame(p, read, "panel");
-            Assert.True(HlxPanelDB.Instance.GetIfHLXPanels());
+            Assert.Same(p, DB.Instance.UpdateHlxPanelInfo(p));
+            HlxSample.AssertSame(p, DB.Instance.GetHlxPanelInfos().Single(), "panel");
+            Assert.True(DB.Instance.GetIfHLXPanels());
         }
 
         [Fact]
-        public void NewPanelGetsDefaultConfigurationOfItsType()
-        {
-            int id = HlxPanelDB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { tDesc = "Small" }).ID;
-
-            var p = (HLX20PanelInfo)HlxPanelDB.Instance.GetHlxPanelInfo(id);
-            Assert.Equal(20, p.ZoneInfo.Length);
-            Assert.Equal(Enumerable.Range(1, 20), p.ZoneInfo.Select(z => z.iNumber));
-            Assert.IsType<HlxGeneralSecurity20Info>(HlxGeneralSecurityDB.Instance.GetHlxGeneralSecurityInfo(id));
-            Assert.IsType<HlxDelays20Info>(HlxDelaysDB.Instance.GetHlxDelaysInfo(id));
-            Assert.IsType<Enrollment20Info>(HlxEnrollmentDB.Instance.GetHlxEnrollmentInfo(id));
-            Assert.IsType<HlxCommunicationInfo<HlxMiscellaneousInfo>>(HlxCommunicationDB.Instance.GetHlxCommunicationInfo(id));
-            Assert.IsType<HlxMiscellaneousInfo>(HlxMiscellaneousDB.Instance.GetHlxMiscellaneousInfo(id));
-            Assert.Equal(7, HlxAutoArmingDB.Instance.GetHlxAutoArmingInfos(id).Length);
-        }
-
-        [Fact]
-        public void MissingPanelIsNeitherReadNorUpdated()
-        {
-            Assert.Null(HlxPanelDB.Instance.GetHlxPanelInfo(5));
-            Assert.Null(HlxPanelDB.Instance.UpdateHlxPanelInfo(new HLX20PanelInfo { ID = 5 }, false));
-            Assert.False(HlxPanelDB.Instance.GetIfHLXPanels());
-            Assert.Null(HlxGprsDB.Instance.GetHlxGprsInfo(5));
-            Assert.Null(HlxSecurityDB.Instance.GetHlxSecurityInfo<HlxSecurity20Info>(5));
-        }
-
-        [Fact]
-        public void UpdateKeepsTheStateTheServerKeeps()
-        {
-            HLX40PanelInfo p = Hlx40("North");
-            HlxPanelDB.Instance.InsertHlxPanelInfo(p);
-            p.wStatus = 3;
-            p.fDBVersion = 2.8;
-            p.tFWVersion = "HLX40 v2.8";
-            HlxPanelDB.Instance.UpdateHlxPanelInfoStatus(p);
-            HlxPanelDB.Instance.UpdateHlxPanelInfoVersion(p);
-            p.tInstallerCode = "9999";
-            p.wStatus = 0;
-            HlxPanelDB.Instance.UpdateHlxPanelInfo(p, false);
-
-            AbstractHlxPanelInfo read = HlxPanelDB.Instance.GetHlxPanelInfo(p.ID);
-            Assert.Equal(3, read.wStatus);
-            Assert.Equal(2.8, read.fDBVersion);
-            Assert.Equal("HLX40 v2.8", read.tFWVersion);
-            Assert.Equal("9999", read.tInstallerCode);
-            Assert.Equal("4321", read.tInstallerCodeOld);
-
-            HlxPanelDB.Instance.UpdateHlxPanelInfoInstallerCodeOld(p);
-            Assert.Equal("9999", HlxPanelDB.Instance.GetHlxPanelInfo(p.ID).tInstallerCodeOld);
-        }
-
-        [Fact]
-        public void AddressIsUniqueByIpAndPortOrBySerialPort()
-        {
-            HLX40PanelInfo tcp = Hlx40("Tcp");
-            HlxPanelDB.Instance.InsertHlxPanelInfo(tcp);
-            HlxPanelDB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { wType = eHlxNetworkType.COM, iPort = 3 });
-
-            Assert.True(HlxPanelDB.Instance.IsAddressUnique(tcp));
-            Assert.False(HlxPanelDB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = tcp.wIp, iPort = tcp.iPort }));
-            Assert.True(HlxPanelDB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = tcp.wIp, iPort = 5001 }));
-            Assert.True(HlxPanelDB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = new byte[] { 10, 0, 0, 9 }, iPort = tcp.iPort }));
-            Assert.False(HlxPanelDB.Instance.IsAddressUnique(new HLX40PanelInfo { wType = eHlxNetworkType.USB, iPort = 3 }));
-        }
-
-        [Fact]
-        public void DeletedPanelTakesItsConfigurationLinksAndActivationsButNotItsEvents()
-        {
-            HLX40PanelInfo p = Hlx40("North");
-            HlxPanelDB.Instance.InsertHlxPanelInfo(p);
-            HLXACLinkInfo link = HLXACLinkDB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = p.ID });
-            HLXACLinkVideoPopupDB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = link.ID, tPC = "PC1" });
-            HLXDoorRemoteActivationDB.Instance.InsertHLXDoorRemoteActivationInfo(new HLXDoorRemoteActivationInfo { HLXId = p.ID, DoorId = 4 });
-            HLXReaderRemoteActivationDB.Instance.InsertHLXReaderRemoteActivationInfo(new HLXReaderRemoteActivationInfo { HLXId = p.ID, ReaderId = 2 });
-            HlxEventDB.Instance.InsertHlxEvent(new[] { new HlxEventInfo { PanelId = p.ID, EventDate = new DateTime(2024, 1, 1) } });
-
-            HlxPanelDB.Instance.DeleteHlxPanelInfo(p.ID);
-
-            Assert.Null(HlxPanelDB.Instance.GetHlxPanelInfo(p.ID));
-            Assert.Null(HlxMessageDB.Instance.GetHlxMessageInfo(p.ID));
-            Assert.Null(HlxCentralStationDB.Instance.GetHlxCentralStationInfo(p.ID));
-            Assert.Null(HlxPrivateReportingDB.Instance.GetHlxPrivateReportingInfo(p.ID, eHlxReportingType.Pager));
-            Assert.Empty(HlxAutoArmingDB.Instance.GetHlxAutoArmingInfos(p.ID));
-            Assert.Empty(HLXACLinkDB.Instance.GetHLXACLinkInfos());
-            Assert.Empty(HLXACLinkVideoPopupDB.Instance.GetHLXACLinkVideoPopupInfoLinkId(link.ID));
-            Assert.Empty(HLXDoorRemoteActivationDB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(4));
-            Assert.Empty(HLXReaderRemoteActivationDB.Instance.GetHLXReaderRemoteActivationInfoByHLX(p.ID));
-            Assert.Single(HlxEventDB.Instance.GetHlxEventsByPanel(p.ID));
-        }
-
-        #endregion
-
-        #region settings groups
-
-        [Fact]
-        public void SettingsGroupIsStoredUnderThePanelsId()
-        {
-            HlxGeneralSecurityDB.Instance.UpdateHlxGeneralSecurityInfo(new HlxGeneralSecurity20Info { ID = 7, iDuressCode = 1111, bFireAlert = true }, false);
-            HlxSirensDB.Instance.UpdateHlxSirensInfo(new HlxSirensInfo { ID = 7, iSirenMinutes = 3 }, false);
-            HlxSirensDB.Instance.UpdateHlxSirensInfo(new HlxSirensInfo { ID = 7, iSirenMinutes = 9 }, false);
-            HlxAutomationSettingsDB.Instance.UpdateHlxAutomationSettingsInfo(new HlxAutomationSettingsInfo(40) { ID = 7, bPanelKeypadPGM = true }, false);
-
-            var g = (HlxGeneralSecurity20Info)HlxGeneralSecurityDB.Instance.GetHlxGeneralSecurityInfo(7);
-            Assert.Equal(1111, g.iDuressCode);
-            Assert.True(g.bFireAlert);
-            Assert.Equal(9, HlxSirensDB.Instance.GetHlxSirensInfo(7).iSirenMinutes);
-            Assert.Equal(1, HlxSirensDB.Instance.GetEntityCount());
-            Assert.Equal(40, HlxAutomationSettingsDB.Instance.GetHlxAutomationSettingsInfo(7).PGM[1].eZone.Length);
-            Assert.Throws<ArgumentException>(() => HlxExtendedOptionDB.Instance.UpdateHlxExtendedOptionInfo(new HlxExtendedOptionInfo(), false));
-        }
-
-        [Fact]
-        public void PrivateAndPagerReportingAreKeptApart()
-        {
-            var pager = new HlxPrivateReportingInfo { PanelId = 3, arrPhoneNumber = new[] { "1", "2", "3" }, eAlarms = (eAlarms)2 };
-            HlxPrivateReportingDB.Instance.UpdateHlxPrivateReportingInfo(new HlxPrivateReportingInfo { PanelId = 3, wDailingAttempts = 4 }, eHlxReportingType.Private, false);
-            HlxPrivateReportingDB.Instance.UpdateHlxPrivateReportingInfo(pager, eHlxReportingType.Pager, false);
-            pager.eAlarms = (eAlarms)3;
-            HlxPrivateReportingDB.Instance.UpdateHlxPrivateReportingInfo(pager, eHlxReportingType.Pager, false);
-
-            HlxPrivateReportingInfo read = HlxPrivateReportingDB.Instance.GetHlxPrivateReportingInfo(3, eHlxReportingType.Pager);
-            Assert.Equal(new[] { "1", "2", "3" }, read.arrPhoneNumber);
-            Assert.Equal((eAlarms)3, read.eAlarms);
-            Assert.Equal(4, HlxPrivateReportingDB.Instance.GetHlxPrivateReportingInfo(3, eHlxReportingType.Private).wDailingAttempts);
-            Assert.Equal(2, HlxPrivateReportingDB.Instance.GetEntityCount());
-            Assert.Throws<ArgumentException>(() => HlxPrivateReportingDB.Instance.UpdateHlxPrivateReportingInfo(new HlxPrivateReportingInfo(), eHlxReportingType.Private, false));
-        }
-
-        [Fact]
-        public void ZonesAreKeptByPanelAndNumber()
-        {
-            HlxPanelDB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { ID = 2 });
-            var zone = new HlxZone20Info { PanelId = 2, bPartition = new[] { true, false, true, false }, eZoneDesc = (eZoneDesc)5 };
-            HlxZoneDB.Instance.UpdateHlxZoneInfo(zone, 3, false);
-
-            var read = (HlxZone20Info)HlxZoneDB.Instance.GetHlxZoneInfo(zone.ID);
-            Assert.Equal(3, read.iNumber);
-            Assert.Equal(new[] { true, false, true, false }, read.bPartition);
-            HlxZone20Info[] all = HlxZoneDB.Instance.GetHlxZoneInfosByPanelId<HlxZone20Info>(2, 20);
-            Assert.Equal((eZoneDesc)5, all[2].eZoneDesc);
-            Assert.Equal(20, HlxZoneDB.Instance.GetEntityCount());
-            Assert.Null(HlxZoneDB.Instance.GetHlxZoneInfo(999));
-            Assert.Throws<ArgumentException>(() => HlxZoneDB.Instance.UpdateHlxZoneInfo(new HlxZone40Info(), 1, false));
-        }
-
-        [Fact]
-        public void AutoArmingEntriesAreKeptInTheirPlaces()
-        {
-            HlxAutoArmingDB.Instance.UpdateHlxAutoArmingInfos(new[]
-            {
-                new HlxAutoArmingInfo { PanelId = 4, iNumber = 2, iArmDuration = 20 },
-                new HlxAutoArmingInfo { PanelId = 4, iNumber = 1, dtArmTime = DateTime.MinValue.AddHours(22) },
-            }, false);
-            HlxAutoArmingDB.Instance.UpdateHlxAutoArmingInfos(new[] { new HlxAutoArmingInfo { PanelId = 4, iNumber = 2, iArmDuration = 21 } }, false);
-
-            HlxAutoArmingInfo[] read = HlxAutoArmingDB.Instance.GetHlxAutoArmingInfos(4);
-            Assert.Equal(new[] { 1, 2 }, read.Select(a => a.iNumber));
-            Assert.Equal(22, read[0].dtArmTime.Hour);
-            Assert.Equal(21, read[1].iArmDuration);
-            Assert.Throws<ArgumentException>(() => HlxAutoArmingDB.Instance.UpdateHlxAutoArmingInfos(new[] { new HlxAutoArmingInfo { PanelId = 4 } }, false));
-        }
-
-        #endregion
-
-        #region events, links and activations
-
-        [Fact]
-        public void EventIsSavedOnceAndMarkedWhenSavedNow()
+        public void HlxEventsAreSavedOnceAndMarkedWhenSavedNow()
         {
             var t = new DateTime(2024, 5, 6, 7, 8, 0);
             Func<HlxEventInfo[]> log = () => new[]
@@ -383,80 +218,314 @@ namespace Brarenix.Musketeer.Server.Tests
                 new HlxEventInfo { PanelId = 1, EventType = (eHlxEventType)3, EventReporter = 2, EventDate = t, EventNum = 0 },
                 new HlxEventInfo { PanelId = 1, EventType = (eHlxEventType)4, EventReporter = 2, EventDate = t, EventNum = 1 },
             };
-            HlxEventInfo[] first = HlxEventDB.Instance.InsertHlxEvent(log());
+            HlxEventInfo[] first = DB.Instance.InsertHlxEvent(log());
             HlxEventInfo[] again = log();
             again[1].EventDate = t.AddMinutes(1);
-            again = HlxEventDB.Instance.InsertHlxEvent(again);
+            again = DB.Instance.InsertHlxEvent(again);
 
             Assert.All(first, e => Assert.True(e.SavedNow));
             Assert.Equal(new[] { false, true }, again.Select(e => e.SavedNow));
             Assert.Equal(first[0].ID, again[0].ID);
             Assert.Equal(first[0].EventSaved, again[0].EventSaved);
-            Assert.Equal(3, HlxEventDB.Instance.GetHlxEvents().Length);
-            Assert.Equal(2, HlxEventDB.Instance.GetHlxEventsByDate(t, t).Length);
-            Assert.Equal((eHlxEventType)4, HlxEventDB.Instance.GetHlxEvent(first[1].ID).EventType);
-            Assert.Empty(HlxEventDB.Instance.InsertHlxEvent(null));
+            Assert.Equal(3, DB.Instance.GetHlxEvents().Length);
+            Assert.Equal(3, DB.Instance.GetHlxEventsByPanel(1).Length);
+            Assert.Equal(2, DB.Instance.GetHlxEventsByDate(t, t).Length);
+            Assert.Equal((eHlxEventType)4, DB.Instance.GetHlxEvent(first[1].ID).EventType);
+            Assert.Empty(DB.Instance.InsertHlxEvent(null));
+        }
+
+        [Fact]
+        public void RemoteActivationsLinkDoorsAndReadersToHlxPanels()
+        {
+            DB.Instance.InsertHLXDoorRemoteActivationInfos(new[]
+            {
+                new HLXDoorRemoteActivationInfo { HLXId = 1, DoorId = 10, eRemoteActivation = eRemoteActivationType.ForceArmToZoneMode },
+                new HLXDoorRemoteActivationInfo { HLXId = 2, DoorId = 10 },
+            });
+            HLXReaderRemoteActivationInfo r = DB.Instance.InsertHLXReaderRemoteActivationInfo(new HLXReaderRemoteActivationInfo { HLXId = 1, ReaderId = 5 });
+
+            Assert.Equal(new[] { 1, 2 }, DB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(10).Select(a => a.HLXId));
+            Assert.Equal(eRemoteActivationType.ForceArmToZoneMode, DB.Instance.GetHLXDoorRemoteActivationInfoByHLX(1).Single().eRemoteActivation);
+            Assert.Equal(5, DB.Instance.GetHLXReaderRemoteActivationInfoLinkByReader(5).Single().ReaderId);
+            DB.Instance.DeleteHLXDoorRemoteActivationInfoHLXId(1);
+            DB.Instance.DeleteHLXReaderRemoteActivationInfoById(r.ID);
+            Assert.Single(DB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(10));
+            Assert.Null(DB.Instance.GetHLXReaderRemoteActivationInfoLinkByID(r.ID));
+        }
+
+        [Fact]
+        public void RemoteCallsRaiseTheEventsThatStartHlxWorkOnTheEngine()
+        {
+            var seen = new List<string>();
+            EventHandler<HlxRequestEventArgs> request = (s, e) => seen.Add("request " + e.HlxId + " " + string.Join(",", e.Actions));
+            EventHandler<HlxUpdateEventArgs> update = (s, e) => seen.Add("update " + e.Hlx.ID + " " + string.Join(",", e.Actions));
+            EventHandler<DeviceIdEventArgs> search = (s, e) => seen.Add("search " + e.Id);
+            EventHandler<DeviceIdEventArgs> receive = (s, e) => seen.Add("events " + e.Id);
+            EventHandler<HlxFirmwareUpgradeEventArgs> firmware = (s, e) => seen.Add("firmware " + e.Id + " " + e.Firmware.Length + " " + e.BlockLength);
+            EventHandler<HlxSystemStatusEventArgs> status = (s, e) => seen.Add("status " + e.ID + " " + e.Timespan.TotalMinutes);
+            EventHandler<HlxCommandEventArgs> command = (s, e) => seen.Add("command " + e.ID + " " + e.Command);
+            EventHandler<HlxRemotePCActivationEventArgs> activation = (s, e) => seen.Add("activation " + e.ID + " " + e.ActivationType + " " + e.ZoneNumber + " " + e.PartitionNumber);
+            EventHandler<HlxRestoreDefaultSettingsEventArgs> defaults = (s, e) => seen.Add("defaults " + e.ID + " " + e.DefaultMode);
+            DB d = DB.Instance;
+            d.HlxRequest += request;
+            d.HlxUpdate += update;
+            d.StartSearchHlx += search;
+            d.StartReceiveEventsHlx += receive;
+            d.StartFirmwareUpgradeHlx += firmware;
+            d.HlxSystemStatusUpdate += status;
+            d.HlxCommand += command;
+            d.HlxRemotePCActivation += activation;
+            d.HlxRestoreDefaultSettings += defaults;
+            try
+            {
+                d.SendRequest(1, new[] { eHlxActions.SystemStatus, eHlxActions.ZoneInformation });
+                d.SendUpdate(new HLX20PanelInfo { ID = 2 }, new[] { eHlxActions.Communication });
+                d.StartSearchBaudrate(3);
+                d.StartReceiveEvents(4);
+                d.StartFirmwareUpgrade(5, new byte[300], 64);
+                d.SendSystemStatus(6, TimeSpan.FromMinutes(90));
+                d.RequestSystemStatus(7);
+                d.SendRemotePCActivation(8, eRemoteActivationType.BypassZoneMode, 12, 2);
+                d.RestoreDefaultSettings(9, eHlxDefault.All);
+            }
+            finally
+            {
+                d.HlxRequest -= request;
+                d.HlxUpdate -= update;
+                d.StartSearchHlx -= search;
+                d.StartReceiveEventsHlx -= receive;
+                d.StartFirmwareUpgradeHlx -= firmware;
+                d.HlxSystemStatusUpdate -= status;
+                d.HlxCommand -= command;
+                d.HlxRemotePCActivation -= activation;
+                d.HlxRestoreDefaultSettings -= defaults;
+            }
+            Assert.Equal(new[]
+            {
+                "request 1 SystemStatus,ZoneInformation", "update 2 Communication", "search 3", "events 4", "firmware 5 300 64", "status 6 90",
+                "command 7 " + eHlxCommands.SystemStatusRequest, "activation 8 BypassZoneMode 12 2", "defaults 9 All",
+            }, seen);
+        }
+
+        [Fact]
+        public void NewPanelGetsTheDefaultConfigurationOfItsType()
+        {
+            int id = DB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { tDesc = "Small" }).ID;
+
+            var p = (HLX20PanelInfo)DB.Instance.GetHlxPanelInfo(id);
+            Assert.Equal(Enumerable.Range(1, 20), p.ZoneInfo.Select(z => z.iNumber));
+            Assert.IsType<HlxGeneralSecurity20Info>(DB.Instance.GetHlxGeneralSecurityInfo(id));
+            Assert.IsType<HlxDelays20Info>(DB.Instance.GetHlxDelaysInfo(id));
+            Assert.IsType<Enrollment20Info>(DB.Instance.GetHlxEnrollmentInfo(id));
+            Assert.IsType<HlxCommunicationInfo<HlxMiscellaneousInfo>>(DB.Instance.GetHlxCommunicationInfo(id));
+            Assert.IsType<HlxMiscellaneousInfo>(DB.Instance.GetHlxMiscellaneousInfo(id));
+            Assert.Equal(7, DB.Instance.GetHlxAutoArmingInfos(id).Length);
+        }
+
+        [Fact]
+        public void MissingPanelOrPanelOfAnotherTypeIsNeitherReadNorUpdated()
+        {
+            Assert.Null(DB.Instance.GetHlxPanelInfo(5));
+            Assert.Null(DB.Instance.UpdateHlxPanelInfo(new HLX20PanelInfo { ID = 5 }));
+            Assert.False(DB.Instance.GetIfHLXPanels());
+            Assert.Null(DB.Instance.GetHlxGprsInfo(5));
+            Assert.Null(DB.Instance.GetHlxSecurityInfo<HlxSecurity20Info>(5));
+
+            int id = DB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { tDesc = "Small" }).ID;
+            Assert.Null(DB.Instance.UpdateHlxPanelInfo(new HLX40PanelInfo { ID = id, tDesc = "Big" }));
+            Assert.Equal("Small", DB.Instance.GetHlxPanelInfo(id).tDesc);
+        }
+
+        [Fact]
+        public void UpdateKeepsTheStateTheServerKeeps()
+        {
+            HLX40PanelInfo p = HlxSample.Hlx40("North");
+            DB.Instance.InsertHlxPanelInfo(p);
+            p.wStatus = 3;
+            p.fDBVersion = 2.8;
+            p.tFWVersion = "HLX40 v2.8";
+            DB.Instance.UpdateHlxPanelInfoStatus(p);
+            DB.Instance.UpdateHlxPanelInfoVersion(p);
+            p.tInstallerCode = "9999";
+            p.wStatus = 0;
+            DB.Instance.UpdateHlxPanelInfo(p);
+
+            AbstractHlxPanelInfo read = DB.Instance.GetHlxPanelInfo(p.ID);
+            Assert.Equal(3, read.wStatus);
+            Assert.Equal(2.8, read.fDBVersion);
+            Assert.Equal("HLX40 v2.8", read.tFWVersion);
+            Assert.Equal("9999", read.tInstallerCode);
+            Assert.Equal("4321", read.tInstallerCodeOld);
+
+            DB.Instance.UpdateHlxPanelInfoInstallerCodeOld(p);
+            Assert.Equal("9999", DB.Instance.GetHlxPanelInfo(p.ID).tInstallerCodeOld);
+        }
+
+        [Fact]
+        public void AddressIsUniqueByIpAndPortOrBySerialPort()
+        {
+            HLX40PanelInfo tcp = HlxSample.Hlx40("Tcp");
+            DB.Instance.InsertHlxPanelInfo(tcp);
+            DB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { wType = eHlxNetworkType.COM, iPort = 3 });
+
+            Assert.True(DB.Instance.IsAddressUnique(tcp));
+            Assert.False(DB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = tcp.wIp, iPort = tcp.iPort }));
+            Assert.True(DB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = tcp.wIp, iPort = 5001 }));
+            Assert.True(DB.Instance.IsAddressUnique(new HLX20PanelInfo { wIp = new byte[] { 10, 0, 0, 9 }, iPort = tcp.iPort }));
+            Assert.False(DB.Instance.IsAddressUnique(new HLX40PanelInfo { wType = eHlxNetworkType.USB, iPort = 3 }));
+        }
+
+        [Fact]
+        public void DeletedPanelTakesItsConfigurationLinksAndActivationsButNotItsEvents()
+        {
+            HLX40PanelInfo p = HlxSample.Hlx40("North");
+            DB.Instance.InsertHlxPanelInfo(p);
+            HLXACLinkInfo link = DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = p.ID });
+            DB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = link.ID, tPC = "PC1" });
+            DB.Instance.InsertHLXDoorRemoteActivationInfo(new HLXDoorRemoteActivationInfo { HLXId = p.ID, DoorId = 4 });
+            DB.Instance.InsertHLXReaderRemoteActivationInfo(new HLXReaderRemoteActivationInfo { HLXId = p.ID, ReaderId = 2 });
+            DB.Instance.InsertHlxEvent(new[] { new HlxEventInfo { PanelId = p.ID, EventDate = new DateTime(2024, 1, 1) } });
+
+            DB.Instance.DeleteHlxPanelInfo(p.ID);
+
+            Assert.Null(DB.Instance.GetHlxPanelInfo(p.ID));
+            Assert.Null(DB.Instance.GetHlxMessageInfo(p.ID));
+            Assert.Null(DB.Instance.GetHlxCentralStationInfo(p.ID));
+            Assert.Null(DB.Instance.GetHlxPrivateReportingInfo(p.ID, eHlxReportingType.Pager));
+            Assert.Empty(DB.Instance.GetHlxAutoArmingInfos(p.ID));
+            Assert.Empty(DB.Instance.GetHLXACLinkInfos());
+            Assert.Empty(DB.Instance.GetHLXACLinkVideoPopupInfoLinkId(link.ID));
+            Assert.Empty(DB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(4));
+            Assert.Empty(DB.Instance.GetHLXReaderRemoteActivationInfoByHLX(p.ID));
+            Assert.Single(DB.Instance.GetHlxEventsByPanel(p.ID));
+        }
+
+        [Fact]
+        public void SettingsGroupIsStoredUnderThePanelsIdAndRefusedWithoutIt()
+        {
+            DB.Instance.UpdateHlxGeneralSecurityInfo(new HlxGeneralSecurity20Info { ID = 7, iDuressCode = 1111, bFireAlert = true });
+            DB.Instance.UpdateHlxSirensInfo(new HlxSirensInfo { ID = 7, iSirenMinutes = 3 });
+            DB.Instance.UpdateHlxSirensInfo(new HlxSirensInfo { ID = 7, iSirenMinutes = 9 });
+            DB.Instance.UpdateHlxAutomationSettingsInfo(new HlxAutomationSettingsInfo(40) { ID = 7, bPanelKeypadPGM = true });
+
+            var g = (HlxGeneralSecurity20Info)DB.Instance.GetHlxGeneralSecurityInfo(7);
+            Assert.Equal(1111, g.iDuressCode);
+            Assert.True(g.bFireAlert);
+            Assert.Equal(9, DB.Instance.GetHlxSirensInfo(7).iSirenMinutes);
+            Assert.Equal(1, HlxSirensDB.Instance.GetEntityCount());
+            Assert.Equal(40, DB.Instance.GetHlxAutomationSettingsInfo(7).PGM[1].eZone.Length);
+
+            using (var log = new LogWatch())
+            {
+                DB.Instance.UpdateHlxExtendedOptionInfo(new HlxExtendedOptionInfo());
+                Assert.Contains(log.Errors, e => e.Contains("HlxExtendedOption needs the panel's ID"));
+            }
+            Assert.Equal(0, HlxExtendedOptionDB.Instance.GetEntityCount());
+        }
+
+        [Fact]
+        public void PrivateAndPagerReportingAreKeptApart()
+        {
+            var pager = new HlxPrivateReportingInfo { PanelId = 3, arrPhoneNumber = new[] { "1", "2", "3" }, eAlarms = (eAlarms)2 };
+            DB.Instance.UpdateHlxPrivateReportingInfo(new HlxPrivateReportingInfo { PanelId = 3, wDailingAttempts = 4 }, eHlxReportingType.Private);
+            DB.Instance.UpdateHlxPrivateReportingInfo(pager, eHlxReportingType.Pager);
+            pager.eAlarms = (eAlarms)3;
+            DB.Instance.UpdateHlxPrivateReportingInfo(pager, eHlxReportingType.Pager);
+
+            HlxPrivateReportingInfo read = DB.Instance.GetHlxPrivateReportingInfo(3, eHlxReportingType.Pager);
+            Assert.Equal(new[] { "1", "2", "3" }, read.arrPhoneNumber);
+            Assert.Equal((eAlarms)3, read.eAlarms);
+            Assert.Equal(4, DB.Instance.GetHlxPrivateReportingInfo(3, eHlxReportingType.Private).wDailingAttempts);
+            Assert.Equal(2, HlxPrivateReportingDB.Instance.GetEntityCount());
+        }
+
+        [Fact]
+        public void ZonesAreKeptByPanelAndNumber()
+        {
+            DB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo { ID = 2 });
+            var zone = new HlxZone20Info { PanelId = 2, bPartition = new[] { true, false, true, false }, eZoneDesc = (eZoneDesc)5 };
+            DB.Instance.UpdateHlxZoneInfo(zone, 3);
+
+            var read = (HlxZone20Info)DB.Instance.GetHlxZoneInfo(zone.ID);
+            Assert.Equal(3, read.iNumber);
+            Assert.Equal(new[] { true, false, true, false }, read.bPartition);
+            Assert.Equal((eZoneDesc)5, DB.Instance.GetHlxZoneInfosByPanelId<HlxZone20Info>(2, 20)[2].eZoneDesc);
+            Assert.Equal(20, HlxZoneDB.Instance.GetEntityCount());
+            Assert.Null(DB.Instance.GetHlxZoneInfo(999));
+
+            DB.Instance.UpdateHlxZoneInfo(new HlxZone40Info(), 1);
+            Assert.Equal(20, HlxZoneDB.Instance.GetEntityCount());
+        }
+
+        [Fact]
+        public void AutoArmingEntriesAreKeptInTheirPlaces()
+        {
+            DB.Instance.UpdateHlxAutoArmingInfos(new[]
+            {
+                new HlxAutoArmingInfo { PanelId = 4, iNumber = 2, iArmDuration = 20 },
+                new HlxAutoArmingInfo { PanelId = 4, iNumber = 1, dtArmTime = DateTime.MinValue.AddHours(22) },
+            });
+            DB.Instance.UpdateHlxAutoArmingInfos(new[] { new HlxAutoArmingInfo { PanelId = 4, iNumber = 2, iArmDuration = 21 } });
+            DB.Instance.UpdateHlxAutoArmingInfos(new[] { new HlxAutoArmingInfo { PanelId = 4 } });
+
+            HlxAutoArmingInfo[] read = DB.Instance.GetHlxAutoArmingInfos(4);
+            Assert.Equal(new[] { 1, 2 }, read.Select(a => a.iNumber));
+            Assert.Equal(22, read[0].dtArmTime.Hour);
+            Assert.Equal(21, read[1].iArmDuration);
         }
 
         [Fact]
         public void EventLinksLeadToAcRelaysAndCameraPopups()
         {
-            int hlx = HlxPanelDB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo()).ID;
-            HLXACLinkInfo relay = HLXACLinkDB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo
+            int hlx = DB.Instance.InsertHlxPanelInfo(new HLX20PanelInfo()).ID;
+            HLXACLinkInfo relay = DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo
             {
                 HLXPanelId = hlx, EventCode = 9, EventSubCode = 0x13, fEventSubCodeMask = 0xF0, PanelId = 30, NetworkId = 3, DestinationId = 2,
                 eHLXACLinkDestinType = eHLXACLinkDestinationType.ServerRemoteAcRelay, dtTime = DateTime.MinValue.AddSeconds(5),
             });
-            HLXACLinkInfo camera = HLXACLinkDB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo
+            HLXACLinkInfo camera = DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo
             {
                 HLXPanelId = hlx, EventCode = 9, EventSubCode = 4, eHLXACLinkDestinType = eHLXACLinkDestinationType.ServerVitrax,
                 eCameraPopupOption = eCameraPopupOption.Recording,
             });
-            HLXACLinkVideoPopupDB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC1" });
-            HLXACLinkVideoPopupDB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC2" });
-            HLXACLinkVideoPopupDB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC1", bPopup = false });
+            DB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC1" });
+            DB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC2" });
+            DB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = camera.ID, tPC = "PC1", bPopup = false });
 
-            HlxEventInfo evt = HlxEventDB.Instance.InsertHlxEvent(new[] { new HlxEventInfo { PanelId = hlx, EventType = (eHlxEventType)9, EventReporter = 0x1A } })[0];
-            HLXACLinkInfo[] raised = HLXACLinkDB.Instance.GetHLXACLinkInfoByHlxPanel(hlx).Where(l => l.Matches(evt)).ToArray();
-            Assert.Equal(new[] { relay.ID }, raised.Select(l => l.ID));
-            Assert.Equal(DateTime.MinValue.AddSeconds(5), HLXACLinkDB.Instance.GetHLXACLinkInfoByPanel(30).Single().dtTime);
-            Assert.False(HLXACLinkVideoPopupDB.Instance.GetHLXACLinkVideoPopupInfoLinkIdPC(camera.ID, "PC1").bPopup);
-            Assert.Equal(new[] { "PC1", "PC2" }, HLXACLinkVideoPopupDB.Instance.GetHLXACLinkVideoPopupInfoLinkId(camera.ID).Select(v => v.tPC));
+            HlxEventInfo evt = DB.Instance.InsertHlxEvent(new[] { new HlxEventInfo { PanelId = hlx, EventType = (eHlxEventType)9, EventReporter = 0x1A } })[0];
+            Assert.Equal(new[] { relay.ID }, DB.Instance.GetHLXACLinkInfoByHlxPanel(hlx).Where(l => l.Matches(evt)).Select(l => l.ID));
+            Assert.Equal(DateTime.MinValue.AddSeconds(5), DB.Instance.GetHLXACLinkInfoByPanel(30).Single().dtTime);
+            Assert.False(DB.Instance.GetHLXACLinkVideoPopupInfoLinkIdPC(camera.ID, "PC1").bPopup);
+            Assert.Equal(new[] { "PC1", "PC2" }, DB.Instance.GetHLXACLinkVideoPopupInfoLinkId(camera.ID).Select(v => v.tPC));
 
-            Assert.Null(HLXACLinkDB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = hlx + 1 }));
-            Assert.Null(HLXACLinkVideoPopupDB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = 999, tPC = "PC1" }));
-            HLXACLinkDB.Instance.DeleteHLXACLinkInfo(camera.ID);
-            Assert.Null(HLXACLinkDB.Instance.GetHLXACLinkInfoByID(camera.ID));
-            Assert.Empty(HLXACLinkVideoPopupDB.Instance.GetHLXACLinkVideoPopupInfoLinkId(camera.ID));
+            Assert.Null(DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = hlx + 1 }));
+            Assert.Null(DB.Instance.UpdateHLXACLinkInfo(new HLXACLinkInfo { ID = 99, HLXPanelId = hlx }));
+            Assert.Null(DB.Instance.InsertHLXACLinkVideoPopupInfo(new HLXACLinkVideoPopupInfo { LinkId = 999, tPC = "PC1" }));
+            DB.Instance.DeleteHLXACLinkInfo(camera.ID);
+            Assert.Null(DB.Instance.GetHLXACLinkInfoByID(camera.ID));
+            Assert.Empty(DB.Instance.GetHLXACLinkVideoPopupInfoLinkId(camera.ID));
         }
+    }
 
-        [Fact]
-        public void RemoteActivationsAreFoundByDoorReaderAndPanel()
+    /// <summary>HLX configuration written by the download messages and read back by the panel entities' upload parsers.</summary>
+    public sealed class HlxProtocolTests
+    {
+        private static readonly byte[] Auth = HlxSample.Auth;
+
+        private static byte[] Payload(BaseHlxMessage msg)
         {
-            HLXDoorRemoteActivationDB.Instance.InsertHLXDoorRemoteActivationInfos(new[]
-            {
-                new HLXDoorRemoteActivationInfo { HLXId = 1, DoorId = 10, eRemoteActivation = eRemoteActivationType.ForceArmToZoneMode },
-                new HLXDoorRemoteActivationInfo { HLXId = 2, DoorId = 10 },
-            });
-            HLXReaderRemoteActivationInfo r = HLXReaderRemoteActivationDB.Instance.InsertHLXReaderRemoteActivationInfo(new HLXReaderRemoteActivationInfo { HLXId = 1, ReaderId = 5 });
-
-            Assert.Equal(new[] { 1, 2 }, HLXDoorRemoteActivationDB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(10).Select(a => a.HLXId));
-            Assert.Equal(eRemoteActivationType.ForceArmToZoneMode, HLXDoorRemoteActivationDB.Instance.GetHLXDoorRemoteActivationInfoByHLX(1).Single().eRemoteActivation);
-            Assert.Equal(5, HLXReaderRemoteActivationDB.Instance.GetHLXReaderRemoteActivationInfoLinkByReader(5).Single().ReaderId);
-            HLXDoorRemoteActivationDB.Instance.DeleteHLXDoorRemoteActivationInfoHLXId(1);
-            HLXReaderRemoteActivationDB.Instance.DeleteHLXReaderRemoteActivationInfoById(r.ID);
-            Assert.Single(HLXDoorRemoteActivationDB.Instance.GetHLXDoorRemoteActivationInfoLinkByDoor(10));
-            Assert.Null(HLXReaderRemoteActivationDB.Instance.GetHLXReaderRemoteActivationInfoLinkByID(r.ID));
+            return HlxSample.Payload(msg);
         }
 
-        #endregion
-
-        #region download and upload
+        private static void AssertSame(object e, object a, string path)
+        {
+            HlxSample.AssertSame(e, a, path);
+        }
 
         [Fact]
         public void PanelInformationReadsBackAndChecksTheType()
         {
-            HLX40PanelInfo p = Hlx40("North");
+            HLX40PanelInfo p = HlxSample.Hlx40("North");
             byte[] fw = "HLX40 2.8".PadRight(16, '\0').Select(ch => (byte)ch).ToArray();
             byte[] upload = new byte[] { 0xEE }.Concat(Payload(new PanelInformationDownloadMessage(1, Auth, p))).Concat(new byte[] { 40, 2, 8 }).Concat(fw).ToArray();
 
@@ -513,7 +582,7 @@ namespace Brarenix.Musketeer.Server.Tests
         [Fact]
         public void Hlx40ConfigurationReadsBackAsDownloaded()
         {
-            HLX40PanelInfo p = Hlx40("North");
+            HLX40PanelInfo p = HlxSample.Hlx40("North");
             var back = new HLX40PanelInfo();
             back.ParseZoneInformationUpload(Payload(new ZoneInformationDownloadMessage(1, Auth, p.ZoneInfo)), 0);
             back.ParseSecurityUpload(Payload(new SecurityInfoDownloadMessage(1, Auth, p.securityInfo)), 0);
@@ -556,6 +625,5 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.Equal(new[] { "PanelTime" }, s.GetDifferences(wrong));
         }
 
-        #endregion
     }
 }
