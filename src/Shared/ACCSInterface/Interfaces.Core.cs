@@ -20,17 +20,4 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
     public interface IACComm
     {
     }
-
-    // the Dahua and LPR camera tables that RemotingServer hands out (DB.DahuaCamera, DB.DahuaServer, DB.LPRCamera)
-    public interface IDahuaCamera : IACComm
-    {
-    }
-
-    public interface IDahuaServer : IACComm
-    {
-    }
-
-    public interface ILprCamera : IACComm
-    {
-    }
 }
