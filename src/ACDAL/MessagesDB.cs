@@ -15,27 +15,31 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return InsertEntity("Messages", info);
         }
 
-        /// <summary>Result of a download to a panel, written by the server.</summary>
-        public int InsertMessageDownload(bool success, string act, string acteng, string desc, int pnlid)
+        /// <summary>Result of a download to a panel, written by the server. Returns the message stored.</summary>
+        public MessageInfo InsertMessageDownload(bool success, string act, string acteng, string desc, int pnlid)
         {
-            return InsertMessage(new MessageInfo
+            var info = new MessageInfo
             {
                 eMessageType = MessageInfo.eMessageTypes.DownloadMessage, bSuccess = success, tAction = act, tActionEng = acteng,
                 tDesc = desc, tDescEng = desc, IdPanel = pnlid, tOperator = "Server", tLocation = Environment.MachineName,
-            });
+            };
+            InsertMessage(info);
+            return info;
         }
 
-        /// <summary>What an operator did in a form of the client: action, entity, description, where and the details.</summary>
-        public int InsertMessageForm(string action, string actioneng, string entitiy, string entitiyeng, string desc, string desceng, int pnl,
-                                     string op, int idop, string location, string details, string detailseng)
+        /// <summary>What an operator did in a form of the client: action, entity, description, where and the details. Returns the message stored.</summary>
+        public MessageInfo InsertMessageForm(string action, string actioneng, string entitiy, string entitiyeng, string desc, string desceng, int pnl,
+                                             string op, int idop, string location, string details, string detailseng)
         {
-            return InsertMessage(new MessageInfo(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl, op, idop, location)
+            var info = new MessageInfo(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl, op, idop, location)
             {
                 eMessageType = MessageInfo.eMessageTypes.FormMessage, tDetails = details ?? "", tDetailsEng = detailseng ?? "",
-            });
+            };
+            InsertMessage(info);
+            return info;
         }
 
-        public int InsertMessageForm(string action, string actioneng, string entitiy, string entitiyeng, string desc, string desceng, int pnl)
+        public MessageInfo InsertMessageForm(string action, string actioneng, string entitiy, string entitiyeng, string desc, string desceng, int pnl)
         {
             return InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl, "", 0, Environment.MachineName, "", "");
         }

@@ -29,7 +29,6 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// <summary>The AC-215 network of a ViTrax camera (CameraViTrax.NetworkId).</summary>
         public NetworkInfo GetNetworkByCamera(int cam)
         {
-            if (!PanelsDB.Instance.TableHasColumns("CameraViTrax", "NetworkId")) return new NetworkInfo();
             return Read("ID = (SELECT NetworkId FROM CameraViTrax WHERE ID = @p0)", cam).OfType<NetworkInfo>().FirstOrDefault() ?? new NetworkInfo();
         }
 

@@ -26,13 +26,6 @@ namespace Brarenix.Musketeer.Server.ACDAL
                 .OrderBy(p => p.ID).ToArray();
         }
 
-        /// <summary>Whether the table exists with these columns (for the tables of the other parts of the data layer).</summary>
-        internal bool TableHasColumns(string table, params string[] columns)
-        {
-            return ScalarInt("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", table) > 0 &&
-                   columns.All(c => ScalarInt("SELECT COUNT(*) FROM pragma_table_info(@p0) WHERE name = @p1", table, c) > 0);
-        }
-
         /// <summary>The free number (from 1 up to max, skipping the first <paramref name="skip"/> free ones), 0 when there is none.</summary>
         internal static int FreeNumber(IEnumerable<int> used, int skip, int max)
         {
@@ -119,7 +112,6 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// <summary>The panels of the network on whose readers the access group has no reader time zone (AccReaderTZ) yet.</summary>
         public BasePanelInfo[] GetFreeAccGrpPanels(int net, int grp)
         {
-            if (!TableHasColumns("AccReaderTZ", "IdAccGrp", "IdReader")) return GetPanelsByNet(net);
             return Read("IdNetwork = @p0 AND NOT EXISTS (SELECT 1 FROM AccReaderTZ a JOIN Reader r ON r.ID = a.IdReader " +
                         "WHERE a.IdAccGrp = @p1 AND r.IdPanel = Panels.ID)", net, grp);
         }
@@ -241,7 +233,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// Queues the panel's whole configuration, in the order the panel needs it: its settings, event filter, time
         /// zones, holidays, each door, each reader, input settings, input groups, output groups, the links of each
         /// source, global anti-passback, users and cards. A kind of data sent record by record (door, reader, time zone,
-        /// AC-215 group, link source) gets one download per record, the others one download. Returns the downloads.
+        /// AC-215 group, link source) gets one download per record, the others one download. A time zone goes in two
+        /// halves of the week (iTemp1 0 and 1, as the networks' time-zone message takes it); the users and the cards
+        /// go as the mass downloads of those holding a slot in the panel (none when no one does). Returns the downloads.
         /// </summary>
         public DownloadInfo[] DownloadPanel(BasePanelInfo info)
         {
@@ -251,9 +245,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
             System.Action<AC215Commands, int, int> add = (cmd, rec, tmp) => list.Add(new DownloadInfo(p.IdNetwork, p.ID, cmd, rec, tmp, 0) { tDesc = p.tDesc });
             add(AC215Commands.UPDATE_PANEL_CONFIG, p.ID, 0);
             add(AC215Commands.UPDATE_EVENT_FILTER, p.ID, 0);
-            if (TableHasColumns("Timezones", "ID"))
+            foreach (int tz in Query<int>("SELECT ID FROM Timezones ORDER BY ID"))
             {
-                foreach (int tz in Query<int>("SELECT ID FROM Timezones ORDER BY ID")) add(AC215Commands.UPDATE_TIMEZONES, tz, tz);
+                add(AC215Commands.UPDATE_TIMEZONES, tz, 0);
+                add(AC215Commands.UPDATE_TIMEZONES, tz, 1);
             }
             add(AC215Commands.UPDATE_HOLIDAYS, 0, 0);
             foreach (DoorInfo d in DoorsDB.Instance.GetDoorsByPanel(p.ID)) add(AC215Commands.UPDATE_DOOR_CONFIGURATIONS, d.ID, d.wDoorNumber);
@@ -275,8 +270,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
                 add(AC215Commands.UPDATE_LINK_CONFIG, l.ID, l.wSource);
             }
             add(AC215Commands.UPDATE_GLOBAL_ANTIPASSBACK, 0, 0);
-            add(AC215Commands.UPDATE_USER_PROP, 0, 0);
-            add(AC215Commands.UPDATE_ID_CODES_DOWNLOAD, 0, 0);
+            int[] users = Query<int>("SELECT IdUser FROM Slot WHERE IdPanel = @p0 AND IdCard = 0 ORDER BY iSlot", p.ID);
+            int[] cards = Query<int>("SELECT IdCard FROM Slot WHERE IdPanel = @p0 AND IdCard <> 0 ORDER BY iSlot", p.ID);
+            if (users.Length > 0) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_USER_PROP, 0, 0, 0) { tDesc = p.tDesc, MassIds = users });
+            if (cards.Length > 0) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_ID_CODES_DOWNLOAD, 0, 0, 0) { tDesc = p.tDesc, MassIds = cards });
             foreach (DownloadInfo d in list) DownloadDB.Instance.InsertDownload(d);
             return list.ToArray();
         }

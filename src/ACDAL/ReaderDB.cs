@@ -53,7 +53,6 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// <summary>The readers that no other access area than <paramref name="acc"/> holds (AccAreaReader).</summary>
         public ReaderInfo[] GetReadersFreeByAcc(int acc)
         {
-            if (!PanelsDB.Instance.TableHasColumns("AccAreaReader", "IdAccessArea", "IdReader")) return GetReaders();
             return Query<ReaderInfo>("SELECT * FROM Reader WHERE ID NOT IN (SELECT IdReader FROM AccAreaReader WHERE IdAccessArea <> @p0) ORDER BY ID", acc);
         }
 

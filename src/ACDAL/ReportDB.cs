@@ -18,7 +18,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
     public sealed class ReportDB : BaseDB<ReportDB>
     {
         /// <summary>Department of the visitors.</summary>
-        public const int VisitorsDepartment = 10000;
+        public const int VisitorsDepartment = DepartmentInfo.VisitorsId;
 
         private static readonly string Access = EventDB.InList(EventPanelInfo.AccessTypes);
         private static readonly string Granted = EventDB.InList(EventPanelInfo.GrantedTypes);
@@ -106,11 +106,12 @@ namespace Brarenix.Musketeer.Server.ACDAL
                                      " ORDER BY e.dtEventReal, e.ID", dateFrom, dateTo);
         }
 
-        /// <summary>Access events of visitors: iSelectedVisitorCombo 1 the granted ones, 2 the denied ones, else all.</summary>
+        /// <summary>Access events of the visitors (users of the visitors' department): iSelectedVisitorCombo 1 the granted ones, 2 the denied ones, else all.</summary>
         public ReportInfo[] GetVisitorReport(string strListUsers, int iSelectedVisitorCombo, DateTime dateFrom, DateTime dateTo)
         {
             string types = iSelectedVisitorCombo == 1 ? Granted : iSelectedVisitorCombo == 2 ? Denied : Access;
             return Query<ReportInfo>(EventRow + "e.iEventType IN (" + types + ")" + EventPeriod + In("e.IdEmpNum", strListUsers) +
+                                     " AND e.IdEmpNum IN (SELECT ID FROM Employees WHERE IdDepartment = " + VisitorsDepartment + ")" +
                                      " ORDER BY e.dtEventReal, e.ID", dateFrom, dateTo);
         }
 
@@ -179,7 +180,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         {
             return Query<ReportInfo>("SELECT l.IdEmpNum, l.tFullName, l.dtEventReal AS dtDate, l.IdReader, l.tDesc AS tReader, l.IdPanel, " +
                                      "a.ID AS IdArea, a.tDesc AS tArea FROM (" + LastGranted + ") l JOIN AccAreaReader ar ON ar.IdReader = l.IdReader " +
-                                     "AND ar.bExit = 0 JOIN AccArea a ON a.ID = ar.IdAccArea WHERE l.dtEventReal >= @p0" + In("a.ID", listAreas) +
+                                     "AND ar.bExit = 0 JOIN AccArea a ON a.ID = ar.IdAccessArea WHERE l.dtEventReal >= @p0" + In("a.ID", listAreas) +
                                      " ORDER BY a.tDesc, l.tFullName, l.IdEmpNum", since);
         }
 
@@ -246,7 +247,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         {
             return Query<ReportInfo>("SELECT e.ID, e.tDesc, e.dtEventReal AS dtDate, e.IdEmpNum, e.tFullName, e.IdReader, e.tDesc AS tReader, " +
                                      "e.IdPanel, e.iEventType, e.iEventSubType, a.ID AS IdArea, a.tDesc AS tArea, ar.bExit FROM Event e " +
-                                     "JOIN AccAreaReader ar ON ar.IdReader = e.IdReader JOIN AccArea a ON a.ID = ar.IdAccArea WHERE e.iEventType IN (" +
+                                     "JOIN AccAreaReader ar ON ar.IdReader = e.IdReader JOIN AccArea a ON a.ID = ar.IdAccessArea WHERE e.iEventType IN (" +
                                      Access + ")" + EventPeriod + In("a.ID", strSelectedAreaGroup) + " ORDER BY e.dtEventReal, e.ID", dateFrom, dateTo);
         }
 
@@ -346,7 +347,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         public ReportInfo[] GetReportAreaAccess()
         {
             return Query<ReportInfo>("SELECT a.ID AS IdArea, a.tDesc AS tArea, r.ID AS IdReader, r.tDesc AS tReader, r.IdPanel, ar.bExit " +
-                                     "FROM AccAreaReader ar JOIN AccArea a ON a.ID = ar.IdAccArea JOIN Reader r ON r.ID = ar.IdReader " +
+                                     "FROM AccAreaReader ar JOIN AccArea a ON a.ID = ar.IdAccessArea JOIN Reader r ON r.ID = ar.IdReader " +
                                      "ORDER BY a.tDesc, ar.bExit, r.tDesc");
         }
 

@@ -634,6 +634,7 @@ namespace Brarenix.Musketeer.Server
                     ReaderDB.Instance.UpdateReader(info);
                 }
                 RaiseReadersUpdated(GetPanelsById(info.IdPanel));
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.READER, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -649,7 +650,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                 {
-                    ReaderDB.Instance.UpdateReadersByReaderFormat(id);
+                    RaiseDownloadInserted(this, new EntityEventArgs(ReaderDB.Instance.UpdateReadersByReaderFormat(id)));
                 }
             }
             catch (Exception ex)

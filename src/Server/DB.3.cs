@@ -221,6 +221,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     NetworksDB.Instance.DeleteNetwork(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.NETWORK, EntityAction.DELETE, false, false));
             }
             catch (Exception e)
             {
@@ -233,10 +234,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                BaseNetworkInfo info;
                 lock (objUpdateLock)
                 {
+                    info = NetworksDB.Instance.GetNetworkById(id);
                     NetworksDB.Instance.DeleteNetwork(id);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.NETWORK, EntityAction.DELETE, false, false));
             }
             catch (Exception e)
             {
@@ -254,6 +258,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ret = NetworksDB.Instance.InsertNetwork(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ret }, EntityType.NETWORK, EntityAction.NEW, false, false));
                 return ret;
             }
             catch (Exception e)
@@ -307,10 +312,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                lock (objUpdateLock)
-                {
-                    return NetworksDB.Instance.UpdateNetwork(info);
-                }
+                return UpdateNetwork(info, false);
             }
             catch (Exception e)
             {
@@ -324,10 +326,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                BaseNetworkInfo ret;
                 lock (objUpdateLock)
                 {
-                    return NetworksDB.Instance.UpdateNetwork(info, hidden);
+                    ret = NetworksDB.Instance.UpdateNetwork(info, hidden);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ret }, EntityType.NETWORK, EntityAction.UPD, hidden, false));
+                return ret;
             }
             catch (Exception e)
             {
@@ -357,7 +362,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                NetworksDB.Instance.StartFindPanel(info);
+                RaiseStartedFindPanel(this, new EntityEventArgs(NetworksDB.Instance.StartFindPanel(info)));
             }
             catch (Exception e)
             {
@@ -370,7 +375,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                NetworksDB.Instance.StopFindPanel(info);
+                RaiseStoppedFindPanel(this, new EntityEventArgs(NetworksDB.Instance.StopFindPanel(info)));
             }
             catch (Exception e)
             {

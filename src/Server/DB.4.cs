@@ -156,6 +156,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     PanelsDB.Instance.DeletePanel(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.PANEL, EntityAction.DELETE, false, false));
             }
             catch (Exception e)
             {
@@ -170,7 +171,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                 {
-                    PanelsDB.Instance.DownloadPanel(info);
+                    RaiseDownloadInserted(this, new EntityEventArgs(PanelsDB.Instance.DownloadPanel(info)));
                 }
             }
             catch (Exception e)
@@ -260,10 +261,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                BasePanelInfo ret;
                 lock (objUpdateLock)
                 {
-                    return PanelsDB.Instance.InsertPanel(info, interlock, antip, filters);
+                    ret = PanelsDB.Instance.InsertPanel(info, interlock, antip, filters);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ret }, EntityType.PANEL, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception e)
             {
@@ -277,7 +281,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                PanelsDB.Instance.ManualOperaionPanel(pnlid, op);
+                RaisePanelManualOperat(this, new EntityEventArgs(PanelsDB.Instance.ManualOperaionPanel(pnlid, op)));
             }
             catch (Exception e)
             {
@@ -304,6 +308,8 @@ namespace Brarenix.Musketeer.Server
                 {
                     PanelsDB.Instance.UpdatePanel(info, interlock, antip, filters, noevent, critical);
                 }
+                if (!noevent)
+                    RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.PANEL, EntityAction.UPD, critical, false));
             }
             catch (Exception e)
             {
@@ -424,7 +430,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                PanelsDB.Instance.TestPanel(info);
+                RaisePanelTest(this, new EntityEventArgs(PanelsDB.Instance.TestPanel(info)));
             }
             catch (Exception e)
             {

@@ -303,7 +303,7 @@ namespace Brarenix.Musketeer.Server
             try
             {
                 if(bSaveSuccessDownload || !success)
-                   MessagesDB.Instance.InsertMessageDownload(success,act,acteng,desc,pnlid);
+                   RaiseMessageInserted(this, new SystemEventArgs(MessagesDB.Instance.InsertMessageDownload(success,act,acteng,desc,pnlid)));
             }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex); }
         }
@@ -314,6 +314,7 @@ namespace Brarenix.Musketeer.Server
             try
             {
               MessagesDB.Instance.InsertMessage(info);
+              RaiseMessageInserted(this, new SystemEventArgs(info));
             }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex); }
         }
@@ -324,7 +325,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                MessagesDB.Instance.InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl, op, idop, location, details, detailseng);
+                RaiseMessageInserted(this, new SystemEventArgs(MessagesDB.Instance.InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl, op, idop, location, details, detailseng)));
             }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex); }
         }
@@ -334,7 +335,7 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                MessagesDB.Instance.InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl);
+                RaiseMessageInserted(this, new SystemEventArgs(MessagesDB.Instance.InsertMessageForm(action, actioneng, entitiy, entitiyeng, desc, desceng, pnl)));
             }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex); }
         }

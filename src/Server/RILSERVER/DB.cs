@@ -42,6 +42,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     DownloadDB.Instance.InsertDownload( info );
                 }
+                RaiseDownloadInserted( this, new EntityEventArgs( info ) );
             }
             catch ( Exception errormsg )
             {
