@@ -13,8 +13,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
 {
     /// <summary>
     /// Employees: users, and visitors (department <see cref="DepartmentInfo.VisitorsId"/>). An employee read here comes with
-    /// its department, access group (ID only), cards and counter per panel; its picture only from the picture methods and
-    /// GetEmployeeByNumber(.., true). Saving an employee leaves the stored picture as it is unless arrPicture is given.
+    /// its department and access group (each its own copy, with its name), cards and counter per panel; its picture only
+    /// from the picture methods and GetEmployeeByNumber(.., true). Saving an employee leaves the stored picture as it is
+    /// unless arrPicture is given.
     /// </summary>
     public sealed class EmployeesDB : BaseDB<EmployeesDB>
     {
@@ -266,11 +267,12 @@ namespace Brarenix.Musketeer.Server.ACDAL
             string ids = CardsDB.IdList(emps.Where(e => e.ID > 0).Select(e => e.ID));
             ILookup<int, CardInfo> cards = Query<CardInfo>("SELECT * FROM Cards WHERE IdEmpNum IN (" + ids + ") ORDER BY ID").ToLookup(c => c.IdEmpNum);
             ILookup<int, UserStatusInfo> statuses = Query<UserStatusInfo>("SELECT * FROM UserStatus WHERE IdEmp IN (" + ids + ") ORDER BY ID").ToLookup(s => s.IdEmp);
-            Dictionary<int, DepartmentInfo> deps = DepartmentDB.Instance.GetEntitys<DepartmentInfo>().ToDictionary(d => d.ID);
+            Dictionary<int, string> deps = DepartmentDB.Instance.GetEntitys<DepartmentInfo>().ToDictionary(d => d.ID, d => d.tDesc);
+            Dictionary<int, string> groups = AccGrpDB.Instance.GetEntitys<AccGrpInfo>().ToDictionary(g => g.ID, g => g.tDesc);
             foreach (EmployeeInfo e in emps)
             {
-                e.UserDepartment = deps.TryGetValue(e.IdDepartment, out DepartmentInfo dep) ? dep : new DepartmentInfo { ID = e.IdDepartment };
-                e.UserAccGrp = new AccGrpInfo { ID = e.IdAccGrp };
+                e.UserDepartment = new DepartmentInfo { ID = e.IdDepartment, tDesc = deps.TryGetValue(e.IdDepartment, out string dep) ? dep : null };
+                e.UserAccGrp = new AccGrpInfo { ID = e.IdAccGrp, tDesc = groups.TryGetValue(e.IdAccGrp, out string grp) ? grp : null };
                 e.UserCards = cards[e.ID].ToArray();
                 e.Counters = new Dictionary<int, int>();
                 foreach (UserStatusInfo s in statuses[e.ID]) e.Counters[s.PanelId] = s.iCounter;

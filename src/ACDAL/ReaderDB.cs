@@ -15,9 +15,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
             }
         }
 
+        /// <summary>The reader with its site codes and the formats of its card types (eReader, eReader2), as its configuration needs.</summary>
         public ReaderInfo GetReaderById(int id)
         {
-            return GetEntityById<ReaderInfo>(id);
+            ReaderInfo r = GetEntityById<ReaderInfo>(id);
+            r.SiteCodes = SiteCodeDB.Instance.GetSiteByReader(r.ID).ToList();
+            r.ReaderFormats = new[] { r.eReader, r.eReader2 }.Where(t => t != 0).Distinct()
+                                                            .Select(t => ReaderFormatDB.Instance.GetReaderFormatByID(t)).Where(f => f.ID > 0).ToArray();
+            return r;
         }
 
         public ReaderInfo[] GetReaders()

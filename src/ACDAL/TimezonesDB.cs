@@ -3,7 +3,11 @@ using Brarenix.Musketeer.Shared.ACEntities;
 
 namespace Brarenix.Musketeer.Server.ACDAL
 {
-    /// <summary>Time zones, their intervals (arrDays) in the table TimezoneDay. Time zone 1 is Never, 2 Always.</summary>
+    /// <summary>
+    /// Time zones, their intervals (arrDays) in the table TimezoneDay. Time zone 1 is Never, 2 Always: no rows, the
+    /// panels and TimezoneChecker know them by their numbers. The panels number time zones from 0 (ID less one) in a few
+    /// slots, so a new time zone takes the lowest free ID from 3 on.
+    /// </summary>
     public sealed class TimezonesDB : BaseDB<TimezonesDB>
     {
         public const int NeverID = 1;
@@ -27,6 +31,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
         public int InsertTimezone(TimezoneInfo info)
         {
+            if (info.ID <= 0)
+            {
+                info.ID = ScalarInt("SELECT MIN(n) FROM (SELECT @p0 AS n UNION SELECT ID + 1 FROM Timezones WHERE ID >= @p0) " +
+                                    "WHERE n NOT IN (SELECT ID FROM Timezones)", AlwaysID + 1);
+            }
             InsertEntity(TableName, info);
             SaveDays(info);
             return info.ID;

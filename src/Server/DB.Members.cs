@@ -131,6 +131,7 @@ namespace Brarenix.Musketeer.Server
                     bSaveSuccessDownload = run.bShowdownloadSucceed;
                     SavePanelFailedMessage = run.bSavePanelFailedMessages;
                     PopupOnCommunicationLost = run.bPopupOnCommunicationLost;
+                    EmployeesDB.Instance.bExternalFiles = run.bExternalPhotos;
                     strSnapshotFolder = Path.Combine(DataFolder, "Snapshots") + Path.DirectorySeparatorChar;
                     Directory.CreateDirectory(strSnapshotFolder);
                 }
