@@ -16,22 +16,16 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// in the columns named as its public fields of simple types (numbers, enums, bool, string, DateTime, TimeSpan as
     /// ticks, byte[]); its other fields (lists, nested entities) belong to other tables.
     /// </summary>
-    public abstract class BaseDB
+    public abstract class BaseDB : MarshalByRefObject
     {
         public static string MyConnectionString { get; set; }
 
         public static string MasterConnectionString { get; set; }
 
-        /// <summary>Entities that a table class changed, for DB to hand on to the engine and the clients.</summary>
-        public static event EventHandler<Brarenix.Musketeer.Shared.ACCSInterface.EntitiesChangedEventArgs> EntitiesChanged;
-
-        protected void RaiseEntitiesChanged(Brarenix.Musketeer.Shared.ACCSInterface.EntityType type, EntityAction action, params BaseEntityInfo[] infos)
+        /// <summary>A table class handed to the clients over remoting lives as long as the server.</summary>
+        public override object InitializeLifetimeService()
         {
-            var h = EntitiesChanged;
-            if (h != null)
-            {
-                h(this, new Brarenix.Musketeer.Shared.ACCSInterface.EntitiesChangedEventArgs(infos, type, action, false, false));
-            }
+            return null;
         }
 
         /// <summary>Connection string this table class works on.</summary>
