@@ -178,6 +178,12 @@ namespace Brarenix.Musketeer.Server
             Thread.CurrentThread.CurrentUICulture = ciUICulture;
         }
 
+        /// <summary>The gate that the clients reach over remoting lives as long as the server.</summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
         /// <summary>Whether panel events are buffered and written by the timer (Run.bUseEventBuffer).</summary>
         internal bool GetEventBuffer()
         {
