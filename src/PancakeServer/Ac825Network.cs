@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Net.Sockets;
 using System.Collections;
 
-using Brarenix.Musketeer.Server.Messages.Protocol825;
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
@@ -14,6 +13,8 @@ using Brarenix.Musketeer.Shared.RILShared;
 
 namespace Brarenix.Musketeer.Server
 {
+	using Brarenix.Musketeer.Server.Messages.Protocol825; // inside the namespace: its message classes win over the AC-215 ones of the same names
+
 	/// <summary>
 	/// 825 network
 	/// </summary>
@@ -146,7 +147,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				// check panel info for old version
 				CorrectPanelInfo(pnl);
-				this.pnlPanel = new Ac825Panel(pnl, () => this.Info);
+				this.pnlPanel = new Ac825Panel(pnl, () => itInfo);
 
 				if (pnlPanel.Info.wStatus == (byte)ePanelStatus.FirmvareProgramming)
 				{

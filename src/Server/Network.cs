@@ -410,7 +410,7 @@ namespace Brarenix.Musketeer.Server
             {
                 if (!dctPanels.ContainsKey(pi.IdHardware))
                 {
-                    Panel pnl = new Panel(pi, () => Info);
+                    Panel pnl = new Panel(pi, () => itInfo);
                     lock(pnl.PanelLock)
                     {
                         if (pnl.Info.wStatus == (byte)ePanelStatus.Panel_firmware_programming)
@@ -432,9 +432,9 @@ namespace Brarenix.Musketeer.Server
                         {
                             if (pnl.CanPooling || pnl.Info.wStatus == (byte)ePanelStatus.Panel_unknown)
                             {
-                                pnl.Info.wStatus = GetPanelStatus(pnl.Info);
+                                pnl.Info.wStatus = GetPanelStatus(pnl.Info, false);
                             }
-                            else if(GetPanelStatus(pnl.Info) == (byte)ePanelStatus.Panel_down_redundant)
+                            else if(GetPanelStatus(pnl.Info, false) == (byte)ePanelStatus.Panel_down_redundant)
                             {
                                 pnl.Info.wStatus = (byte)ePanelStatus.Panel_down_redundant;
                             }
@@ -1566,7 +1566,7 @@ namespace Brarenix.Musketeer.Server
                                 }
                             }
                             pi.dtLastDate = DateTime.Now;
-                            pi.wStatus = nofirmware ? (byte)ePanelStatus.Panel_firmware_upgrade : GetPanelStatus(pi);
+                            pi.wStatus = nofirmware ? (byte)ePanelStatus.Panel_firmware_upgrade : GetPanelStatus(pi, false);
                             pi.bDoublePanel = !(buff[6 + loc] == 0x02);
                             if (DetectPanels || panel == null)
                             {

@@ -4,6 +4,7 @@ using System.Linq;
 
 using Brarenix.Musketeer.Server.Messages.Protocol;
 using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.RILShared;
 
 namespace Brarenix.Musketeer.Server
 {
@@ -11,7 +12,7 @@ namespace Brarenix.Musketeer.Server
         NetworkBase,
         INetworkBase
             where MessageType : BaseProtocolMessage
-            where InfoType : BaseEntityInfo
+            where InfoType : BaseEntityInfo, IStatusInfo
             where TByteBuffer : ByteBuffer, new()
     {
         #region Private Constants
@@ -193,6 +194,12 @@ namespace Brarenix.Musketeer.Server
 
         public abstract bool AddMessage(MessageType msg);
         public abstract MessageType[] AddMessages(MessageType[] msg);
+
+        /// <summary>A new (unstarted) polling thread running Pooling.</summary>
+        protected void CreatePoolingThread()
+        {
+            trdPooling = new System.Threading.Thread(Pooling) { Name = strNetworkName, IsBackground = true };
+        }
 
         protected void ContinuePooling(bool passed)
         {

@@ -345,7 +345,7 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 					var i = buff.CheckAnswer(data, false, bytMsgNum);
 					if (i == -1)
 					{
-						if (!ByteBuffer.IsArrayUniform(data))
+						if (!ByteBuffer.IsArrayUniform(data, 0))
 						{
 							SetReceiveFault(true, buff);
 						}
@@ -454,7 +454,7 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 								iNumEvents = firstEvent;
 								RILCommonDebug.DBG(@"EventsLogIndexUpload " + Info.ID + @" " + firstEvent);
 								buff.ClearBuffer();
-								ContinuePooling();
+								ContinuePooling(true);
 								AddMessage(new FullEventsLogRequestMessage(Info.ID, Info.AuthCode.ToArray(), firstEvent,
 									msgLastCommand.Pooling));
 								return;
@@ -680,7 +680,7 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 					buff.ClearBuffer();
 					if (msgLastCommand != null)
 					{
-						ContinuePooling();
+						ContinuePooling(true);
 					}
 				}
 			}
@@ -714,7 +714,7 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 				{
 					RILCommonDebug.DBG(Info.ID + @" " + msg.Command + @" " + msg);
 				}
-				var data = msg.GetMessage();
+				var data = msg.GetMessage(bytMsgNum);
 				var timeout = msgLastCommand is StartFirmwareUpgradeMessage ? FIRMWARE_UPGRADE_TIMEOUT : REQUEST_TIMEOUT;
 				try
 				{

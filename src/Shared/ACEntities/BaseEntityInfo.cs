@@ -26,4 +26,16 @@ namespace Brarenix.Musketeer.Shared.ACEntities
             return GetType().Name + " " + ID + " " + tDesc;
         }
     }
+
+    /// <summary>
+    /// An entity that a network works on (a network of panels, or an HLX panel): its status and whether it is polled,
+    /// with the events that report their changes.
+    /// </summary>
+    public interface IStatusInfo
+    {
+        byte wStatus { get; set; }
+        bool bEnabled { get; set; }
+        event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
+        event EventHandler<EventArgs> EnabledChanged;
+    }
 }

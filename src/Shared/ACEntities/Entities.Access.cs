@@ -108,6 +108,9 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public int Blocked;
         public int NetworkId;
         public int PanelIdHardware;
+
+        /// <summary>When the server learnt of it: a panel keeps it for a while to send it (not a column).</summary>
+        public DateTime Created { get; set; } = DateTime.Now;
     }
 
     [Serializable]

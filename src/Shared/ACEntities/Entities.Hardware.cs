@@ -10,7 +10,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
     /// <summary>A panel network (table Networks); NetworkInfo (AC-215) and Ac825NetworkInfo derive from it.</summary>
     [Serializable]
-    public class BaseNetworkInfo : BaseEntityInfo
+    public class BaseNetworkInfo : BaseEntityInfo, IStatusInfo
     {
         /// <summary>dtConnected of a network that is not connected.</summary>
         public static readonly DateTime NOT_CONNECTED = new DateTime(0);

@@ -95,7 +95,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
     }
 
     [Serializable]
-    public abstract class AbstractHlxPanelInfo : HlxInfo
+    public abstract class AbstractHlxPanelInfo : HlxInfo, IStatusInfo
     {
         /// <summary>Baud rates the baud-rate search tries, in order.</summary>
         public static readonly int[] BAUDRATES = { 9600, 14400, 19200, 38400, 57600, 115200 };
@@ -153,6 +153,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         {
             return wIp == null ? "" : string.Join(".", wIp.Select(b => b.ToString()).ToArray());
         }
+
+        // IStatusInfo for HlxNetwork's base: wStatus and bEnabled stay fields (columns of HlxPanel), so they raise no events.
+        byte IStatusInfo.wStatus { get { return wStatus; } set { wStatus = value; } }
+        bool IStatusInfo.bEnabled { get { return bEnabled; } set { bEnabled = value; } }
+        event EventHandler<EntityStatusChangedEventArgs> IStatusInfo.StatusChanged { add { } remove { } }
+        event EventHandler<EventArgs> IStatusInfo.EnabledChanged { add { } remove { } }
 
         /// <summary>A deep copy: the network parses uploads into the copy, not into the panel it works with.</summary>
         public object Clone()

@@ -14,7 +14,7 @@ using Brarenix.Musketeer.Shared.RILShared;
 
 namespace Brarenix.Musketeer.Server
 {
-    public abstract class NetworkBase<MessageType, InfoType> where MessageType : BaseProtocolMessage where InfoType : BaseEntityInfo
+    public abstract class NetworkBase<MessageType, InfoType> where MessageType : BaseProtocolMessage where InfoType : BaseEntityInfo, IStatusInfo
     {
         #region Constants
 

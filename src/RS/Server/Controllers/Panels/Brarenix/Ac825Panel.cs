@@ -25,8 +25,8 @@ namespace Brarenix.Musketeer.Server
 			{
 				if (pliInfo != null)
 				{
-					(pliInfo as BaseEntityInfo).EnabledChanged -= OnEnabledChanged;
-					(pliInfo as BaseEntityInfo).StatusChanged -= new System.EventHandler<Brarenix.Musketeer.Shared.ACEntities.EntityStatusChangedEventArgs>(this.OnStatusChanged);
+					pliInfo.EnabledChanged -= OnEnabledChanged;
+					pliInfo.StatusChanged -= new System.EventHandler<Brarenix.Musketeer.Shared.ACEntities.EntityStatusChangedEventArgs>(this.OnStatusChanged);
 				}
 				var prev = pliInfo;
 				pliInfo = value;
