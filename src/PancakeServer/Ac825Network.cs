@@ -1199,7 +1199,7 @@ namespace Brarenix.Musketeer.Server
 								pnl.bEnabled &= pnl.bVersionOK;
 								if (((RequestFirmwareMessage)msgLastCommand).SaveCounter || bEnabledOld != pnl.bEnabled)
 								{
-									pnl.wStatus = flag ? (byte)ePanelStatus.BootOnly : (pnl.bEnabled ? pnlPanel.Info.wStatus : (byte)eNetworkStatus.STATUS_DISABLED);
+									pnl.wStatus = flag ? (byte)ePanelStatus.BootOnly : (pnl.bEnabled ? pnlPanel.Info.wStatus : (byte)ePanelStatus.Disabled);
 									DB.Instance.UpdatePanel(pnl, false, true);
 									pnlPanel.Info = pnl;
 								}
@@ -1266,7 +1266,7 @@ namespace Brarenix.Musketeer.Server
 										pnlPanel.Info.iFullUploadNum = pnlPanel.Info.iEventNum;
 										pnlPanel.Info.iEventNum++; // evn first event in cache
 										RILCommonDebug.DBG(@"Full upload started on panel " + pnlPanel.Info.tDesc);
-										pnlPanel.Info.wStatus = (byte)eNetworkStatus.STATUS_SERVICE;
+										pnlPanel.Info.wStatus = (byte)ePanelStatus.IncrementalUpload;
 										RaiseFullUploadStatus(pnlPanel.Info, false);
 										RaiseEventNumChanged(pnlPanel, pnlPanel.Info.iEventNum, pnlPanel.Info.iFullUploadNum);
 									}

@@ -13,14 +13,21 @@ namespace Brarenix.Musketeer.Server
         Delete = 2, DELETE = Delete, DELETED = Delete,
     }
 
-    /// <summary>Answer of a panel to one firmware data block.</summary>
+    /// <summary>
+    /// Answer of a panel to one firmware data block (DATA_BLOCK_RESPONSE, first data byte), as Network and Ac825Network
+    /// act on it: a retry sends the block again (a negative one counts towards failing), OldBuild and NotApplicable fail
+    /// the update, and any other code goes on with the next block. Accepted is that code, and the default that an ACK 0x80
+    /// answer leaves in DownloadDataBlockMessage.Acknowlege. KeepAlive is the first byte of an AC-215 block request,
+    /// 0x80 as in the AC-825 block.
+    /// </summary>
     public enum eFirmwareAck : byte
     {
-        PositiveRetry = 0, PART_ERASED = PositiveRetry,
+        Accepted = 0,
         NegativeRetry = 1, PART_FAILED = NegativeRetry,
-        OldBuild = 2, PART_REJECTED = OldBuild,
-        NotApplicable = 3,
-        KeepAlive = 4, PART_FOR_GROUP_ACK = KeepAlive,
+        PositiveRetry = 2, PART_ERASED = PositiveRetry,
+        OldBuild = 3, PART_REJECTED = OldBuild,
+        NotApplicable = 4, PART_FOR_GROUP_ACK = NotApplicable,
+        KeepAlive = 0x80,
     }
 
     public enum eDownloadFirmwareStatus

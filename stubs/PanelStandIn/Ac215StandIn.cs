@@ -44,6 +44,7 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
                     AC215Commands.REQUEST_TIME_DATE => (AC215Commands.TIME_DATE_INFO, s.ClockBytes()),
                     AC215Commands.REQUEST_USER_STATUS => (AC215Commands.USERS_STATUS, PanelState.UsersStatus(d)),
                     AC215Commands.PanelPassword => (AC215Commands.PASSWORD, s.PasswordBytes()),
+                    AC215Commands.FirmwareDownloadData => (AC215Commands.DATA_BLOCK_RESPONSE, new[] { (byte)eFirmwareAck.Accepted }),
                     _ => (Apply(s, (AC215Commands)cmd, d), new byte[0]),
                 };
             }

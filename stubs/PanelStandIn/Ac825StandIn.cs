@@ -109,6 +109,7 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
                             AC215Commands.REQUEST_PANEL_PASSWORD => (AC215Commands.CURRENT_PASSWORD, s.PasswordBytes()),
                             AC215Commands.C825_GET_STATUS => (AC215Commands.GET_EVENT_BUFF, s.Status825()),
                             AC215Commands.C825_FULL_UPLOAD => (AC215Commands.GET_EVENT_BUFF, s.Status825()),
+                            AC215Commands.DOWNLOAD_FIRMWARE_BLOCK => (AC215Commands.DOWNLOAD_DATA_BLOCK, new[] { (byte)eFirmwareAck.Accepted }),
                             _ => (Ac215StandIn.Apply(s, (AC215Commands)cmd, d), new byte[0]),
                         };
                         push = keyGiven && cmd >= 0x37 && cmd <= 0x3A; // manual commands change the status

@@ -2,41 +2,50 @@ using System;
 
 namespace Brarenix.Musketeer.Shared.ACEntities
 {
-    /// <summary>Status of a panel (PanelInfo.wStatus).</summary>
+    /// <summary>
+    /// Status of a panel (PanelInfo.wStatus). Network.cs, Ac825Network.cs, AcNetworkBase.cs and PanelBase.cs name the
+    /// same states differently; the aliases follow where the files do the same thing (a disabled panel is Panel_unknown
+    /// in Network and Disabled in Ac825Network; a failed panel is still polled, so Failed is none of the states that
+    /// let only firmware requests through).
+    /// </summary>
     public enum ePanelStatus : byte
     {
-        Panel_unknown = 0,
+        Panel_unknown = 0, Disabled = Panel_unknown,
         Enabled = 1, Panel_connected = Enabled,
-        Panel_down = 2, Failed = Panel_down, NotAnswer = Panel_down, PANEL_DISCONNECTED = Panel_down,
-        Panel_down_redundant = 3,
+        Panel_down = 2, NotAnswer = Panel_down,
+        Panel_down_redundant = 3, ConfigurationDifferences = Panel_down_redundant,
         Panel_downloading = 4, PANEL_DOWNLOADING = Panel_downloading, IncrementalUpload = Panel_downloading,
         PANEL_FULL_DOWNLOADING = 5,
         Panel_firmware_programming = 6, FirmvareProgramming = Panel_firmware_programming, FirmwareUpdating = Panel_firmware_programming,
         Panel_firmware_upgrade = 7, Boot = Panel_firmware_upgrade, BootOnly = Panel_firmware_upgrade,
         Panel_not_initialazed = 8, WaitInit = Panel_not_initialazed,
         Initializing = 9, PANEL_INITIALIZING = Initializing,
-        Disabled = 10,
+        Failed = 10, PANEL_DISCONNECTED = Failed,
         NetworkDisabled = 11,
         InitFaulted = 12,
         FirmwareUpdateFaulted = 13,
         Final = 14,
         FinishUpdating = 15,
-        ConfigurationDifferences = 16,
     }
 
-    /// <summary>Status of a network (NetworkInfo.wStatus).</summary>
+    /// <summary>
+    /// Status of a network (NetworkInfo.wStatus). The aliases follow where Network.cs, Ac825Network.cs and
+    /// AcNetworkBase.cs do the same thing: SetNetworkDisconnected (Network_failover_redundant, STATUS_WARNING), and
+    /// AcNetworkBase.StartPooling's literal 4, which the polling loops turn into the connected status; a connection that
+    /// keeps failing (NetWork_down, STATUS_OFFLINE); all panels failed (Network_transport_detected, STATUS_FAILED) or
+    /// some (Network_failover_detected).
+    /// </summary>
     public enum eNetworkStatus : byte
     {
         Network_unknown = 0,
         Running = 1, Network_connected = Running, STATUS_OK = Running,
-        Fault = 2, NetWork_down = Fault, STATUS_FAILED = Fault,
-        Disconnected = 3, Network_diconnected = Disconnected, STATUS_OFFLINE = Disconnected,
-        MildFault = 4, STATUS_WARNING = MildFault, Network_failover_detected = MildFault,
-        Disabled = 5, STATUS_DISABLED = Disabled,
-        Network_bussy = 6, STATUS_SERVICE = Network_bussy,
-        Network_initializing = 7,
-        Network_failover_redundant = 8,
-        Network_transport_detected = 9,
+        Fault = 2, STATUS_FAILED = Fault, Network_transport_detected = Fault,
+        NetWork_down = 3, STATUS_OFFLINE = NetWork_down,
+        Disconnected = 4, Network_failover_redundant = Disconnected, STATUS_WARNING = Disconnected, Network_diconnected = Disconnected,
+        MildFault = 5, Network_failover_detected = MildFault,
+        Disabled = 6, STATUS_DISABLED = Disabled,
+        Network_bussy = 7, STATUS_SERVICE = Network_bussy,
+        Network_initializing = 8,
         Stopped = 10,
         eNetworkStatus_ErrorNetwork = 11,
         eNetworkStatus_ErrorNoCom = 12,

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Brarenix.Musketeer.Shared.ACEntities;
+
+namespace Brarenix.Musketeer.Server.Tests
+{
+    /// <summary>
+    /// The panel stand-in (stubs/PanelStandIn) run as a process on a free loopback port: what it logged, one line per
+    /// request and answer, and waits on it. Disposing kills it.
+    /// </summary>
+    internal sealed class StandIn : IDisposable
+    {
+        private readonly Process process;
+        private readonly List<string> lines = new List<string>();
+
+        public int Port { get; }
+
+        /// <param name="kind">ac215, ac825 or hlx</param>
+        /// <param name="panels">AC-215 only: the panels on the bus, as the stand-in takes them ("1,2:3")</param>
+        public StandIn(string kind, string panels = "")
+        {
+            Port = FreePorts(kind == "ac825" ? 2 : 1);
+            string bin = Path.GetDirectoryName(typeof(StandIn).Assembly.Location); // tests/bin/<config>/net48
+            string config = Path.GetFileName(Path.GetDirectoryName(bin));
+            string exe = Path.GetFullPath(Path.Combine(bin, "..", "..", "..", "..", "stubs", "PanelStandIn", "bin", config, "net48", "PanelStandIn.exe"));
+            Assert(File.Exists(exe), "the stand-in is built: " + exe);
+            process = new Process
+            {
+                StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {kind} {Port} {panels}")
+                {
+                    UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true,
+                },
+            };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) { lines.Add(e.Data); Monitor.PulseAll(lines); } };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (lines) { lines.Add("stderr: " + e.Data); Monitor.PulseAll(lines); } };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            Assert(WaitLine(l => l.Contains("listening"), 10000), "the stand-in listens");
+        }
+
+        public string[] Lines { get { lock (lines) return lines.ToArray(); } }
+
+        public string Log => string.Join(Environment.NewLine, Lines);
+
+        /// <summary>Waits until a logged line matches.</summary>
+        public bool WaitLine(Func<string, bool> match, int ms) => WaitLines(match, 1, ms);
+
+        /// <summary>Waits until <paramref name="count"/> logged lines match.</summary>
+        public bool WaitLines(Func<string, bool> match, int count, int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            lock (lines)
+            {
+                while (lines.Count(match) < count)
+                {
+                    int left = (int)(end - DateTime.Now).TotalMilliseconds;
+                    if (left <= 0) return false;
+                    Monitor.Wait(lines, left);
+                }
+                return true;
+            }
+        }
+
+        public void Dispose()
+        {
+            try { if (!process.HasExited) process.Kill(); }
+            catch (InvalidOperationException) { }
+            process.WaitForExit(5000);
+            process.Dispose();
+        }
+
+        /// <summary>A loopback port that is free, with the <paramref name="count"/> - 1 ports after it.</summary>
+        private static int FreePorts(int count)
+        {
+            for (int attempt = 0; attempt < 20; attempt++)
+            {
+                var held = new List<TcpListener>();
+                try
+                {
+                    var first = new TcpListener(IPAddress.Loopback, 0);
+                    first.Start();
+                    held.Add(first);
+                    int port = ((IPEndPoint)first.LocalEndpoint).Port;
+                    if (port + count > 65535) continue;
+                    for (int i = 1; i < count; i++)
+                    {
+                        var next = new TcpListener(IPAddress.Loopback, port + i);
+                        next.Start();
+                        held.Add(next);
+                    }
+                    return port;
+                }
+                catch (SocketException) { }
+                finally { held.ForEach(l => l.Stop()); }
+            }
+            throw new InvalidOperationException("no free loopback port");
+        }
+
+        private static void Assert(bool ok, string what)
+        {
+            if (!ok) throw new InvalidOperationException("failed: " + what);
+        }
+    }
+
+    /// <summary>What a network raised, in order: the event's name, its sender and arguments; with waits on it.</summary>
+    internal sealed class Raised
+    {
+        private readonly List<(string Name, object Sender, EventArgs Args)> seen = new List<(string, object, EventArgs)>();
+
+        public void Add(string name, object sender, EventArgs args)
+        {
+            lock (seen)
+            {
+                seen.Add((name, sender, args));
+                Monitor.PulseAll(seen);
+            }
+        }
+
+        public T[] All<T>(string name) where T : EventArgs
+        {
+            lock (seen) return seen.Where(e => e.Name == name).Select(e => (T)e.Args).ToArray();
+        }
+
+        /// <summary>The first arguments of the event <paramref name="name"/> that match, raised within <paramref name="ms"/>; null if none.</summary>
+        public T Wait<T>(string name, Func<T, bool> match, int ms) where T : EventArgs
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            lock (seen)
+            {
+                while (true)
+                {
+                    foreach (var e in seen.Where(e => e.Name == name))
+                    {
+                        if (match((T)e.Args)) return (T)e.Args;
+                    }
+                    int left = (int)(end - DateTime.Now).TotalMilliseconds;
+                    if (left <= 0) return null;
+                    Monitor.Wait(seen, left);
+                }
+            }
+        }
+
+        public string Names { get { lock (seen) return string.Join(", ", seen.Select(e => e.Name)); } }
+
+        /// <summary>Subscribes to what MainEngine.AddEventHandlersToNetwork subscribes to.</summary>
+        public void Hook(IAcNetwork net)
+        {
+            net.AnswerAck80 += (s, e) => Add(nameof(net.AnswerAck80), s, e);
+            net.AnswerEvents += (s, e) => Add(nameof(net.AnswerEvents), s, e);
+            net.AnswerFirmVer += (s, e) => Add(nameof(net.AnswerFirmVer), s, e);
+            net.AnswerFirmwareAck += (s, e) => Add(nameof(net.AnswerFirmwareAck), s, e);
+            net.AnswerTime += (s, e) => Add(nameof(net.AnswerTime), s, e);
+            net.AnswerUsersStatus += (s, e) => Add(nameof(net.AnswerUsersStatus), s, e);
+            net.EventNumChanged += (s, e) => Add(nameof(net.EventNumChanged), s, e);
+            net.NetworkFailed += (s, e) => Add(nameof(net.NetworkFailed), s, e);
+            net.PanelFailed += (s, e) => Add(nameof(net.PanelFailed), s, e);
+            net.PanelFailCanceled += (s, e) => Add(nameof(net.PanelFailCanceled), s, e);
+            net.TimeOutNow += (s, e) => Add(nameof(net.TimeOutNow), s, e);
+            net.TransportState += (s, e) => Add(nameof(net.TransportState), s, e);
+            net.ManualOperationState += (s, e) => Add(nameof(net.ManualOperationState), s, e);
+            net.PanelDetected += (s, e) => Add(nameof(net.PanelDetected), s, e);
+            net.PanelStatusChanged += (s, e) => Add(nameof(net.PanelStatusChanged), s, e);
+            net.LinkedMessageFinished += (s, e) => Add(nameof(net.LinkedMessageFinished), s, e);
+            net.DownloadStatusChanged += (s, e) => Add(nameof(net.DownloadStatusChanged), s, e);
+            net.FirmwareProgrammingStatus += (s, e) => Add(nameof(net.FirmwareProgrammingStatus), s, e);
+            net.FullUploadStatus += (s, e) => Add(nameof(net.FullUploadStatus), s, e);
+            net.PanelsUpdated += (s, e) => Add(nameof(net.PanelsUpdated), s, e);
+            net.StatusChanged += (s, e) => Add(nameof(net.StatusChanged), s, e);
+        }
+    }
+
+    /// <summary>Networks and panels put in the database as a client does, and networks made and started as MainEngine does.</summary>
+    internal static class Engine
+    {
+        public static NetworkInfo Ac215Network(int port) => (NetworkInfo)DB.Instance.InsertNetwork(new NetworkInfo
+        {
+            tDesc = "AC-215 network", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = port, bEnabled = true,
+        });
+
+        public static PanelInfo Ac215Panel(NetworkInfo net, int id, bool twodoors = false, int eventnum = 0) =>
+            (PanelInfo)DB.Instance.InsertPanel(new PanelInfo
+            {
+                tDesc = "Panel " + id, IdNetwork = net.ID, IdHardware = id, bDoublePanel = twodoors, bEnabled = true, iEventNum = eventnum,
+            }, twodoors ? new[] { false, false } : new[] { false }, twodoors ? new[] { false, false, false, false } : new[] { false, false }, null);
+
+        /// <summary>MainEngine.AddNetwork(NetworkInfo), then StartPooling as UpdateNetworks does.</summary>
+        public static Network Start(NetworkInfo ni, Raised raised)
+        {
+            ni = (NetworkInfo)DB.Instance.GetNetworks().Single(n => n.ID == ni.ID);
+            var net = new Network(ni);
+            raised.Hook(net);
+            net.PanelPassword += (s, e) => raised.Add(nameof(net.PanelPassword), s, e);
+            net.UpdatePanels(DB.Instance.GetPanelsByNet(ni.ID).Cast<PanelInfo>(), DB.Instance.GetLinksPanel());
+            net.UpdateCameras(DB.Instance.GetCameraViTraxByNetworkId(ni.ID));
+            net.StartPooling();
+            return net;
+        }
+    }
+}

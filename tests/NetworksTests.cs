@@ -1,0 +1,185 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Brarenix.Musketeer.Server.Messages.HlxProtocol;
+using Brarenix.Musketeer.Server.Messages.Protocol;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Xunit;
+
+namespace Brarenix.Musketeer.Server.Tests
+{
+    /// <summary>
+    /// The panel networks as MainEngine makes and starts them from the database, each talking to the panel stand-in
+    /// (or, for the answer-matching rule, to a scripted panel) on loopback: one test per job, then the rules they rest on.
+    /// </summary>
+    [Collection("database")]
+    public class NetworksTests
+    {
+        private const int WAIT = 8000;
+
+        /// <summary>Runs <paramref name="test"/> on a started AC-215 network of the stand-in's panels; stops it after.</summary>
+        private static void OnAc215(string panels, Action<NetworkInfo> setup, Action<Network, Raised, StandIn> test)
+        {
+            using (new TestDatabase(true))
+            using (var standin = new StandIn("ac215", panels))
+            {
+                NetworkInfo ni = Engine.Ac215Network(standin.Port);
+                setup(ni);
+                var raised = new Raised();
+                Network net = Engine.Start(ni, raised);
+                try { test(net, raised, standin); }
+                catch (Exception) { Console.WriteLine("raised: " + raised.Names + Environment.NewLine + standin.Log); throw; }
+                finally { net.StopNetwork(); }
+            }
+        }
+
+        private static int EventNumber(byte[] ev) => ev[12] << 8 | ev[13];
+
+        [Fact]
+        public void Ac215NetworkPollsThePanelsEvents()
+        {
+            OnAc215("1", ni => Engine.Ac215Panel(ni, 1), (net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Events.Any(ev => ev != null && EventNumber(ev) == 3), WAIT));
+                var events = raised.All<AnswerEventsEventArgs>("AnswerEvents").SelectMany(e => e.Events).Where(ev => ev != null).ToArray();
+                Assert.Equal(new[] { 1, 2, 3 }, events.Select(EventNumber));
+                Assert.All(events, ev => Assert.Equal(0x20, ev[5]));
+                Assert.Equal(3, ((Panel)net[1]).Info.iEventNum);
+                Assert.Equal((byte)eNetworkStatus.Network_connected, net.Info.wStatus);
+                Assert.Equal((byte)ePanelStatus.Panel_connected, ((Panel)net[1]).Info.wStatus);
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkDeliversManualOperations()
+        {
+            OnAc215("1", ni => Engine.Ac215Panel(ni, 1), (net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3, WAIT));
+                var ops = new[]
+                {
+                    new ManualOperaionInfo { ManualType = eManual.Output, arrId = new[] { 1 }, iType = 3 },      // open door 1's relay
+                    new ManualOperaionInfo { ManualType = eManual.Reader, arrId = new[] { 1 }, iType = 4, iMode = 2 },
+                    new ManualOperaionInfo { ManualType = eManual.Input, arrId = new[] { 1 }, iType = 1 },
+                    new ManualOperaionInfo { ManualType = eManual.Sounder, iType = 2 },
+                    new ManualOperaionInfo { ManualType = eManual.Antipassback, iType = 0xFF, arrId = new[] { 0 } },
+                };
+                foreach (ManualOperaionInfo op in ops) Assert.True(net.AddManualOperation(op, 1), op.ManualType.ToString());
+                foreach (string cmd in new[] { "38", "39", "3A", "37", "3B" })
+                {
+                    Assert.True(standin.WaitLine(l => l.Contains(" RX ") && l.Contains("cmd " + cmd + " "), WAIT), "cmd " + cmd);
+                }
+                Assert.NotNull(raised.Wait<ManualOperationStateEventArgs>("ManualOperationState", e => e.Received && e.Message is ForgiveAntipassbackMessage, WAIT));
+                Assert.Equal(5, raised.All<ManualOperationStateEventArgs>("ManualOperationState").Count(e => e.Received));
+                // the panel's status block shows output 1 open and under manual control
+                Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Status != null && (e.Status[0] & 1) == 1 && (e.Status[2] & 1) == 1, WAIT));
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkSetsAndReadsThePanelsTime()
+        {
+            TimeSpan shift = TimeSpan.FromHours(2);
+            OnAc215("1", ni =>
+            {
+                PanelInfo pi = Engine.Ac215Panel(ni, 1);
+                pi.lTimespanTicks = shift.Ticks;
+                DB.Instance.UpdatePanel(pi, null, null, null);
+            }, (net, raised, standin) =>
+            {
+                Assert.True(net.AddUpdateTime(1, false));
+                Assert.NotNull(raised.Wait<AnswerAck80EventArgs>("AnswerAck80", e => e.Message is UpdateTimeDateMessage, WAIT));
+                Assert.True(net.AddRequestTime(1));
+                AnswerTimeEventArgs time = raised.Wait<AnswerTimeEventArgs>("AnswerTime", e => true, WAIT);
+                Assert.NotNull(time);
+                Assert.InRange((time.Date - DateTime.Now - shift).TotalSeconds, -5, 5);
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkReadsFirmwareVersionAndUsersStatus()
+        {
+            OnAc215("1", ni => Engine.Ac215Panel(ni, 1), (net, raised, standin) =>
+            {
+                Assert.True(net.AddFirmwareRequest(1, false));
+                AnswerFirmVerEventArgs fw = raised.Wait<AnswerFirmVerEventArgs>("AnswerFirmVer", e => true, WAIT);
+                Assert.NotNull(fw);
+                Assert.Equal("ac215IPv04_05", fw.Info.tFirmware);
+                Assert.Equal("btl_ac215IPv3_00", fw.Info.tBootloader);
+                Assert.True(fw.Info.bVersionOK);
+                Assert.Equal(eACType.One_reader_2_in_2_out, fw.Info.wACType);
+
+                Assert.True(net.AddRequestUserStatus(1, new[] { 1, 2 }, false));
+                Assert.NotNull(raised.Wait<AnswerUsersStatusEventArgs>("AnswerUsersStatus", e => e.Message is RequestUsersStatusMessage, WAIT));
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkSendsQueuedDownloadsAndActsOnTheAnswers()
+        {
+            OnAc215("1", ni => Engine.Ac215Panel(ni, 1), (net, raised, standin) =>
+            {
+                PanelInfo pi = (PanelInfo)DB.Instance.GetPanelsByNet(net.Info.ID).Single();
+                var tz = new DownloadInfo(net.Info.ID, pi.ID, AC215Commands.UPDATE_TIMEZONE, 1, 1, 0);
+                var pass = new DownloadInfo(net.Info.ID, pi.ID, AC215Commands.REQUEST_PANEL_PASSWORD, 0, 0, 0);
+                DB.Instance.InsertDownload(tz);
+                DB.Instance.InsertDownload(pass);
+                Assert.True(net.AddMessages(new[] { tz, pass }));
+                Assert.NotNull(raised.Wait<AnswerAck80EventArgs>("AnswerAck80", e => e.Message.MessageId == tz.ID && e.Message is UpdateTimezonesMessage, WAIT));
+                PanelPasswordEventArgs pw = raised.Wait<PanelPasswordEventArgs>("PanelPassword", e => e.Message.MessageId == pass.ID, WAIT);
+                Assert.NotNull(pw);
+                Assert.Equal("", pw.Password);
+                Assert.True(((Panel)net[1]).Info.bEnabled, "the password matches the network's");
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkDetectsThePanelsOnTheBus()
+        {
+            OnAc215("1,2:3", ni => { }, (net, raised, standin) =>
+            {
+                net.DetectPanels = true;
+                try
+                {
+                    Assert.NotNull(raised.Wait<PanelDetectedEventArgs>("PanelDetected", e => e.PanelInfo?.IdHardware == 2, 15000));
+                }
+                finally { net.DetectPanels = false; }
+                var found = raised.All<PanelDetectedEventArgs>("PanelDetected").Where(e => e.PanelInfo != null).Select(e => e.PanelInfo).ToArray();
+                Assert.Equal(new[] { 1, 2 }, found.Select(p => p.IdHardware));
+                Assert.Equal(new[] { false, true }, found.Select(p => p.bDoublePanel));
+                Assert.All(found, p => Assert.Equal("ac215IPv04_05", p.tFirmware));
+            });
+        }
+
+        /// <summary>An Intel HEX firmware of <paramref name="lines"/> 16-byte lines.</summary>
+        private static string Firmware(int lines)
+        {
+            var sb = new StringBuilder();
+            for (int i = 0; i < lines; i++)
+            {
+                byte[] rec = new byte[] { 16, (byte)(i * 16 >> 8), (byte)(i * 16), 0 }.Concat(Enumerable.Range(0, 16).Select(k => (byte)(i + k))).ToArray();
+                sb.Append(':').Append(string.Concat(rec.Select(b => b.ToString("X2")))).Append(((byte)-rec.Sum(b => b)).ToString("X2")).Append("\r\n");
+            }
+            return sb.Append(":00000001FF\r\n").ToString();
+        }
+
+        [Fact]
+        public void Ac215NetworkUpdatesThePanelsFirmware()
+        {
+            OnAc215("1", ni => Engine.Ac215Panel(ni, 1), (net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3, WAIT));
+                Assert.True(net.AddFirmwareUpgrade(1, Firmware(12)));  // bootloader start, 2 blocks, end block
+                LinkedMessageFinishedEventArgs done = raised.Wait<LinkedMessageFinishedEventArgs>("LinkedMessageFinished", e => e.Message is FirmwareProgrammingMessage, 20000);
+                Assert.NotNull(done);
+                Assert.True(done.Success);
+                Assert.Equal(3, standin.Lines.Count(l => l.Contains(" RX ") && l.Contains("cmd 67")));
+                Assert.Equal(new[] { eDownloadFirmwareStatus.Started, eDownloadFirmwareStatus.Finished },
+                    raised.All<FirmwareProgrammingEventArgs>("FirmwareProgrammingStatus").Select(e => e.Status).ToArray());
+                Assert.All(raised.All<AnswerFirmwareEventArgs>("AnswerFirmwareAck"), e => Assert.Equal(eFirmwareAck.Accepted, e.Acknowledge));
+            });
+        }
+    }
+}
