@@ -190,6 +190,32 @@ namespace Brarenix.Musketeer.Server.Tests
                 tDesc = "Panel " + id, IdNetwork = net.ID, IdHardware = id, bDoublePanel = twodoors, bEnabled = true, iEventNum = eventnum,
             }, twodoors ? new[] { false, false } : new[] { false }, twodoors ? new[] { false, false, false, false } : new[] { false, false }, null);
 
+        public static Ac825NetworkInfo Ac825Network(int port) => (Ac825NetworkInfo)DB.Instance.InsertNetwork(new Ac825NetworkInfo
+        {
+            tDesc = "AC-825 network", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = port, bEnabled = true,
+        });
+
+        public static Ac825PanelInfo Ac825Panel(Ac825NetworkInfo net) =>
+            (Ac825PanelInfo)DB.Instance.InsertPanel(new Ac825PanelInfo
+            {
+                tDesc = "AC-825 panel", IdNetwork = net.ID, IdHardware = 1, bDoublePanel = true, bEnabled = true,
+            }, new[] { false, false }, new[] { false, false, false, false }, null);
+
+        /// <summary>
+        /// MainEngine.AddNetwork(Ac825NetworkInfo), then StartPooling as UpdateNetworks does. Its event listener (port + 1)
+        /// is bound to loopback through the INI key StaticIP.
+        /// </summary>
+        public static Ac825Network Start(Ac825NetworkInfo ni, Raised raised)
+        {
+            IniFile.SetValue("StaticIP", "127.0.0.1");
+            ni = (Ac825NetworkInfo)DB.Instance.GetNetworks().Single(n => n.ID == ni.ID);
+            var net = new Ac825Network(ni);
+            raised.Hook(net);
+            net.UpdatePanel(DB.Instance.GetPanelsByNet(ni.ID).Cast<Ac825PanelInfo>().First(), DB.Instance.GetLinksPanel());
+            net.StartPooling();
+            return net;
+        }
+
         /// <summary>MainEngine.AddNetwork(NetworkInfo), then StartPooling as UpdateNetworks does.</summary>
         public static Network Start(NetworkInfo ni, Raised raised)
         {

@@ -181,5 +181,91 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.All(raised.All<AnswerFirmwareEventArgs>("AnswerFirmwareAck"), e => Assert.Equal(eFirmwareAck.Accepted, e.Acknowledge));
             });
         }
+    
+
+        /// <summary>Runs <paramref name="test"/> on a started AC-825 network of the stand-in's panel; stops it after.</summary>
+        private static void OnAc825(Action<Ac825Network, Raised, StandIn> test)
+        {
+            using (new TestDatabase(true))
+            using (var standin = new StandIn("ac825"))
+            {
+                Ac825NetworkInfo ni = Engine.Ac825Network(standin.Port);
+                Engine.Ac825Panel(ni);
+                var raised = new Raised();
+                Ac825Network net = Engine.Start(ni, raised);
+                try { test(net, raised, standin); }
+                catch (Exception) { Console.WriteLine("raised: " + raised.Names + Environment.NewLine + standin.Log); throw; }
+                finally { net.StopNetwork(); }
+            }
+        }
+
+        [Fact]
+        public void Ac825NetworkTakesTheEventsThePanelPushes()
+        {
+            OnAc825((net, raised, standin) =>
+            {
+                AnswerFirmVerEventArgs fw = raised.Wait<AnswerFirmVerEventArgs>("AnswerFirmVer", e => true, WAIT);
+                Assert.NotNull(fw);
+                Assert.Equal("ac825v00_01_05", fw.Info.tFirmware);
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3, WAIT));
+                Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Events.Any(ev => ev != null && EventNumber(ev) == 3), WAIT));
+                var events = raised.All<AnswerEventsEventArgs>("AnswerEvents").SelectMany(e => e.Events).Where(ev => ev != null).ToArray();
+                Assert.Equal(new[] { 1, 2, 3 }, events.Select(EventNumber));
+                Assert.True(standin.WaitLine(l => l.Contains("RX ac825-events") && l.Contains("cmd 80"), WAIT), "the network acknowledges the push");
+                Ac825Panel pnl = (Ac825Panel)net[(int)eIdHardware.HW_ID_GLOBAL_PANEL];
+                Assert.Equal(3, pnl.Info.iEventNum);
+                Assert.Equal((byte)eNetworkStatus.STATUS_OK, net.Info.wStatus);
+            });
+        }
+
+        [Fact]
+        public void Ac825NetworkDeliversManualOperations()
+        {
+            OnAc825((net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3, WAIT));
+                Assert.True(net.AddManualOperation(new ManualOperaionInfo { ManualType = eManual.MANUAL_RELAY, arrId = new[] { 1 }, iType = 3 }, 1));
+                Assert.True(net.AddManualOperation(new ManualOperaionInfo { ManualType = eManual.MANUAL_SOUNDER, iType = 2 }, 1));
+                Assert.NotNull(raised.Wait<ManualOperationStateEventArgs>("ManualOperationState", e => e.Received && e.Message.Command == AC215Commands.AC215_MANUAL_OUTPUT, WAIT));
+                Assert.NotNull(raised.Wait<ManualOperationStateEventArgs>("ManualOperationState", e => e.Received && e.Message.Command == AC215Commands.AC215_MANUAL_SOUND, WAIT));
+                // the panel pushes its new status: output 1 open and manual, the sounder on
+                Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Status != null && (e.Status[0] & 1) == 1 && (e.Status[4] & 1) == 1 && (e.Status[30] & 1) == 1, WAIT));
+            });
+        }
+
+        [Fact]
+        public void Ac825NetworkSetsAndReadsThePanelsTime()
+        {
+            OnAc825((net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<AnswerFirmVerEventArgs>("AnswerFirmVer", e => true, WAIT));
+                Ac825Panel pnl = (Ac825Panel)net[(int)eIdHardware.HW_ID_GLOBAL_PANEL];
+                pnl.Info.lTimespanTicks = TimeSpan.FromHours(-3).Ticks;
+                Assert.True(net.AddUpdateTime(1, false));
+                Assert.NotNull(raised.Wait<AnswerAck80EventArgs>("AnswerAck80", e => e.Message.Command == AC215Commands.UPDATE_TIME && !((IUpdateTimeDateMessage)e.Message).Automatic, WAIT));
+                Assert.True(net.AddRequestTime(1));
+                AnswerTimeEventArgs time = raised.Wait<AnswerTimeEventArgs>("AnswerTime", e => true, WAIT);
+                Assert.NotNull(time);
+                Assert.InRange((time.Date - DateTime.Now - TimeSpan.FromHours(-3)).TotalSeconds, -5, 5);
+            });
+        }
+
+        [Fact]
+        public void Ac825NetworkUpdatesThePanelsFirmware()
+        {
+            OnAc825((net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3, WAIT));
+                Assert.True(net.AddFirmwareUpgrade(1, Firmware(12)));  // bootloader start, 2 blocks, end block
+                // after the bootloader starts the network waits 20 ticks (10 s) and connects again
+                LinkedMessageFinishedEventArgs done = raised.Wait<LinkedMessageFinishedEventArgs>("LinkedMessageFinished", e => e.Message is Messages.Protocol825.FirmwareProgrammingMessage, 25000);
+                Assert.NotNull(done);
+                Assert.True(done.Success);
+                Assert.Equal(3, standin.Lines.Count(l => l.Contains(" RX ac825 ") && l.Contains("cmd 67")));
+                Assert.Equal(new[] { eDownloadFirmwareStatus.Started, eDownloadFirmwareStatus.Finished },
+                    raised.All<FirmwareProgrammingEventArgs>("FirmwareProgrammingStatus").Select(e => e.Status).ToArray());
+                Assert.All(raised.All<AnswerFirmwareEventArgs>("AnswerFirmwareAck"), e => Assert.Equal(eFirmwareAck.Accepted, e.Acknowledge));
+            });
+        }
     }
 }
