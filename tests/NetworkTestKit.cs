@@ -216,6 +216,31 @@ namespace Brarenix.Musketeer.Server.Tests
             return net;
         }
 
+        public static AbstractHlxPanelInfo HlxPanel(int port) => DB.Instance.InsertHlxPanelInfo(new HLX40PanelInfo
+        {
+            tDesc = "HLX panel", wType = eHlxNetworkType.TCPIP, wIp = new byte[] { 127, 0, 0, 1 }, iPort = port, bEnabled = true,
+        });
+
+        /// <summary>MainEngine.AddHlxNetwork, then StartPooling as UpdateHlxNetworks does.</summary>
+        public static HlxNetwork Start(AbstractHlxPanelInfo hpi, Raised raised)
+        {
+            hpi = DB.Instance.GetHlxPanelInfos().Single(p => p.ID == hpi.ID);
+            var hlx = new HlxNetwork(hpi);
+            hlx.AcknowledgeReceived += (s, e) => raised.Add(nameof(hlx.AcknowledgeReceived), s, e);
+            hlx.PanelInformationReceived += (s, e) => raised.Add(nameof(hlx.PanelInformationReceived), s, e);
+            hlx.ZoneInformationReceived += (s, e) => raised.Add(nameof(hlx.ZoneInformationReceived), s, e);
+            hlx.SystemStatusReceived += (s, e) => raised.Add(nameof(hlx.SystemStatusReceived), s, e);
+            hlx.EventsReceived += (s, e) => raised.Add(nameof(hlx.EventsReceived), s, e);
+            hlx.TimeOutNow += (s, e) => raised.Add(nameof(hlx.TimeOutNow), s, e);
+            hlx.LinkedMessageFinished += (s, e) => raised.Add(nameof(hlx.LinkedMessageFinished), s, e);
+            hlx.WrongTypeDetected += (s, e) => raised.Add(nameof(hlx.WrongTypeDetected), s, e);
+            hlx.SearchStatusChanged += (s, e) => raised.Add(nameof(hlx.SearchStatusChanged), s, e);
+            hlx.StatusChanged += (s, e) => raised.Add(nameof(hlx.StatusChanged), s, e);
+            hlx.AddLinks(DB.Instance.GetHLXACLinkInfoByHlxPanel(hpi.ID));
+            hlx.StartPooling();
+            return hlx;
+        }
+
         /// <summary>MainEngine.AddNetwork(NetworkInfo), then StartPooling as UpdateNetworks does.</summary>
         public static Network Start(NetworkInfo ni, Raised raised)
         {

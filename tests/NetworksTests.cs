@@ -267,5 +267,87 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.All(raised.All<AnswerFirmwareEventArgs>("AnswerFirmwareAck"), e => Assert.Equal(eFirmwareAck.Accepted, e.Acknowledge));
             });
         }
+
+        /// <summary>Runs <paramref name="test"/> on a started HLX network of the stand-in's panel, once it knows the panel; stops it after.</summary>
+        private static void OnHlx(Action<HlxNetwork, Raised, StandIn> test)
+        {
+            using (new TestDatabase(true))
+            using (var standin = new StandIn("hlx"))
+            {
+                AbstractHlxPanelInfo hpi = Engine.HlxPanel(standin.Port);
+                var raised = new Raised();
+                HlxNetwork net = Engine.Start(hpi, raised);
+                try
+                {
+                    Assert.NotNull(raised.Wait<HLXDeviceEventArgs>("PanelInformationReceived", e => true, WAIT));
+                    Assert.Equal(2.8, net.Info.fDBVersion, 3);
+                    Assert.Equal("HLX40 V2.80", net.Info.tFWVersion);
+                    test(net, raised, standin);
+                }
+                catch (Exception) { Console.WriteLine("raised: " + raised.Names + Environment.NewLine + standin.Log); throw; }
+                finally { net.StopNetwork(); }
+            }
+        }
+
+        [Fact]
+        public void HlxNetworkReadsTheEventsLog()
+        {
+            OnHlx((net, raised, standin) =>
+            {
+                HlxEventsReceivedEventArgs log = raised.Wait<HlxEventsReceivedEventArgs>("EventsReceived", e => e.Events.Length > 0, WAIT);
+                Assert.NotNull(log);
+                Assert.Equal(new[] { 1, 2, 3 }, log.Events.Select(e => (int)e.EventReporter));
+                Assert.Equal(new[] { 0, 1, 2 }, log.Events.Select(e => e.EventNum));
+                Assert.All(log.Events, e => Assert.InRange((DateTime.Now - e.EventDate).TotalMinutes, 0, 5));
+                Assert.Equal((byte)eHlxStatus.Connected, net.Info.wStatus);
+            });
+        }
+
+        [Fact]
+        public void HlxNetworkSetsAndReadsThePanelsTimeAndStatus()
+        {
+            OnHlx((net, raised, standin) =>
+            {
+                net.UpdateTimeDate();  // MainEngine's hourly clock setting
+                Assert.True(standin.WaitLine(l => l.Contains("RX hlx") && l.Contains("cmd 1E"), WAIT));
+                var date = new DateTime(DateTime.Now.Year + 1, 3, 4, 5, 6, 0);
+                Assert.True(net.AddMessage(new SystemStatusDownloadMessage(net.Info.ID, net.Info.AuthCode, date)));
+                Assert.NotNull(raised.Wait<HlxCommandResponseEventArgs>("AcknowledgeReceived", e => e.Command == eHlxCommands.SystemStatusDownload, WAIT));
+                Assert.True(net.AddMessage(new SystemStatusRequestMessage(net.Info.ID, net.Info.AuthCode)));
+                HLXDeviceEventArgs st = raised.Wait<HLXDeviceEventArgs>("SystemStatusReceived", e => ((HlxSystemStatusInfo)e.Entity).PanelTime.Year == date.Year, WAIT);
+                Assert.NotNull(st);
+                var status = (HlxSystemStatusInfo)st.Entity;
+                Assert.InRange((status.PanelTime - date).TotalMinutes, 0, 2);
+                Assert.All(status.Partitions, p => Assert.True(p.Ready));
+            });
+        }
+
+        [Fact]
+        public void HlxNetworkSendsCommands()
+        {
+            OnHlx((net, raised, standin) =>
+            {
+                Assert.True(net.AddMessage(new SystemStatusRemotePcActivationMessage(net.Info.ID, net.Info.AuthCode, eRemoteActivationType.BypassZoneMode, 3)));
+                HlxCommandResponseEventArgs ack = raised.Wait<HlxCommandResponseEventArgs>("AcknowledgeReceived", e => e.Command == eHlxCommands.SystemStatusRemotePcActivationRequest, WAIT);
+                Assert.NotNull(ack);
+                Assert.Equal(eHlxAcknowledgeResponse.ACK, ack.Acknowledge);
+                Assert.True(standin.WaitLine(l => l.Contains("RX hlx") && l.Contains("cmd 1F"), WAIT));
+            });
+        }
+
+        [Fact]
+        public void HlxNetworkRequestsAndUpdatesConfiguration()
+        {
+            OnHlx((net, raised, standin) =>
+            {
+                Assert.True(net.AddMessage(new ZoneInformationRequestMessage(net.Info.ID, net.Info.AuthCode)));
+                HLXDeviceEventArgs zones = raised.Wait<HLXDeviceEventArgs>("ZoneInformationReceived", e => true, WAIT);
+                Assert.NotNull(zones);
+                Assert.Equal(40, ((AbstractHlxPanelInfo)zones.Entity).Zones.Length);
+                var hlx40 = (HLX40PanelInfo)net.Info;
+                Assert.True(net.AddMessage(new ZoneInformationDownloadMessage(net.Info.ID, net.Info.AuthCode, hlx40.ZoneInfo)));
+                Assert.NotNull(raised.Wait<HlxCommandResponseEventArgs>("AcknowledgeReceived", e => e.Command == eHlxCommands.ZONE_INFORMATION_DOWNLOAD && e.Acknowledge == eHlxAcknowledgeResponse.ACK, WAIT));
+            });
+        }
     }
 }

@@ -12,8 +12,8 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
         private const int EVENTS_PER_PAGE = 31;
 
         /// <summary>
-        /// Requests whose upload HlxNetwork parses itself (RSSI, bypass) or hands to AbstractHlxPanelInfo.Parse*Upload,
-        /// which is not written yet: those are answered zero-filled, as long as the matching download without its auth code.
+        /// Requests whose upload HlxNetwork parses itself (RSSI, bypass) or hands to AbstractHlxPanelInfo.Parse*Upload:
+        /// those are answered zero-filled, as long as the matching download without its auth code.
         /// </summary>
         private static readonly Dictionary<eHlxCommands, (eHlxCommands Rsp, int Len)> Uploads = new Dictionary<eHlxCommands, (eHlxCommands, int)>
         {
@@ -49,12 +49,12 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
                 if (cmd == eHlxCommands.SystemStatusDownload) SetClock(d);
                 (rsp, data) = cmd switch
                 {
-                    // own layout (ParsePanelInfoUpload is not written): [0] panel type 40, [1..2] database version 2.8
-                    // (the one MainEngine accepts for HLX-40), [3..18] firmware name, [19] time and date format
+                    // as AbstractHlxPanelInfo.ParsePanelInfoUpload reads it: [0] time and date format, [1] zones (40),
+                    // [2..3] database version 2.8 (the one MainEngine accepts for HLX-40), [4..19] firmware name
                     eHlxCommands.PanelInformationRequest => (eHlxCommands.PanelInfoUpload, PanelInfo()),
-                    // own layout (ParseSystemStatusUpload is not written): [0..4] the clock as SystemStatusDownload
-                    // sends it, then 4 partitions of 4 status bytes as in KeepAlive
-                    eHlxCommands.SystemStatusRequest => (eHlxCommands.SystemStatusUpload, ClockBytes().Concat(Partitions()).ToArray()),
+                    // as AbstractHlxPanelInfo.ParseSystemStatusUpload reads it: [0..4] the clock as SystemStatusDownload
+                    // sends it, then 4 partitions of 2 status bytes (the first 2 of a KeepAlive partition)
+                    eHlxCommands.SystemStatusRequest => (eHlxCommands.SystemStatusUpload, ClockBytes().Concat(Partitions().Where((b, i) => i % 4 < 2)).ToArray()),
                     eHlxCommands.EventsLogIndexRequest => (eHlxCommands.EventsLogIndexUpload, new byte[] { 0, PanelState.EVENTS }),
                     eHlxCommands.EventsLogRequest => (eHlxCommands.EventsLogUpload, EventsPage(d.Length > 2 ? d[2] : 0)),
                     eHlxCommands.KeepAliveRequest => (eHlxCommands.KeepAlive, Partitions()),
@@ -77,10 +77,10 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
         private static byte[] PanelInfo()
         {
             var data = new byte[20];
-            data[0] = 40;
-            data[1] = 2;
-            data[2] = 8;
-            Frames.PutAscii(data, 3, "HLX40 V2.80");
+            data[1] = 40;
+            data[2] = 2;
+            data[3] = 8;
+            Frames.PutAscii(data, 4, "HLX40 V2.80");
             return data;
         }
 
