@@ -101,7 +101,8 @@ CREATE TABLE Reader (ID INTEGER PRIMARY KEY, tDesc TEXT, IdPanel INTEGER, wReade
     wStatusManual INTEGER);
 CREATE TABLE LinksPanel (ID INTEGER PRIMARY KEY, tDesc TEXT, IdPanel INTEGER, wSource INTEGER, eSourceType INTEGER, bEnabled INTEGER,
     iPriority INTEGER, eEvent INTEGER, bGlobalOutput INTEGER, eOperation INTEGER, eDestinationType INTEGER, wDestination INTEGER,
-    IdTimeZone INTEGER, bAlarm INTEGER, wPTZPresetPozition INTEGER, dtTime DATETIME, ToggleClose INTEGER);
+    IdTimeZone INTEGER, bAlarm INTEGER, wPTZPresetPozition INTEGER, dtTime DATETIME, ToggleClose INTEGER,
+    tEventDesc TEXT, iCamera INTEGER, eCameraType INTEGER, eCameraPopupOption INTEGER, dtVitraxRecording DATETIME);
 CREATE TABLE LinkAlarmPC (ID INTEGER PRIMARY KEY, tDesc TEXT, IdLink INTEGER, tPCName TEXT, bPopup INTEGER);
 CREATE TABLE Download (ID INTEGER PRIMARY KEY, tDesc TEXT, IdNetwork INTEGER, IdPanel INTEGER, eCommand INTEGER, IdRecord INTEGER,
     iTemp1 INTEGER, iTemp2 INTEGER, bFailed INTEGER, tMassIds TEXT);

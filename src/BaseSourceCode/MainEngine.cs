@@ -8,6 +8,7 @@ using System.ServiceModel.Dispatcher;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.RILShared;
+using c_Commands = Brarenix.Musketeer.Server.AC215Commands;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;
 using Brarenix.Musketeer.Shared.VitraxLib;
 using Wcf_LPRClients;
@@ -388,11 +389,11 @@ namespace Brarenix.Musketeer.Server
             switch (link.eEvent)
             {
                 case eEventType.INPUT_ALARM:
-                    return src is InOutInfo && src.wStatus == (byte)eInOutStatus.ALARM;
+                    return src is InOutInfo && ((InOutInfo)src).wStatus == (byte)eInOutStatus.ALARM;
                 case eEventType.INPUT_SECURE:
-                    return src is InOutInfo && src.wStatus == (byte)eInOutStatus.SECURE;
+                    return src is InOutInfo && ((InOutInfo)src).wStatus == (byte)eInOutStatus.SECURE;
                 case eEventType.INPUT_MASKED:
-                    return src is InOutInfo && src.wStatus == (byte)eInOutStatus.MASKED;
+                    return src is InOutInfo && ((InOutInfo)src).wStatus == (byte)eInOutStatus.MASKED;
                 default: return false;
             }
         }

@@ -15,6 +15,7 @@ using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
 using ACCSInterface = Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.VitraxLib;
 
 namespace Brarenix.Musketeer.Server
 {

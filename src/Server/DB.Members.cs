@@ -7,6 +7,7 @@ using Brarenix.Musketeer.Server.Properties;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
+using Brarenix.Musketeer.Shared.VitraxLib;
 
 namespace Brarenix.Musketeer.Server
 {

@@ -524,7 +524,7 @@ namespace Brarenix.Musketeer.Server
             return EventPanelInfo.UNKNOWN_DATE;
         }
 
-        public AlarmInfo GetAlarmsLinkHandler(EventPanelInfo info, string tpc)
+        public AlarmInfo GetAlarmsLinkHandler(EventPanelInfo info, string tpc = null)
         {
             SetThreadPriorityAndCulture();
             try

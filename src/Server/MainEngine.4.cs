@@ -1,9 +1,5 @@
 using System;
 using Brarenix.Musketeer.Server.Messages;
-using Brarenix.Musketeer.Server.ReplySender;
-using Brarenix.Musketeer.Server.Utilities;
-using Brarenix.Musketeer.Server.Utilities.DownloadUtilities;
-using Brarenix.Musketeer.Server.Utilities.Maintenance;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.VitraxLib;

@@ -6,7 +6,7 @@ using System.Text;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
-using Brarenix.Musketeer.Shared.SharedResources;
+using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources;
 
 namespace Brarenix.Musketeer.Server
 {
@@ -135,7 +135,7 @@ namespace Brarenix.Musketeer.Server
             int[] panels = (acc.AreaReaders.Select(r => r.IdPanel)).Distinct().ToArray();
             foreach (int pnlid1 in panels)
             {
-                IAcNetwork nt = dctNetworks.Values.FirstOrDefault(n => n.Panels.First(p => p.BaseInfo.ID == pnlid1).BaseInfo.IdNetwork == n.BaseInfo.ID);
+                IAcNetwork nt = dctNetworks.Values.FirstOrDefault(n => n.Panels.First(p => p.BaseInfo.ID == pnlid1).BaseInfo.IdNetwork == n.Info.ID);
                 if (nt != null)
                 {
                     IPanel pnl = nt.Panels.First(p => p.BaseInfo.ID == pnlid1);
@@ -290,7 +290,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        private static void EventUserUnknown(ref EventPanelInfo evnt_pnl, BaseEntityInfo card, EmployeeInfo emp)
+        private static void EventUserUnknown(ref EventPanelInfo evnt_pnl, CardInfo card, EmployeeInfo emp)
         {
             try
             {

@@ -8,7 +8,6 @@ using System.Security.Permissions;
 using System.Threading;
 using System.Windows.Forms;
 
-using Brarenix.Musketeer.LPR_Client.Logic.Enums;
 using Brarenix.Musketeer.LPR_Server;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACCSInterface;
@@ -430,7 +429,7 @@ namespace Brarenix.Musketeer.Server
 
             DateTime dtTimeout = DateTime.Now - TIMEOUT_BEFORE_INCREASE_PRIORITY;
             int count = 0;
-            foreach (BaseMessage msg in lstMessages.Where(m => m.dtCreated < dtTimeout))
+            foreach (BaseMessage msg in lstMessages.Where(m => m.Created < dtTimeout))
             {
                 msg.Priority -= 10;
                 count++;

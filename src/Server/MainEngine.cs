@@ -8,8 +8,6 @@ using Brarenix.Musketeer.Server.Messages.Protocol;
 using System.Net.NetworkInformation;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.RILShared;
-using NETWORK_STRUCT = Brarenix.Musketeer.Server.Messages.Protocol.NETWORK_STRUCT;
-using SIP_PORT_MOVE_START = Brarenix.Musketeer.Server.Messages.Protocol.SIP_PORT_MOVE_START;
 using Brarenix.Musketeer.Shared.SharedResources;
 using Strings = Brarenix.Musketeer.Shared.SharedResources.Resources.Strings;
 
@@ -232,7 +230,7 @@ namespace Brarenix.Musketeer.Server
 						break;
 				}
 
-				DB.Instance.UpdateNetworkStatus(info.ID, (eComponentStatus)info.wStatus);
+				DB.Instance.UpdateNetworkStatus(info.ID, (eNetworkStatus)info.wStatus);
 				switch (srvRemoting.ServerStatus)
 				{
 					case eServerStatus.Initialized:

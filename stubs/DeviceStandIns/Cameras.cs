@@ -185,6 +185,16 @@ namespace Brarenix.Musketeer.Shared.VitraxLib
             }
         }
 
+        public Ac525CameraObject this[int id]
+        {
+            get
+            {
+                foreach (var cam in dctCameras.Values)
+                    if (cam.Info.ID == id) return cam;
+                return null;
+            }
+        }
+
         public void UpdateCameraInfos(IEnumerable<CameraViTraxInfo> cameras)
         {
             dctCameras.Clear();

@@ -13,7 +13,6 @@ using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Server.ACDAL;
-using LPR_Server;
 using Brarenix.Musketeer.Server.Properties;
 
 namespace Brarenix.Musketeer.Server

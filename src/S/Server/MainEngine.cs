@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using Brarenix.Musketeer.Server.Commands;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
-using Brarenix.Musketeer.Server.Messages.Panels430;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.SharedResources.Resources;

@@ -5,7 +5,6 @@ using System.ServiceModel;
 
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
-using Brarenix.Musketeer.Shared.MessageGetterSetter;
 using Brarenix.Musketeer.Shared.RILShared;
 using Brarenix.Musketeer.Shared.VitraxLib;
 using Brarenix.Musketeer.Server.Messages.HlxProtocol;
@@ -107,7 +106,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				RILCommonDebug.DBG("OnHlxStatusChanged " + ((HlxNetwork)sender).Info.tDesc + " " + (eHlxStatus)args.Info.wStatus);
+				RILCommonDebug.DBG("OnHlxStatusChanged " + ((HlxNetwork)sender).Info.tDesc + " " + (eHlxStatus)((AbstractHlxPanelInfo)args.Info).wStatus);
 
 				DB.Instance.UpdateHlxPanelInfoStatus(args.Info as AbstractHlxPanelInfo);
 				srvRemoting.FireHlxStatusChanged(new HLXDeviceEventArgs(eHlxCommands.AckOwnerApplicationStatus, args.Info as AbstractHlxPanelInfo));
@@ -126,7 +125,7 @@ namespace Brarenix.Musketeer.Server
 			{
 				RILCommonDebug.DBG("OnHlxTimeOutNow " + ((HlxNetwork)sender).Info.tDesc + " " + args.Message);
 
-				srvRemoting.FireHlxTimeOutNow(new HlxTimeoutEventArgs(args.Message.Command, args.Message.NetworkId));
+				srvRemoting.FireHlxTimeOutNow(new HlxTimeoutEventArgs(((BaseHlxMessage)args.Message).Command, args.Message.NetworkId));
 			}
 			catch (Exception exc)
 			{

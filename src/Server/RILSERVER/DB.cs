@@ -11,6 +11,9 @@ using System.ServiceModel;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.RILShared;
+using Brarenix.Musketeer.Shared.DahuaCamera;
+using Brarenix.Musketeer.Shared.HikVisionLib;
+using Brarenix.Musketeer.Shared.VitraxLib;
 
 
 namespace Brarenix.Musketeer.Server

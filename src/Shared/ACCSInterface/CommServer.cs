@@ -10,7 +10,16 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
     /// database gate), the server's state, and the events the server raises to the subscribed clients through its
     /// Fire* methods. A client whose channel fails is dropped from the event it was subscribed to.
     /// </summary>
-    public abstract class CommServer : MarshalByRefObject
+    /// <summary>Base of the remoting servers: Close takes the object off the channels.</summary>
+    public abstract class CommBase : MarshalByRefObject
+    {
+        public void Close()
+        {
+            System.Runtime.Remoting.RemotingServices.Disconnect(this);
+        }
+    }
+
+    public abstract class CommServer : CommBase
     {
         /// <summary>The server runs as a service.</summary>
         public bool IsService { get; set; }
@@ -134,6 +143,10 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         public virtual ICameraOptions CameraOptions { get; set; }
         public virtual ICameraSnapshots CameraSnapshots { get; set; }
         public virtual IReaderAccess ReaderAccess { get; set; }
+        public virtual ICardDesignField CardDesignField { get; set; }
+        public virtual IInputLprPanel InputLprPanel { get; set; }
+        public virtual ILPROutput LPROutput { get; set; }
+        public virtual IReportAuto ReportAuto { get; set; }
         #endregion
 
         #region events to the clients
@@ -264,9 +277,9 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
             Raise(HlxDownloadStatusChanged, this, new ServerEventArgs { Numbers = new[] { downloads, upgradepanels, upgrademessages, totalupgrademessages } });
         }
 
-        public void FireSystemStatus(long downloads, int networks, int panels, int hlxpanels)
+        public void FireSystemStatus(long downloads, int[] networks, int[] panels, int[] hlxpanels)
         {
-            Raise(SystemStatus, this, new ServerEventArgs { Numbers = new long[] { downloads, networks, panels, hlxpanels } });
+            Raise(SystemStatus, this, new ServerEventArgs { Numbers = new long[] { downloads }, Counts = new[] { networks, panels, hlxpanels } });
         }
 
         public void FireModemCommandStatus(eModemStatus status, int networkid)

@@ -21,6 +21,7 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         Upgrade = 10,
         AxessUpgrade = 11,
         AxessUpgradeBeta = 12,
+        AxessUpgrade825 = 16,
         NoMoreLicensedPanels = 13,
         NoMoreLicensedNetworks = 14,
         NoMoreLicensedEmployees = 15,
@@ -161,16 +162,20 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         }
     }
 
+}
+
+namespace Brarenix.Musketeer.Shared.VitraxLib
+{
     /// <summary>A ViTrax camera started or stopped recording, on a client's PC.</summary>
     [Serializable]
     public class RecordStatusEventArgs : EventArgs
     {
-        public CameraViTraxInfo Camera { get; private set; }
+        public ACEntities.CameraViTraxInfo Camera { get; private set; }
         public bool Recording { get; private set; }
         public DateTime Real { get; private set; }
         public string CompName { get; private set; }
 
-        public RecordStatusEventArgs(CameraViTraxInfo camera, bool recording, DateTime date, string compname)
+        public RecordStatusEventArgs(ACEntities.CameraViTraxInfo camera, bool recording, DateTime date, string compname)
         {
             Camera = camera;
             Recording = recording;

@@ -45,6 +45,8 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
         public BaseEntityInfo[] Entities { get; set; }
         public bool Received { get; set; }
         public long[] Numbers { get; set; }
+        /// <summary>The count of networks, panels and HLX panels in each status (SystemStatus).</summary>
+        public int[][] Counts { get; set; }
         public eDataBaseAction DbAction { get; set; }
         public eModemStatus ModemStatus { get; set; }
         public string Text { get; set; }

@@ -16,6 +16,12 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
         public BaseEntityInfo() { }
 
+        /// <summary>The number two BCD digits of a byte stand for.</summary>
+        public static int FromBcd(byte b)
+        {
+            return (b >> 4) * 10 + (b & 0x0F);
+        }
+
         public BaseEntityInfo(int id)
         {
             ID = id;
@@ -25,5 +31,17 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         {
             return GetType().Name + " " + ID + " " + tDesc;
         }
+    }
+
+    /// <summary>
+    /// An entity that a network works on (a network of panels, or an HLX panel): its status and whether it is polled,
+    /// with the events that report their changes.
+    /// </summary>
+    public interface IStatusInfo
+    {
+        byte wStatus { get; set; }
+        bool bEnabled { get; set; }
+        event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
+        event EventHandler<EventArgs> EnabledChanged;
     }
 }

@@ -10,7 +10,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
     /// <summary>A panel network (table Networks); NetworkInfo (AC-215) and Ac825NetworkInfo derive from it.</summary>
     [Serializable]
-    public class BaseNetworkInfo : BaseEntityInfo
+    public class BaseNetworkInfo : BaseEntityInfo, IStatusInfo
     {
         /// <summary>dtConnected of a network that is not connected.</summary>
         public static readonly DateTime NOT_CONNECTED = new DateTime(0);
@@ -394,7 +394,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public eLinkSorce eSourceType;
         public bool bEnabled;
         public int iPriority;
-        public eEvent eEvent;
+        public eEventType eEvent;
         public bool bGlobalOutput;
         public eOperationLink eOperation;
         public eLinksDestinationType eDestinationType;
@@ -404,6 +404,11 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public byte wPTZPresetPozition;
         public DateTime dtTime;
         public bool ToggleClose;
+        public string tEventDesc = "";
+        public int iCamera;
+        public eCameraType eCameraType;
+        public eCameraPopupOption eCameraPopupOption;
+        public DateTime dtVitraxRecording;
     }
 
     /// <summary>The computers that pop up a link's alarm (table LinkAlarmPC).</summary>

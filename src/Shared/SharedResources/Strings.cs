@@ -10,6 +10,8 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
     {
         private static readonly Dictionary<string, string> dctEnglish = new Dictionary<string, string>
         {
+            { "strCommunicationProblems", "Communication problems" },
+            { "strCommunication_was_established", "Communication was established" },
             { "strAntipassbackForgiveManually", "Anti-passback forgiven manually" },
             { "strCard", "Card" },
             { "strComplete", "Complete" },
@@ -63,6 +65,8 @@ namespace Brarenix.Musketeer.Shared.SharedResources.Resources
         }
 
         public static string strAntipassbackForgiveManually { get { return Get("strAntipassbackForgiveManually"); } }
+        public static string strCommunicationProblems { get { return Get("strCommunicationProblems"); } }
+        public static string strCommunication_was_established { get { return Get("strCommunication_was_established"); } }
         public static string strCard { get { return Get("strCard"); } }
         public static string strComplete { get { return Get("strComplete"); } }
         public static string strDoor { get { return Get("strDoor"); } }

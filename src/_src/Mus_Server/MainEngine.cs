@@ -11,26 +11,18 @@ using Brarenix.Musketeer.Shared.VitraxLib;
 
 using Brarenix.Musketeer.Shared.RILShared;
 
-using Brarenix.Musketeer.Camera.Messages;
 using Brarenix.Musketeer.LPR_Server;
 using Brarenix.Musketeer.Server.Messages;
-using Brarenix.Musketeer.Server.Messages.Ac215;
-using Brarenix.Musketeer.Server.Messages.Ac825;
-using Brarenix.Musketeer.Server.Messages.Hlx;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using Brarenix.Musketeer.Server.Messages.System;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Brarenix.Musketeer.Shared.HikVisionLib;
-using Brarenix.Musketeer.Shared.ParkingSpaces;
 using VehiclesGroup = Brarenix.Musketeer.Shared.ACEntities.VehicleAccessGrpCameraTZInfo;
-using LogMessageServer = Brarenix.Musketeer.Server.Messages.LogMessageServer;
 using Resources = Brarenix.Musketeer.Shared.SharedResources.Resources.Strings;
 
-using Wcf_LPRClients.LPRControllerWcfSVC;
 
 #if __MonitorWithAlarmsOverIP
 
@@ -63,7 +55,7 @@ namespace Brarenix.Musketeer.Server
 		private static readonly TimeSpan TIMEOUT_BEFORE_INCREASE_PRIORITY = TimeSpan.FromMinutes (5);
 		private static readonly TimeSpan LONG_MESSAGE_TIME = TimeSpan.FromSeconds (4);
 
-		private static readonly MainEngine engInstance = new MainEngine ();
+		private static readonly MainEngine engInstance;
 
 		private readonly List<BaseMessage> lstMessages;
 		private readonly Dictionary<int, IAcNetwork> dctNetworks;
@@ -453,7 +445,7 @@ namespace Brarenix.Musketeer.Server
 								     panel.BaseInfo.ValidEventNum (args.PanelEventNum + 1) == panel.BaseInfo.iFullUploadNum)) {
 									RILCommonDebug.DBG ("Full upload finished on panel " + panel.BaseInfo.tDesc, false);
 									panel.BaseInfo.iFullUploadNum = 0;
-									panel.BaseInfo.wStatus = (byte) DeviceStatus.Ok;
+									panel.BaseInfo.wStatus = (byte) ePanelStatus.Enabled;
 									DB.Instance.UpdateEventNum (panel.BaseInfo.ID, panel.BaseInfo.iFullUploadNum);
 									OnFullUploadStatus (sender,
 										new FullUploadEventArgs (panel.BaseInfo, true));

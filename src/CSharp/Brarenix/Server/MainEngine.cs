@@ -11,10 +11,7 @@ using Brarenix.Musketeer.Shared.VitraxLib;
 using Brarenix.Musketeer.Shared.HikVisionLib;
 using Brarenix.Musketeer.Shared.DahuaCamera;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Brarenix.Musketeer.Server.Scheduler;
-using AxtraxNG.Machine;
 using Brarenix.Musketeer.Server.Messages.Protocol;
-using Brarenix.Musketeer.Server.LPR;
 
 
 

@@ -5,6 +5,10 @@ using System.Threading;
 using Brarenix.Musketeer.Server.Messages;
 using Brarenix.Musketeer.Shared;
 using Brarenix.Musketeer.Shared.RILShared;
+using ACCSInterface = Brarenix.Musketeer.Shared.ACCSInterface;
+using VitraxLib = Brarenix.Musketeer.Shared.VitraxLib;
+using HikVisionLib = Brarenix.Musketeer.Shared.HikVisionLib;
+using DahuaCamera = Brarenix.Musketeer.Shared.DahuaCamera;
 
 #endregion using
 

@@ -1,0 +1,18 @@
+using System;
+using System.Threading;
+
+namespace Brarenix.Musketeer.Server
+{
+    /// <summary>The backing fields of MainEngine's members that no piece declares.</summary>
+    internal sealed partial class MainEngine
+    {
+        /// <summary>Backing field of IsRemotingStarted.</summary>
+        private bool lj;
+
+        /// <summary>Backing field of Engine, the engine's thread.</summary>
+        private Thread lk;
+
+        /// <summary>Backing field of the TimerTick event, raised on each minute tick.</summary>
+        private EventHandler li;
+    }
+}
