@@ -109,6 +109,79 @@ namespace Brarenix.Musketeer.Server.Tests
         }
     }
 
+    /// <summary>
+    /// An AC-215 panel on loopback whose answers a test writes: each request (all CRC-checked here) goes to
+    /// <c>answer</c>, which gets it and the number of earlier requests with the same command and gives the frames to write,
+    /// each in its own write.
+    /// </summary>
+    internal sealed class ScriptedPanel : IDisposable
+    {
+        private readonly TcpListener listener;
+        private readonly Func<byte[], int, byte[][]> answer;
+        private readonly List<byte[]> requests = new List<byte[]>();
+
+        public int Port { get; }
+
+        public ScriptedPanel(Func<byte[], int, byte[][]> answer)
+        {
+            this.answer = answer;
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public byte[][] Requests { get { lock (requests) return requests.ToArray(); } }
+
+        /// <summary>FF FF FF 55 01 01 srcSys srcId ver len cmd data CRC-16.</summary>
+        public static byte[] Frame(byte srcSys, byte srcId, byte ver, AC215Commands cmd, byte[] data)
+        {
+            var f = new List<byte> { 0xFF, 0xFF, 0xFF, 0x55, 1, 1, srcSys, srcId, ver, (byte)(data.Length + 1), (byte)cmd };
+            f.AddRange(data);
+            ushort crc = Messages.Protocol.BaseProtocolMessage.GetCRC(f.ToArray(), 4, f.Count - 4);
+            f.Add((byte)(crc >> 8));
+            f.Add((byte)crc);
+            return f.ToArray();
+        }
+
+        private void Serve()
+        {
+            try
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    NetworkStream stream = client.GetStream();
+                    var buf = new List<byte>();
+                    var chunk = new byte[4096];
+                    int n;
+                    while ((n = stream.Read(chunk, 0, chunk.Length)) > 0)
+                    {
+                        buf.AddRange(chunk.Take(n));
+                        while (buf.Count > 10 && buf.Count >= 12 + buf[9])
+                        {
+                            byte[] req = buf.Take(12 + buf[9]).ToArray();
+                            buf.RemoveRange(0, req.Length);
+                            int earlier;
+                            lock (requests)
+                            {
+                                earlier = requests.Count(r => r[10] == req[10]);
+                                requests.Add(req);
+                            }
+                            foreach (byte[] a in answer(req, earlier))
+                            {
+                                stream.Write(a, 0, a.Length);
+                                Thread.Sleep(50);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex) when (ex is SocketException || ex is IOException || ex is ObjectDisposedException) { }
+        }
+
+        public void Dispose() => listener.Stop();
+    }
+
     /// <summary>What a network raised, in order: the event's name, its sender and arguments; with waits on it.</summary>
     internal sealed class Raised
     {
@@ -145,6 +218,11 @@ namespace Brarenix.Musketeer.Server.Tests
                     Monitor.Wait(seen, left);
                 }
             }
+        }
+
+        public object SenderOf(EventArgs args)
+        {
+            lock (seen) return seen.First(e => ReferenceEquals(e.Args, args)).Sender;
         }
 
         public string Names { get { lock (seen) return string.Join(", ", seen.Select(e => e.Name)); } }
@@ -214,6 +292,18 @@ namespace Brarenix.Musketeer.Server.Tests
             net.UpdatePanel(DB.Instance.GetPanelsByNet(ni.ID).Cast<Ac825PanelInfo>().First(), DB.Instance.GetLinksPanel());
             net.StartPooling();
             return net;
+        }
+
+        /// <summary>Waits until <paramref name="condition"/> holds.</summary>
+        public static bool Until(Func<bool> condition, int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(50);
+            }
+            return true;
         }
 
         public static AbstractHlxPanelInfo HlxPanel(int port) => DB.Instance.InsertHlxPanelInfo(new HLX40PanelInfo

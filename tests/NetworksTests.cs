@@ -71,8 +71,8 @@ namespace Brarenix.Musketeer.Server.Tests
                 {
                     Assert.True(standin.WaitLine(l => l.Contains(" RX ") && l.Contains("cmd " + cmd + " "), WAIT), "cmd " + cmd);
                 }
-                Assert.NotNull(raised.Wait<ManualOperationStateEventArgs>("ManualOperationState", e => e.Received && e.Message is ForgiveAntipassbackMessage, WAIT));
-                Assert.Equal(5, raised.All<ManualOperationStateEventArgs>("ManualOperationState").Count(e => e.Received));
+                Assert.True(Engine.Until(() => raised.All<ManualOperationStateEventArgs>("ManualOperationState").Count(e => e.Received) == 5, WAIT), "five manual operations acknowledged");
+                Assert.Contains(raised.All<ManualOperationStateEventArgs>("ManualOperationState"), e => e.Message is ForgiveAntipassbackMessage);
                 // the panel's status block shows output 1 open and under manual control
                 Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Status != null && (e.Status[0] & 1) == 1 && (e.Status[2] & 1) == 1, WAIT));
             });
@@ -349,5 +349,103 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.NotNull(raised.Wait<HlxCommandResponseEventArgs>("AcknowledgeReceived", e => e.Command == eHlxCommands.ZONE_INFORMATION_DOWNLOAD && e.Acknowledge == eHlxAcknowledgeResponse.ACK, WAIT));
             });
         }
+
+        private static byte[] ClockOf(DateTime d) =>
+            new[] { (byte)(d.Year - 2000), (byte)d.Month, (byte)d.DayOfWeek, (byte)d.Day, (byte)d.Hour, (byte)d.Minute, (byte)d.Second };
+
+        [Fact]
+        public void Ac215NetworkTakesOnlyTheAnswerOfItsRequestsNumberAndPanel()
+        {
+            DateTime wrongPanel = new DateTime(2031, 1, 1, 1, 1, 1), first = new DateTime(2032, 2, 2, 2, 2, 2),
+                     stale = new DateTime(2033, 3, 3, 3, 3, 3), anyNumber = new DateTime(2034, 4, 4, 4, 4, 4);
+            using (new TestDatabase(true))
+            using (var panel = new ScriptedPanel((req, earlier) =>
+            {
+                byte ver = req[8];
+                switch ((AC215Commands)req[10])
+                {
+                    case AC215Commands.REQUEST_TIME_DATE:
+                        switch (earlier)
+                        {
+                            case 0: return new[] { ScriptedPanel.Frame(2, 2, ver, AC215Commands.TIME_DATE_INFO, ClockOf(wrongPanel)) };
+                            case 1: return new[] { ScriptedPanel.Frame(2, 1, ver, AC215Commands.TIME_DATE_INFO, ClockOf(first)) };
+                            case 2: return new[] { ScriptedPanel.Frame(2, 1, (byte)(ver - 1), AC215Commands.TIME_DATE_INFO, ClockOf(stale)) };
+                            default: return new[] { ScriptedPanel.Frame(2, 1, 0, AC215Commands.TIME_DATE_INFO, ClockOf(anyNumber)) };
+                        }
+                    case AC215Commands.DoorEvent: return new[] { ScriptedPanel.Frame(2, 1, ver, AC215Commands.EVENT_LIST, new byte[54]) };
+                    default: return new[] { ScriptedPanel.Frame(2, 1, ver, AC215Commands.ACK, new byte[0]) };
+                }
+            }))
+            {
+                NetworkInfo ni = Engine.Ac215Network(panel.Port);
+                Engine.Ac215Panel(ni, 1);
+                var raised = new Raised();
+                Network net = Engine.Start(ni, raised);
+                try
+                {
+                    // an answer from another panel is a receive fault: the same request goes again
+                    Assert.True(net.AddRequestTime(1));
+                    Assert.NotNull(raised.Wait<AnswerTimeEventArgs>("AnswerTime", e => true, WAIT));
+                    byte[][] asked = panel.Requests.Where(r => r[10] == (byte)AC215Commands.REQUEST_TIME_DATE).ToArray();
+                    Assert.Equal(2, asked.Length);
+                    Assert.Equal(asked[0], asked[1]);
+                    // an answer with another message number is not taken; number 0 stands for any
+                    Assert.True(net.AddRequestTime(1));
+                    Assert.True(net.AddRequestTime(1));
+                    Assert.NotNull(raised.Wait<AnswerTimeEventArgs>("AnswerTime", e => e.Date == anyNumber, WAIT));
+                    Assert.Equal(new[] { first, anyNumber }, raised.All<AnswerTimeEventArgs>("AnswerTime").Select(e => e.Date).ToArray());
+                }
+                finally { net.StopNetwork(); }
+            }
+        }
+
+        [Fact]
+        public void Ac215PanelThatDoesNotAnswerFailsAfterSixUnansweredMessages()
+        {
+            OnAc215("1", ni => { Engine.Ac215Panel(ni, 1); Engine.Ac215Panel(ni, 5); }, (net, raised, standin) =>
+            {
+                var missing = (Panel)net[5];
+                // each message goes three times, 3 s apart, before it counts as a time-out
+                TimeOutNowEventArgs timeout = raised.Wait<TimeOutNowEventArgs>("TimeOutNow", e => true, 12000);
+                Assert.NotNull(timeout);
+                Assert.Equal(5, ((BaseAcProtocolMessage)timeout.Message).PanelId);
+                string[] tries = standin.Lines.Where(l => l.Contains("RX ac215 panel 5 ")).Select(l => l.Substring(l.IndexOf("ver", StringComparison.Ordinal), 6)).ToArray();
+                Assert.Equal(3, tries.Length);
+                Assert.Single(tries.Distinct());
+                lock (missing.PanelLock)
+                {
+                    Assert.Equal(1, missing.Timeouts);
+                    missing.Timeouts = 4;  // as if it had failed three times more: no 30-tick pause to wait out
+                }
+                PanelFailedEventArgs failed = raised.Wait<PanelFailedEventArgs>("PanelFailed", e => true, 25000);
+                Assert.NotNull(failed);
+                Assert.True(failed.FirstTime);
+                Assert.True(Engine.Until(() => missing.Info.wStatus == (byte)ePanelStatus.Failed, WAIT), "the panel's status is Failed");
+                Assert.Equal(6, missing.Timeouts);
+                Assert.Equal((byte)eNetworkStatus.Network_failover_detected, net.Info.wStatus);
+                Assert.Equal((byte)ePanelStatus.Panel_connected, ((Panel)net[1]).Info.wStatus);
+                Assert.Equal(3, raised.All<TimeOutNowEventArgs>("TimeOutNow").Length);
+            });
+        }
+
+        [Fact]
+        public void Ac215NetworkAsksEachPanelForTheEventsAfterItsEventNumber()
+        {
+            OnAc215("1,2", ni => { Engine.Ac215Panel(ni, 1, eventnum: 2); Engine.Ac215Panel(ni, 2); }, (net, raised, standin) =>
+            {
+                Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3 && ((Panel)raised.SenderOf(e)).Info.IdHardware == 2, WAIT));
+                Assert.True(standin.WaitLine(l => l.Contains("RX ac215 panel 1 ") && l.Contains(" 20 00 04 "), WAIT), "panel 1 is asked for event 4 next");
+                Assert.Equal(new[] { 3 }, EventsOf(raised, 1));
+                Assert.Equal(new[] { 1, 2, 3 }, EventsOf(raised, 2));
+                Assert.Contains(standin.Lines, l => l.Contains("RX ac215 panel 1 ") && l.Contains(" 20 00 03 "));
+                Assert.DoesNotContain(standin.Lines, l => l.Contains("RX ac215 panel 1 ") && l.Contains(" 20 00 01 "));
+                Assert.Equal(3, ((Panel)net[1]).Info.iEventNum);
+                Assert.Equal(3, ((Panel)net[2]).Info.iEventNum);
+            });
+        }
+
+        private static int[] EventsOf(Raised raised, int panel) =>
+            raised.All<AnswerEventsEventArgs>("AnswerEvents").Where(e => ((Panel)raised.SenderOf(e)).Info.IdHardware == panel)
+                .SelectMany(e => e.Events).Where(ev => ev != null).Select(EventNumber).ToArray();
     }
 }
