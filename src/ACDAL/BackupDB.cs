@@ -142,7 +142,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         private static void CheckDatabaseFile(string path)
         {
             if (!File.Exists(path)) throw new FileNotFoundException("No such backup", path);
-            using (var con = new SqliteConnection("Data Source=" + path + ";Version=3;Read Only=True;"))
+            using (var con = Connect("Data Source=" + path + ";Version=3;Read Only=True;"))
             {
                 con.Open();
                 using (var cmd = Command(con, "SELECT COUNT(*) FROM Run", new object[0]))
@@ -208,7 +208,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         /// <summary>Copies the database <paramref name="currentdb"/> to the new database <paramref name="newdb"/>.</summary>
         public void DoCopyDB(string currentdb, string newdb)
         {
-            using (var con = new SqliteConnection("Data Source=" + FileOfDatabase(currentdb) + ";Version=3;"))
+            using (var con = Connect("Data Source=" + FileOfDatabase(currentdb) + ";Version=3;"))
             {
                 con.Open();
                 using (var cmd = Command(con, "VACUUM INTO @p0", new object[] { FileOfDatabase(newdb) }))

@@ -34,9 +34,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
             get { return MyConnectionString; }
         }
 
+        /// <summary>
+        /// A connection to the database of the connection string that stays out of any ambient System.Transactions
+        /// transaction (Mono's WCF host leaves one on the thread that opened it, which would swallow every write).
+        /// </summary>
+        internal static SqliteConnection Connect(string connectionString)
+        {
+            return new SqliteConnection(connectionString.TrimEnd(';') + ";Enlist=False");
+        }
+
         protected SqliteConnection Open()
         {
-            var con = new SqliteConnection(ConnectionString);
+            var con = Connect(ConnectionString);
             con.Open();
             return con;
         }
@@ -124,7 +133,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         public static void CreateSchema(string connectionString)
         {
             string sql = Schema();
-            using (var con = new SqliteConnection(connectionString))
+            using (var con = Connect(connectionString))
             {
                 con.Open();
                 using (var tr = con.BeginTransaction())

@@ -43,7 +43,7 @@ namespace Brarenix.Musketeer.Server
             if (!String.IsNullOrEmpty(Settings.Default.TcpPort) && !String.IsNullOrEmpty(Settings.Default.ServerAdderss))
             {
                 //get the remote object 
-                srvRemoting = (RemotingServer) Activator.GetObject(typeof(CommServer), sTempPath);
+                srvRemoting = (RemotingServer) Activator.GetObject(typeof(RemotingServer), sTempPath);
                 srvRemoting.IsService = bIsService;
             }
             else

@@ -13,7 +13,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
         public int iVersionDB;
         public int iVersionServer;
-        public int iLanguage;
+        public int iLanguage = 1033;
         public string Culture = "en-US";
         public string NeitralCulture = "en";
         public string tPCName;
