@@ -44,4 +44,51 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
         event EventHandler<EventArgs> EnabledChanged;
     }
+
+    /// <summary>
+    /// An entity with a status and an enabled flag kept in the columns bytStatus and bytEnabled (networks and panels):
+    /// a change of either raises its event.
+    /// </summary>
+    [Serializable]
+    public abstract class StatusEntityInfo : BaseEntityInfo, IStatusInfo
+    {
+        public byte bytStatus;
+        public bool bytEnabled = true;
+
+        [field: NonSerialized] public event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
+        [field: NonSerialized] public event EventHandler<EventArgs> EnabledChanged;
+
+        /// <summary>The status (ePanelStatus or eNetworkStatus); a change raises StatusChanged.</summary>
+        public byte wStatus
+        {
+            get { return bytStatus; }
+            set
+            {
+                byte old = bytStatus;
+                bytStatus = value;
+                if (old != value && StatusChanged != null) StatusChanged(this, new EntityStatusChangedEventArgs(old));
+            }
+        }
+
+        /// <summary>A copy without the event subscribers.</summary>
+        protected StatusEntityInfo CloneWithoutSubscribers()
+        {
+            var c = (StatusEntityInfo)MemberwiseClone();
+            c.StatusChanged = null;
+            c.EnabledChanged = null;
+            return c;
+        }
+
+        /// <summary>Whether the entity is polled; a change raises EnabledChanged.</summary>
+        public bool bEnabled
+        {
+            get { return bytEnabled; }
+            set
+            {
+                bool old = bytEnabled;
+                bytEnabled = value;
+                if (old != value && EnabledChanged != null) EnabledChanged(this, EventArgs.Empty);
+            }
+        }
+    }
 }

@@ -10,7 +10,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
     /// <summary>A panel network (table Networks); NetworkInfo (AC-215) and Ac825NetworkInfo derive from it.</summary>
     [Serializable]
-    public class BaseNetworkInfo : BaseEntityInfo, IStatusInfo
+    public class BaseNetworkInfo : StatusEntityInfo
     {
         /// <summary>dtConnected of a network that is not connected.</summary>
         public static readonly DateTime NOT_CONNECTED = new DateTime(0);
@@ -27,38 +27,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public string tPassword = "";
         public int IdNetworksDaylight;
         public DateTime dtConnected = NOT_CONNECTED;
-        public byte bytStatus;
-        public bool bytEnabled = true;
-
         /// <summary>Daylight setting of the network (IdNetworksDaylight), filled by the full reads.</summary>
         public NetworksDaylightInfo NetworkDaylight;
-
-        [field: NonSerialized] public event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
-        [field: NonSerialized] public event EventHandler<EventArgs> EnabledChanged;
-
-        /// <summary>Status of the network (eNetworkStatus); a change raises StatusChanged.</summary>
-        public byte wStatus
-        {
-            get { return bytStatus; }
-            set
-            {
-                byte old = bytStatus;
-                bytStatus = value;
-                if (old != value && StatusChanged != null) StatusChanged(this, new EntityStatusChangedEventArgs(old));
-            }
-        }
-
-        /// <summary>Whether the network is polled; a change raises EnabledChanged.</summary>
-        public bool bEnabled
-        {
-            get { return bytEnabled; }
-            set
-            {
-                bool old = bytEnabled;
-                bytEnabled = value;
-                if (old != value && EnabledChanged != null) EnabledChanged(this, EventArgs.Empty);
-            }
-        }
 
         public bool IsTCP
         {
@@ -73,10 +43,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         /// <summary>A copy without the event subscribers.</summary>
         public BaseNetworkInfo Clone()
         {
-            var c = (BaseNetworkInfo)MemberwiseClone();
-            c.StatusChanged = null;
-            c.EnabledChanged = null;
-            return c;
+            return (BaseNetworkInfo)CloneWithoutSubscribers();
         }
     }
 
@@ -133,7 +100,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
 
     /// <summary>A panel (table Panels); PanelInfo (AC-215) and Ac825PanelInfo derive from it.</summary>
     [Serializable]
-    public class BasePanelInfo : BaseEntityInfo
+    public class BasePanelInfo : StatusEntityInfo
     {
         public bool b825;
         public int IdNetwork;
@@ -163,35 +130,6 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         public bool bCurrentUserCount;
         public byte wSounder;
         public byte wSounderManual;
-        public byte bytStatus;
-        public bool bytEnabled = true;
-
-        [field: NonSerialized] public event EventHandler<EntityStatusChangedEventArgs> StatusChanged;
-        [field: NonSerialized] public event EventHandler<EventArgs> EnabledChanged;
-
-        /// <summary>Status of the panel (ePanelStatus); a change raises StatusChanged.</summary>
-        public byte wStatus
-        {
-            get { return bytStatus; }
-            set
-            {
-                byte old = bytStatus;
-                bytStatus = value;
-                if (old != value && StatusChanged != null) StatusChanged(this, new EntityStatusChangedEventArgs(old));
-            }
-        }
-
-        /// <summary>Whether the panel is polled; a change raises EnabledChanged.</summary>
-        public bool bEnabled
-        {
-            get { return bytEnabled; }
-            set
-            {
-                bool old = bytEnabled;
-                bytEnabled = value;
-                if (old != value && EnabledChanged != null) EnabledChanged(this, EventArgs.Empty);
-            }
-        }
 
         /// <summary>Whether the panel type is one of the AC-825 types.</summary>
         public static bool Is825Type(eACType type)
@@ -242,10 +180,7 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         /// <summary>A copy without the event subscribers.</summary>
         public BasePanelInfo Clone()
         {
-            var c = (BasePanelInfo)MemberwiseClone();
-            c.StatusChanged = null;
-            c.EnabledChanged = null;
-            return c;
+            return (BasePanelInfo)CloneWithoutSubscribers();
         }
     }
 
