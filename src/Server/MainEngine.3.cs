@@ -455,6 +455,7 @@ namespace Brarenix.Musketeer.Server
                     switch (e.Command)
                     {
                         case eHlxCommands.BEEP:
+                        case eHlxCommands.e_Hlx_Cmd_Sys_Status:
                             {
                                 var messages = new List<BaseHlxMessage>();
                                 if (network.Info is HLX20PanelInfo)

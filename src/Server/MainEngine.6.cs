@@ -597,7 +597,7 @@ namespace Brarenix.Musketeer.Server
                                 {
                                     tzs =
                                         vehicletzs.Where(
-                                            tz => tz.IdVehicleAccessGroup == tz.IdLPRCamera)
+                                            tz => tz.IdVehicleAccessGroup == mVehicle.AccessGroup && tz.IdLPRCamera == mLprcamerainfo.ID)
                                             .Select(
                                                 tz => tz.IdTimeZone);
                                 }

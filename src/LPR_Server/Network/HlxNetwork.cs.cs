@@ -1123,7 +1123,9 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 			{
 				return;
 			}
+			byte prev = Info.wStatus;
 			Info.wStatus = (byte) status;
+			if (prev != Info.wStatus) OnStatusChanged(Info, new EntityStatusChangedEventArgs(prev));
 		}
 		#region Links
 

@@ -178,6 +178,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     BackupDB.Instance.UpdateBackup(Backup);
                 }
+                RaiseBackupUpdated(this, new EntityEventArgs(BackupDB.Instance.GetNextDataBaseActions()));
             }
             catch (System.Exception exc)
             {

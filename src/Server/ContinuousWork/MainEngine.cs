@@ -155,7 +155,7 @@ namespace Brarenix.Musketeer.Server
 
 				RILCommonDebug.DBG("OnHlxEventsReceived " + oNetwork.Info.tDesc + " " + args.Offset + " " + args.Events.Length);
 
-				HlxEventInfo[] arrNewEvents = DB.Instance.InsertHlxEvent(args.Events).Where(evt => evt.SavedNow).ToArray();
+				HlxEventInfo[] arrNewEvents = (DB.Instance.InsertHlxEvent(args.Events) ?? new HlxEventInfo[0]).Where(evt => evt.SavedNow).ToArray();
 
 				if (args.Pooling)
 				{

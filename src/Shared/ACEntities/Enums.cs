@@ -74,10 +74,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
         Reader = 2, MANUAL_READER = Reader,
         Sounder = 3, MANUAL_SOUNDER = Sounder,
         Antipassback = 4, MANUAL_ANTIPASSBACK = Antipassback,
-        OneTime = 5,
-        ONEOUTPUT2 = 6,
-        ppRemoteRelay = 7,
-        ppServerRemoteRelay = 8,
+        // the engine's other names for operating outputs (a plate reader's gate, AutoOpen, an HLX link's relay)
+        OneTime = Output, ONEOUTPUT2 = Output, ppRemoteRelay = Output, ppServerRemoteRelay = Output,
     }
 
     /// <summary>Hardware ids an AC-825 network answers for.</summary>

@@ -54,12 +54,17 @@ namespace Brarenix.Musketeer.Server
 
         public bool IsTimezoneNow(int idtz, DateTime lastconnect, bool checklastconnect = true)
         {
+            return IsTimezoneAt(DateTime.Now, idtz, lastconnect, checklastconnect);
+        }
+
+        /// <summary>Whether the time zone holds at <paramref name="now"/>.</summary>
+        internal bool IsTimezoneAt(DateTime now, int idtz, DateTime lastconnect, bool checklastconnect)
+        {
             if (idtz == ALLWAYS) return true;
             if (idtz == NEVER) return false;
             if (!dctTimeZones.ContainsKey(idtz)) return false;
 
             bool isholiday = false;
-            var now = DateTime.Now;
             foreach (var hol in hdiHolidays)
             {
                 if (hol.bEvery)

@@ -78,7 +78,7 @@ namespace Brarenix.Musketeer.Server
                     #endregion
 
                     #region DAHUA
-                    var list = dctDahuaCameras.Keys;
+                    var list = dctDahuaCameras.Keys.ToArray();
                     if (list != null)
                     {
                         try

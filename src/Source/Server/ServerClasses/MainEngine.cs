@@ -232,6 +232,8 @@ namespace Brarenix.Musketeer.Server
                 if (info != null)
                     foreach (var info2 in info.Where(info2 => !dctVitrax.ContainsKey(info2.ID)))
                         AddVitraxServer(info2);
+                foreach (var lpr in (DB.Instance.GetCameraViTraxs() ?? new CameraViTraxInfo[0]).Where(c => c.bLPREnabled))
+                    UpdateLuxLpr(lpr);
             }
             catch (Exception ex)
             {

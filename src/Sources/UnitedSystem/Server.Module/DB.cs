@@ -279,6 +279,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     BaseDB<ExtraActionDB>.Instance.UpdateExtraAction(extraact);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(BaseDB<ExtraActionDB>.Instance.GetExtraActions(), EntityType.EXTRA_ACTION, EntityAction.UPD, false, false));
             }
             catch (Exception exp)
             {

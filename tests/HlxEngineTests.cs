@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Xunit;
+
+namespace Brarenix.Musketeer.Server.Tests
+{
+    /// <summary>
+    /// Job 3: an HLX panel on the running engine. A client asks through DB (the remote interfaces) to read and write the
+    /// panel's configuration, read its status, send it a command, read its events, update its firmware and search its baud
+    /// rate; the HLX network does it with the HLX stand-in, and the results reach the database and the client. The panel's
+    /// own events, read at the start, trigger their AC output and camera links.
+    /// </summary>
+    [Collection("running engine")]
+    public sealed class HlxEngineTests
+    {
+        private const int WAIT = RunningEngine.WAIT;
+        private readonly RunningEngine engine;
+
+        public HlxEngineTests(RunningEngine engine)
+        {
+            this.engine = engine;
+            engine.Settle();
+        }
+
+        private int Hlx => engine.HlxPanel.ID;
+
+        private bool StandInGot(string cmd, int before) =>
+            engine.Hlx.WaitLines(l => l.Contains(" RX hlx ") && l.Contains(" cmd " + cmd + " "), before + 1, WAIT);
+
+        private int StandInCount(string cmd) => engine.Hlx.Lines.Count(l => l.Contains(" RX hlx ") && l.Contains(" cmd " + cmd + " "));
+
+        [Fact]
+        public void ClientReadsAndWritesThePanelsConfiguration()
+        {
+            int mark = engine.Client.Count;
+            DB.Instance.SendRequest(Hlx, new[] { eHlxActions.ZoneInformation, eHlxActions.PanelInformation });
+
+            HLXDeviceEventArgs zones = engine.Client.Wait<HLXDeviceEventArgs>("HlxZoneInformationReceived", e => e.Entity.ID == Hlx, WAIT, mark);
+            Assert.NotNull(zones);
+            Assert.Equal(40, ((AbstractHlxPanelInfo)zones.Entity).Zones.Length);
+            HLXDeviceEventArgs info = engine.Client.Wait<HLXDeviceEventArgs>("HlxPanelInformationReceived", e => e.Entity.ID == Hlx, WAIT, mark);
+            Assert.NotNull(info);
+            Assert.Equal("HLX40 V2.80", ((AbstractHlxPanelInfo)info.Entity).tFWVersion);
+            Assert.Equal("HLX40 V2.80", DB.Instance.GetHlxPanelInfo(Hlx).tFWVersion);   // the panel's version is stored
+
+            int downloads = StandInCount("21");
+            mark = engine.Client.Count;
+            DB.Instance.SendUpdate(DB.Instance.GetHlxPanelInfo(Hlx), new[] { eHlxActions.ZoneInformation });
+
+            Assert.True(StandInGot("21", downloads), "the zones are written to the panel");
+            Assert.NotNull(engine.Client.Wait<HlxCommandResponseEventArgs>("HlxAcknowledgeReceived",
+                e => e.Command == eHlxCommands.ZONE_INFORMATION_DOWNLOAD && e.Acknowledge == eHlxAcknowledgeResponse.ACK, WAIT, mark));
+        }
+
+        [Fact]
+        public void ClientReadsTheSystemStatusSetsTheClockAndSendsACommand()
+        {
+            int requests = StandInCount("1D");
+            int mark = engine.Client.Count;
+            DB.Instance.RequestSystemStatus(Hlx);
+
+            Assert.True(StandInGot("1D", requests), "the status is asked of the panel");
+            HLXDeviceEventArgs status = engine.Client.Wait<HLXDeviceEventArgs>("HlxSystemStatusReceived", e => true, WAIT, mark);
+            Assert.NotNull(status);
+            Assert.All(((HlxSystemStatusInfo)status.Entity).Partitions, p => Assert.True(p.Ready));
+
+            mark = engine.Client.Count;
+            DB.Instance.SendSystemStatus(Hlx, TimeSpan.FromHours(2));
+            Assert.NotNull(engine.Client.Wait<HlxCommandResponseEventArgs>("HlxAcknowledgeReceived", e => e.Command == eHlxCommands.SystemStatusDownload, WAIT, mark));
+
+            mark = engine.Client.Count;
+            DB.Instance.SendRemotePCActivation(Hlx, eRemoteActivationType.BypassZoneMode, 3, 1);
+            HlxCommandResponseEventArgs ack = engine.Client.Wait<HlxCommandResponseEventArgs>("HlxAcknowledgeReceived",
+                e => e.Command == eHlxCommands.SystemStatusRemotePcActivationRequest, WAIT, mark);
+            Assert.NotNull(ack);
+            Assert.Equal(eHlxAcknowledgeResponse.ACK, ack.Acknowledge);
+        }
+
+        [Fact]
+        public void ClientReadsTheEventsLogAndUpdatesTheFirmware()
+        {
+            int mark = engine.Client.Count;
+            DB.Instance.StartReceiveEvents(Hlx);
+
+            HlxEventsReceivedEventArgs log = engine.Client.Wait<HlxEventsReceivedEventArgs>("HlxEventsReceived", e => !e.Pooling, WAIT, mark);
+            Assert.NotNull(log);
+            Assert.Equal(new[] { 1, 2, 3 }, log.Events.Select(e => (int)e.EventReporter));
+            Assert.Equal(3, DB.Instance.GetHlxEventsByPanel(Hlx).Length);   // stored once, from the start
+
+            int blocks = StandInCount("32") + StandInCount("31");
+            mark = engine.Client.Count;
+            DB.Instance.StartFirmwareUpgrade(Hlx, Enumerable.Range(0, 100).Select(i => (byte)i).ToArray(), 32);
+
+            HlxLinkedMessageFinishedEventArgs done = engine.Client.Wait<HlxLinkedMessageFinishedEventArgs>("HlxLinkedMessageFinished",
+                e => e.Command == eHlxCommands.FirmwareUpgrade_D, 30000, mark);
+            Assert.NotNull(done);
+            Assert.True(done.Success, "the firmware is taken; the client had " + engine.Client.Names(mark));
+            Assert.True(engine.Hlx.Lines.Count(l => l.Contains(" RX hlx ") && (l.Contains(" cmd 31 ") || l.Contains(" cmd 32 "))) >= blocks + 4, "4 blocks sent");
+            Assert.NotEmpty(engine.Client.All<ServerEventArgs>("HlxDownloadStatusChanged", mark));
+        }
+
+        [Fact]
+        public void BaudRateSearchOfAPanelOnTcpEndsAtOnceAndThePanelGoesOn()
+        {
+            int mark = engine.Client.Count;
+            int polls = StandInCount("0C");
+            DB.Instance.StartSearchBaudrate(Hlx);
+
+            Assert.True(engine.Hlx.WaitLines(l => l.Contains(" RX hlx ") && l.Contains(" cmd 0C "), polls + 2, WAIT), "the panel is polled on");
+            // a baud rate belongs to a serial line: on TCP the search ends without a status (HlxNetwork.Pooling)
+            Assert.Empty(engine.Client.All<HlxSearchStatusEventArgs>("HlxSearchStatusChanged", mark));
+            Assert.Equal((byte)eHlxStatus.Connected, DB.Instance.GetHlxPanelInfo(Hlx).wStatus);
+        }
+
+        [Fact]
+        public void PanelsStatusReachesTheDatabaseAndTheClients()
+        {
+            Assert.NotNull(engine.Client.Wait<HLXDeviceEventArgs>("HlxStatusChanged", e => e.Entity.ID == Hlx && ((AbstractHlxPanelInfo)e.Entity).wStatus == (byte)eHlxStatus.Connected, WAIT));
+            Assert.Equal((byte)eHlxStatus.Connected, DB.Instance.GetHlxPanelInfo(Hlx).wStatus);
+            Assert.NotNull(engine.Client.Wait<ServerEventArgs>("SystemStatus", e => e.Counts[2][(int)eHlxStatus.Connected] == 1, WAIT));
+        }
+
+        [Fact]
+        public void PanelEventsTriggerTheirOutputAndCameraLinks()
+        {
+            // at the start the network read the panel's three events (zones 1, 2, 3); zone 1 is linked to output 1 of the
+            // AC-215 panel, zone 2 to a snapshot of the ViTrax camera
+            Assert.True(engine.Ac215.WaitLine(l => l.Contains(" RX ac215 panel 1 ") && l.Contains(" cmd 38 ") && OutputOp(l, RunningEngine.HLX_OUTPUT) == 3, WAIT),
+                "the AC-215 panel's output is operated");
+            HlxCameraLinkEventArgs link = engine.Client.Wait<HlxCameraLinkEventArgs>("HlxCameraLinkReceived", e => e.Event.EventReporter == 2, WAIT);
+            Assert.NotNull(link);
+            Assert.Equal(engine.Camera.ID, link.Camera.ID);
+            Assert.NotNull(link.Snapshot);
+            Assert.True(System.IO.File.Exists(link.Snapshot.tSnapLocation));
+            Assert.Equal(1, engine.Client.All<HlxCameraLinkEventArgs>("HlxCameraLinkReceived").Length);
+            Assert.NotNull(engine.Client.Wait<HlxEventsReceivedEventArgs>("HlxEventsReceived", e => e.Pooling && e.Events.Length == 3, WAIT));
+        }
+
+        /// <summary>The operation of output <paramref name="output"/> in a logged OutputManual frame: 4 bytes per output from data byte 0.</summary>
+        internal static int OutputOp(string line, int output)
+        {
+            string[] hex = line.Substring(line.IndexOf('|') + 1).Trim().Split(' ');
+            return Convert.ToInt32(hex[11 + (output - 1) * 4], 16);
+        }
+    }
+}

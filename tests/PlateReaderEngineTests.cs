@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using System.Threading;
+using Brarenix.Musketeer.LPR_Server;
+using Brarenix.Musketeer.Server.ServiceReference1;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Wcf_LPRClients;
+using Xunit;
+
+namespace Brarenix.Musketeer.Server.Tests
+{
+    /// <summary>
+    /// Job 5: a plate reported by the plate-reader stand-in of the database's LPR camera, on the running engine: the
+    /// vehicle, its access group and the group's time zone at that camera are looked up, the gate (an output of the
+    /// AC-215 panel) opens when allowed, and the event is stored and reported to the clients; then the rule that a plate
+    /// is refused outside its time zone. And the LPR service: plate data one client sends reaches the registered clients.
+    /// </summary>
+    [Collection("running engine")]
+    public sealed class PlateReaderEngineTests
+    {
+        private const int WAIT = RunningEngine.WAIT;
+        private readonly RunningEngine engine;
+
+        public PlateReaderEngineTests(RunningEngine engine)
+        {
+            this.engine = engine;
+            engine.Settle();
+        }
+
+        private DetectionAgentNetw Reader =>
+            (DetectionAgentNetw)RunningEngine.Get<Dictionary<int, IPlateDetectionAgent>>("luxLprCameras")[engine.PlateCamera.ID];
+
+        private Func<string, bool> GateOpened => l => l.Contains(" RX ac215 panel 1 ") && l.Contains(" cmd 38 ") &&
+                                                    HlxEngineTests.OutputOp(l, RunningEngine.GATE_OUTPUT) == (int)eOutput.EOUT_SHORT;
+
+        private EventPanelInfo Report(string plate)
+        {
+            int mark = engine.Client.Count;
+            Reader.ReportPlate(plate);
+            ServerEventArgs e = engine.Client.Wait<ServerEventArgs>("AccessEvent",
+                a => a.Command == AC215Commands.LPRPlateDetected && ((EventPanelInfo)a.Entity).tFullName == plate, WAIT, mark);
+            Assert.True(e != null, plate + " reported to the client");
+            return (EventPanelInfo)e.Entity;
+        }
+
+        [Fact]
+        public void PlateOfAVehicleInItsTimeZoneOpensTheGateAndIsStoredAndReported()
+        {
+            Assert.True(Reader.Open, "the plate reader of the database listens from the start");
+            int gates = engine.Ac215.Lines.Count(GateOpened);
+
+            EventPanelInfo evt = Report("STAFF1");
+
+            Assert.Equal((int)EventType.evVehicleGrantedAccessNory, evt.iEventType);
+            Assert.Equal(engine.PlateCamera.ID, evt.CameraId);
+            Assert.True(evt.ID > 0);
+            Assert.Equal("STAFF1", DB.Instance.GetEvent(evt.ID).tFullName);
+            Assert.True(engine.Ac215.WaitLines(GateOpened, gates + 1, WAIT), "the gate output opens");
+
+            Assert.Equal((int)EventType.evVehicleGrantedAccessNory, Report("BOSS33").iEventType);   // unlimited access
+            Assert.True(engine.Ac215.WaitLines(GateOpened, gates + 2, WAIT), "the gate output opens again");
+        }
+
+        /// <summary>The rule: a vehicle whose group's time zone at the camera is not now is refused, and the gate stays shut.</summary>
+        [Fact]
+        public void PlateOutsideItsTimeZoneIsRefusedAndTheGateStaysShut()
+        {
+            int gates = engine.Ac215.Lines.Count(GateOpened);
+
+            EventPanelInfo evt = Report("LATE22");
+
+            Assert.Equal((int)EventType.evVehicleDeniedAccess, evt.iEventType);
+            Assert.Equal((int)eEventDetailsAccessDenied.NotValidatTimeZone, evt.iEventSubType);
+            Assert.True(DB.Instance.GetEvent(evt.ID).ID > 0);
+            Thread.Sleep(1000);
+            Assert.Equal(gates, engine.Ac215.Lines.Count(GateOpened));
+        }
+
+        /// <summary>A client of the LPR service that remembers what it was called back with.</summary>
+        [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+        private sealed class LprClient : ILprDataCallback
+        {
+            public readonly List<string[]> Received = new List<string[]>();
+
+            public void OnCallBack(string[] args)
+            {
+                lock (Received) Received.Add(args);
+            }
+        }
+
+        [Fact]
+        public void PlateDataSentToTheLprServiceReachesItsRegisteredClients()
+        {
+            var address = new Uri("net.tcp://127.0.0.1:" + RunningEngine.ClosedPort() + "/LprData");
+            var binding = new NetTcpBinding(SecurityMode.None);
+            var host = new ServiceHost(typeof(LprData));
+            host.AddServiceEndpoint(typeof(ILprData), binding, address);
+            host.Open();
+            var a = new LprClient();
+            var b = new LprClient();
+            var fa = new DuplexChannelFactory<ILprData>(new InstanceContext(a), binding, new EndpointAddress(address));
+            var fb = new DuplexChannelFactory<ILprData>(new InstanceContext(b), binding, new EndpointAddress(address));
+            try
+            {
+                ILprData ca = fa.CreateChannel(), cb = fb.CreateChannel();
+                ca.RegisterClient("gate screen");
+                cb.RegisterClient("office");
+                Thread.Sleep(500);   // one-way calls
+
+                ca.SendLPRData(new[] { "12-345-67", "Gate" });
+
+                Assert.True(RunningEngine.Until(() => { lock (a.Received) lock (b.Received) return a.Received.Count == 1 && b.Received.Count == 1; }, WAIT),
+                    "both registered clients are called back");
+                Assert.Equal(new[] { "12-345-67", "Gate" }, b.Received[0]);
+            }
+            finally
+            {
+                fa.Abort();
+                fb.Abort();
+                host.Abort();
+            }
+        }
+    }
+}

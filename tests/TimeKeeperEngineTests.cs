@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+using Brarenix.Musketeer.Server.ACDAL;
+using Brarenix.Musketeer.Shared.ACCSInterface;
+using Brarenix.Musketeer.Shared.ACEntities;
+using Xunit;
+
+namespace Brarenix.Musketeer.Server.Tests
+{
+    /// <summary>
+    /// Job 6: the TimeKeeper synchronisation of the running engine: a client restarts it, its status changes reach the
+    /// clients, and once the TimeKeeper database is there a change made in it is taken.
+    /// </summary>
+    [Collection("running engine")]
+    public sealed class TimeKeeperEngineTests
+    {
+        private const int WAIT = RunningEngine.WAIT;
+        private readonly RunningEngine engine;
+
+        public TimeKeeperEngineTests(RunningEngine engine)
+        {
+            this.engine = engine;
+            engine.Settle();
+        }
+
+        private sealed class TimeKeeperSide : BaseDB
+        {
+            protected override string ConnectionString => TimeKeeperDB.TimeKeeperConnectionString;
+
+            public void Run(string sql) => Execute(sql);
+        }
+
+        private TKStatusChangedEventArgs Status(eTKStatus to, int mark) =>
+            engine.Client.Wait<TKStatusChangedEventArgs>("TKStatusChanged", e => e.CurStatus == to, WAIT, mark);
+
+        [Fact]
+        public void RestartedSynchronisationReportsItsStatusAndTakesTheTimeKeepersChanges()
+        {
+            var sync = RunningEngine.Get<TimeKeeperSync>("tksSync");
+            sync.Stop();
+            int mark = engine.Client.Count;
+
+            DB.Instance.RestartSyncronization();   // a client restarts it: no TimeKeeper database yet
+
+            Assert.NotNull(Status(eTKStatus.Connected, mark));
+            Assert.NotNull(Status(eTKStatus.DisconnectedInvalidServer, mark));
+
+            DB.Instance.InsertEmployee(new EmployeeInfo { tDesc = "Tom", tFirstName = "Tom", EmpNumCompany = 41 });
+            Assert.True(DB.Instance.ImportToTimeKeeper());
+            mark = engine.Client.Count;
+            Assert.NotNull(Status(eTKStatus.Connected, mark));   // the next pass finds it
+
+            sync.Stop();
+            Assert.NotNull(Status(eTKStatus.Disconnected, mark));
+            new TimeKeeperSide().Run("INSERT INTO TKUser (ID, tDesc, tFirstName) VALUES (42, 'Tina', 'Tina'); INSERT INTO TimeKeeper (eChange, IdEntity) VALUES (1, 42)");
+            mark = engine.Client.Count;
+
+            DB.Instance.RestartSyncronization();
+
+            Assert.NotNull(Status(eTKStatus.Connected, mark));
+            Assert.True(RunningEngine.Until(() => DB.Instance.GetEmployeeByCompanyNum(42)?.tDesc == "Tina", WAIT), "the TimeKeeper's new user is taken");
+            sync.Stop();
+        }
+    }
+}
