@@ -18,15 +18,11 @@ namespace Brarenix.Musketeer.Server.Tests
     /// for them, and their status to the clients.
     /// </summary>
     [Collection("running engine")]
-    public sealed class CameraEngineTests
+    public sealed class CameraEngineTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
 
-        public CameraEngineTests(RunningEngine engine)
+        public CameraEngineTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
-            engine.Settle();
         }
 
         [Fact]

@@ -23,6 +23,30 @@ namespace Brarenix.Musketeer.Server.Tests
     }
 
     /// <summary>
+    /// A test on the running engine: it starts once the engine and its panels have settled, and it fails when the server
+    /// logged an error meanwhile (a handler that failed at run time).
+    /// </summary>
+    public abstract class EngineTest : IDisposable
+    {
+        protected const int WAIT = RunningEngine.WAIT;
+        protected readonly RunningEngine engine;
+        private readonly int errors;
+
+        protected EngineTest(RunningEngine engine)
+        {
+            this.engine = engine;
+            engine.Settle();
+            errors = engine.Errors.Length;
+        }
+
+        public void Dispose()
+        {
+            string[] logged = engine.Errors.Skip(errors).ToArray();
+            Assert.True(logged.Length == 0, "the server logged errors: " + string.Join(Environment.NewLine, logged));
+        }
+    }
+
+    /// <summary>
     /// A client of the server as the client application is one over remoting: it subscribes to the events of the
     /// remoting object (CommServer) through the engine's proxy, and what reaches it comes back over the remoting channel.
     /// </summary>
@@ -293,7 +317,7 @@ namespace Brarenix.Musketeer.Server.Tests
 
         public static bool Until(Func<bool> condition, int ms) => Engine.Until(condition, ms);
 
-        /// <summary>The errors the server logged since <paramref name="mark"/> (a count of Errors).</summary>
+        /// <summary>The errors the server logged since the fixture began.</summary>
         public string[] Errors => log.Errors;
 
         public void Dispose()

@@ -14,15 +14,11 @@ namespace Brarenix.Musketeer.Server.Tests
     /// own events, read at the start, trigger their AC output and camera links.
     /// </summary>
     [Collection("running engine")]
-    public sealed class HlxEngineTests
+    public sealed class HlxEngineTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
 
-        public HlxEngineTests(RunningEngine engine)
+        public HlxEngineTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
-            engine.Settle();
         }
 
         private int Hlx => engine.HlxPanel.ID;

@@ -19,15 +19,11 @@ namespace Brarenix.Musketeer.Server.Tests
     /// is refused outside its time zone. And the LPR service: plate data one client sends reaches the registered clients.
     /// </summary>
     [Collection("running engine")]
-    public sealed class PlateReaderEngineTests
+    public sealed class PlateReaderEngineTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
 
-        public PlateReaderEngineTests(RunningEngine engine)
+        public PlateReaderEngineTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
-            engine.Settle();
         }
 
         private DetectionAgentNetw Reader =>

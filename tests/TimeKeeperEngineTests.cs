@@ -12,15 +12,11 @@ namespace Brarenix.Musketeer.Server.Tests
     /// clients, and once the TimeKeeper database is there a change made in it is taken.
     /// </summary>
     [Collection("running engine")]
-    public sealed class TimeKeeperEngineTests
+    public sealed class TimeKeeperEngineTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
 
-        public TimeKeeperEngineTests(RunningEngine engine)
+        public TimeKeeperEngineTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
-            engine.Settle();
         }
 
         private sealed class TimeKeeperSide : BaseDB

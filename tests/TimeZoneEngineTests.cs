@@ -13,14 +13,11 @@ namespace Brarenix.Musketeer.Server.Tests
     /// then the rules: a time zone across midnight, and on a holiday.
     /// </summary>
     [Collection("running engine")]
-    public sealed class TimeZoneEngineTests
+    public sealed class TimeZoneEngineTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
 
-        public TimeZoneEngineTests(RunningEngine engine)
+        public TimeZoneEngineTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
         }
 
         private static NetworkInfo Modem(string name, int zone) => (NetworkInfo)DB.Instance.InsertNetwork(new NetworkInfo
@@ -31,7 +28,6 @@ namespace Brarenix.Musketeer.Server.Tests
         [Fact]
         public void ModemNetworkDialsOnTheMinuteTickOnlyInsideItsTimeZone()
         {
-            engine.Settle();
             NetworkInfo inside = Modem("Modem now", engine.DayZone), outside = Modem("Modem tomorrow", engine.OtherDayZone);
             try
             {

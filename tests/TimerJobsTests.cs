@@ -14,21 +14,17 @@ namespace Brarenix.Musketeer.Server.Tests
     /// reaches the database, the clients and the panel stand-ins; then the rule that a scheduled time is reached once.
     /// </summary>
     [Collection("running engine")]
-    public sealed class TimerJobsTests
+    public sealed class TimerJobsTests : EngineTest
     {
-        private const int WAIT = RunningEngine.WAIT;
-        private readonly RunningEngine engine;
         private readonly RunningEngine.Sql sql = new RunningEngine.Sql();
 
-        public TimerJobsTests(RunningEngine engine)
+        public TimerJobsTests(RunningEngine engine) : base(engine)
         {
-            this.engine = engine;
         }
 
         [Fact]
         public void TickRecordsTheHeartbeatFlushesBufferedEventsAndClearsDuplicatesOnceADay()
         {
-            engine.Settle();
             RunningEngine.Tick();   // after the tick of the start, if it still runs
             var logon = RunningEngine.Get<LogonServerInfo>("lsiLogon");
             DateTime before = DateTime.Now;
@@ -96,7 +92,6 @@ namespace Brarenix.Musketeer.Server.Tests
         [Fact]
         public void PanelAndCameraClocksAreSetAgainWhenTheComputersClockJumps()
         {
-            engine.Settle();
             Func<string, bool> ac215Time = l => l.Contains(" RX ac215 ") && l.Contains(" cmd 40 ");
             Func<string, bool> hlxTime = l => l.Contains(" RX hlx ") && l.Contains(" cmd 1E ");
             int ac215 = engine.Ac215.Lines.Count(ac215Time), hlx = engine.Hlx.Lines.Count(hlxTime);
