@@ -11,8 +11,9 @@ using Brarenix.Musketeer.Shared.ACEntities;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// The panel stand-in (stubs/PanelStandIn) run as a process on a free loopback port: what it logged, one line per
-    /// request and answer, and waits on it. Disposing kills it.
+    /// The panel stand-in (stubs/PanelStandIn) run as a process on a free loopback port, which it picks and binds itself
+    /// (port 0) and tells in its "listening on" line, so that no other program can take it between choosing and binding:
+    /// what it logged, one line per request and answer, and waits on it. Disposing kills it.
     /// </summary>
     internal sealed class StandIn : IDisposable
     {
@@ -25,14 +26,13 @@ namespace Brarenix.Musketeer.Server.Tests
         /// <param name="panels">AC-215 only: the panels on the bus, as the stand-in takes them ("1,2:3")</param>
         public StandIn(string kind, string panels = "")
         {
-            Port = FreePorts(kind == "ac825" ? 2 : 1);
             string bin = Path.GetDirectoryName(typeof(StandIn).Assembly.Location); // tests/bin/<config>/net48
             string config = Path.GetFileName(Path.GetDirectoryName(bin));
             string exe = Path.GetFullPath(Path.Combine(bin, "..", "..", "..", "..", "stubs", "PanelStandIn", "bin", config, "net48", "PanelStandIn.exe"));
             Assert(File.Exists(exe), "the stand-in is built: " + exe);
             process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {kind} {Port} {panels}")
+                StartInfo = new ProcessStartInfo("mono", $"\"{exe}\" {kind} 0 {panels}")
                 {
                     UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, CreateNoWindow = true,
                 },
@@ -42,7 +42,9 @@ namespace Brarenix.Musketeer.Server.Tests
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            Assert(WaitLine(l => l.Contains("listening"), 10000), "the stand-in listens");
+            Assert(WaitLine(l => l.Contains("listening on 127.0.0.1:"), 10000), "the stand-in listens" + Environment.NewLine + Log);
+            string line = Lines.First(l => l.Contains("listening on 127.0.0.1:"));
+            Port = int.Parse(line.Substring(line.LastIndexOf(':') + 1).Trim());
         }
 
         public string[] Lines { get { lock (lines) return lines.ToArray(); } }
@@ -74,33 +76,6 @@ namespace Brarenix.Musketeer.Server.Tests
             catch (InvalidOperationException) { }
             process.WaitForExit(5000);
             process.Dispose();
-        }
-
-        /// <summary>A loopback port that is free, with the <paramref name="count"/> - 1 ports after it.</summary>
-        private static int FreePorts(int count)
-        {
-            for (int attempt = 0; attempt < 20; attempt++)
-            {
-                var held = new List<TcpListener>();
-                try
-                {
-                    var first = new TcpListener(IPAddress.Loopback, 0);
-                    first.Start();
-                    held.Add(first);
-                    int port = ((IPEndPoint)first.LocalEndpoint).Port;
-                    if (port + count > 65535) continue;
-                    for (int i = 1; i < count; i++)
-                    {
-                        var next = new TcpListener(IPAddress.Loopback, port + i);
-                        next.Start();
-                        held.Add(next);
-                    }
-                    return port;
-                }
-                catch (SocketException) { }
-                finally { held.ForEach(l => l.Stop()); }
-            }
-            throw new InvalidOperationException("no free loopback port");
         }
 
         private static void Assert(bool ok, string what)

@@ -280,6 +280,9 @@ namespace Brarenix.Musketeer.Server.Tests
                 try
                 {
                     Assert.NotNull(raised.Wait<HLXDeviceEventArgs>("PanelInformationReceived", e => true, WAIT));
+                    // HlxNetwork.Received raises PanelInformationReceived first and only then takes the version and
+                    // firmware into Info (on its receiving thread); until it has, AddMessage refuses all but that request
+                    Assert.True(Engine.Until(() => net.Info.IsVersionValid && !string.IsNullOrEmpty(net.Info.tFWVersion), WAIT), "the network takes the panel's version");
                     Assert.Equal(2.8, net.Info.fDBVersion, 3);
                     Assert.Equal("HLX40 V2.80", net.Info.tFWVersion);
                     test(net, raised, standin);
@@ -421,8 +424,13 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.NotNull(failed);
                 Assert.True(failed.FirstTime);
                 Assert.True(Engine.Until(() => missing.Info.wStatus == (byte)ePanelStatus.Failed, WAIT), "the panel's status is Failed");
-                Assert.Equal(6, missing.Timeouts);
-                Assert.Equal((byte)eNetworkStatus.Network_failover_detected, net.Info.wStatus);
+                // the pooling thread raises PanelFailed from inside the Timeouts setter, before it stores the count, and
+                // sets the statuses after: all of it under the panel's lock, so read them once it lets go of it
+                lock (missing.PanelLock)
+                {
+                    Assert.Equal(6, missing.Timeouts);
+                    Assert.Equal((byte)eNetworkStatus.Network_failover_detected, net.Info.wStatus);
+                }
                 Assert.Equal((byte)ePanelStatus.Panel_connected, ((Panel)net[1]).Info.wStatus);
                 Assert.Equal(3, raised.All<TimeOutNowEventArgs>("TimeOutNow").Length);
             });
@@ -434,6 +442,8 @@ namespace Brarenix.Musketeer.Server.Tests
             OnAc215("1,2", ni => { Engine.Ac215Panel(ni, 1, eventnum: 2); Engine.Ac215Panel(ni, 2); }, (net, raised, standin) =>
             {
                 Assert.NotNull(raised.Wait<EventNumChangedEventArgs>("EventNumChanged", e => e.EventNum == 3 && ((Panel)raised.SenderOf(e)).Info.IdHardware == 2, WAIT));
+                // Network.Received raises EventNumChanged before AnswerEvents of the same answer
+                Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => ((Panel)raised.SenderOf(e)).Info.IdHardware == 2 && e.Events.Any(ev => ev != null && EventNumber(ev) == 3), WAIT));
                 Assert.True(standin.WaitLine(l => l.Contains("RX ac215 panel 1 ") && l.Contains(" 20 00 04 "), WAIT), "panel 1 is asked for event 4 next");
                 Assert.Equal(new[] { 3 }, EventsOf(raised, 1));
                 Assert.Equal(new[] { 1, 2, 3 }, EventsOf(raised, 2));

@@ -1,6 +1,7 @@
 // Stand-in for the Brarenix AC-215 / AC-825 / HLX panels (devices that cannot be had here): listens on loopback TCP,
 // where the server's network connects as a client, and answers the server as the chosen panel kind.
 //   mono PanelStandIn.exe <ac215|ac825|hlx> <port> [panels]
+// <port> 0: a free port the system picks (for ac825 one whose next port is free too), shown in the "listening on" line.
 // [panels] (AC-215 only): the panels on the bus as id or id:type (2 single door, 3 two doors), e.g. "1,2:3"; default "1".
 using System;
 using System.Collections.Generic;
@@ -15,29 +16,57 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
     {
         private static int Main(string[] args)
         {
-            if (args.Length < 2 || !int.TryParse(args[1], out int port) || port <= 0 || port >= 65535)
+            if (args.Length < 2 || !int.TryParse(args[1], out int port) || port < 0 || port >= 65535)
             {
                 return Usage();
             }
-            StandIn panel;
-            switch (args[0].ToLowerInvariant())
+            string kind = args[0].ToLowerInvariant();
+            Dictionary<int, byte> panels = null;
+            switch (kind)
             {
                 case "ac215":
-                    Dictionary<int, byte> panels = ParsePanels(args.Length > 2 ? args[2] : "1");
+                    panels = ParsePanels(args.Length > 2 ? args[2] : "1");
                     if (panels == null) return Usage();
-                    panel = new Ac215StandIn(panels);
                     break;
-                case "ac825": panel = new Ac825StandIn(port + 1); break;
-                case "hlx": panel = new HlxStandIn(); break;
+                case "ac825":
+                case "hlx": break;
                 default: return Usage();
             }
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            TcpListener listener = Listen(port, kind == "ac825");
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            StandIn panel = kind == "ac215" ? new Ac215StandIn(panels) : kind == "ac825" ? new Ac825StandIn(port + 1) : (StandIn)new HlxStandIn();
             Log.Line($"-- {args[0]} panel stand-in listening on 127.0.0.1:{port}");
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
                 new Thread(() => Serve(client, panel)) { IsBackground = true }.Start();
+            }
+        }
+
+        /// <summary>
+        /// Listens on 127.0.0.1:<paramref name="port"/>, or, for port 0, on a free port the system picks, kept from then
+        /// on; with <paramref name="nextFree"/> (AC-825, whose server listens on port+1) one whose next port is free too.
+        /// </summary>
+        private static TcpListener Listen(int port, bool nextFree)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Start();
+                int bound = ((IPEndPoint)listener.LocalEndpoint).Port;
+                if (port != 0 || !nextFree || attempt >= 50) return listener;
+                if (bound < 65535)
+                {
+                    try
+                    {
+                        var next = new TcpListener(IPAddress.Loopback, bound + 1);
+                        next.Start();
+                        next.Stop();
+                        return listener;
+                    }
+                    catch (SocketException) { }
+                }
+                listener.Stop();
             }
         }
 
@@ -85,7 +114,8 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
         private static int Usage()
         {
             Console.Error.WriteLine("usage: mono PanelStandIn.exe <ac215|ac825|hlx> <port> [panels]");
-            Console.Error.WriteLine("  listens on 127.0.0.1:<port>; ac825 also pushes its events to 127.0.0.1:<port+1>");
+            Console.Error.WriteLine("  listens on 127.0.0.1:<port> (0: a free port, shown in the \"listening on\" line);");
+            Console.Error.WriteLine("  ac825 also pushes its events to 127.0.0.1:<port+1>");
             Console.Error.WriteLine("  panels (ac215): id or id:type (2 single door, 3 two doors), comma separated; default 1");
             return 2;
         }
