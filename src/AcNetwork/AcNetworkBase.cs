@@ -229,7 +229,7 @@ namespace Brarenix.Musketeer.Server
                     TPanelInfo pi = pnl.Info;
                     pi.wStatus = (byte)ePanelStatus.Initializing;
 
-                    DB.Instance.InsertDownload(new DownloadInfo(Info.ID, pnl.Info.ID, AC215Commands.GetFirmwareVersion, pnl.Info.IdHardware, 0, 0));
+                    DB.Instance.InsertDownload(new DownloadInfo(Info.ID, pnl.Info.ID, AC215Commands.INIT_PANEL, pnl.Info.IdHardware, 0, 0));
                 }
             }
             catch (Exception ex)

@@ -95,8 +95,7 @@ namespace Brarenix.Musketeer.Server
 
                     bHaspExists = HaspObject.ValidHaspExist();
 
-                    string path = Path.GetDirectoryName(
-                        Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+                    string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                     tmrMinute = new Timer(OnTimerTick);
 

@@ -353,6 +353,7 @@ namespace Brarenix.Musketeer.Server
         protected virtual void OnStatusChanged(object sender, EntityStatusChangedEventArgs args)
         {
             Shared.RILShared.RILCommonDebug.DBG("OnStatusChanged " + Info.ID + " " + (eNetworkStatus)Info.wStatus, false);
+            RaiseStatusChanged(args.PrevStatus);
         }
 
 

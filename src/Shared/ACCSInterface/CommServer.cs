@@ -500,8 +500,9 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
                 {
                     h(sender, args);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    RILCommonDebug.DBG("A client's handler failed and is dropped: " + ex.Message, false);
                     Drop(h);
                 }
             }

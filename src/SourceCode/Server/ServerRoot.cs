@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
@@ -16,6 +17,7 @@ namespace Brarenix.Musketeer.Server
         #region Private
         private static bool bStop = false;
         private static ServiceHost host = null;
+        private static FileStream fsRunLock;
         public static bool IsService { private get; set; }
         /*****************************************************************************************/
         #endregion
@@ -54,6 +56,8 @@ namespace Brarenix.Musketeer.Server
         public static void Main()
         {
             var mtxEngineRun = new Mutex(true, MUTEX_NAME, out bool bNewMutex);
+            // Mono's named mutex is seen by this process only: a lock on a file beside the program, by every process.
+            bNewMutex = bNewMutex && LockRunFile();
 
             if (!bNewMutex)
             {
@@ -97,6 +101,20 @@ namespace Brarenix.Musketeer.Server
                 {
                     GC.KeepAlive(mtxEngineRun);
                 }
+            }
+        }
+
+        private static bool LockRunFile()
+        {
+            try
+            {
+                fsRunLock = new FileStream(typeof(ServerRoot).Assembly.Location + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                fsRunLock.Lock(0, 1);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
             }
         }
 

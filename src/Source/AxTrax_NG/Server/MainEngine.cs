@@ -157,6 +157,7 @@ namespace Brarenix.Musketeer.Server
                     DB.Instance.HlxRestoreDefaultSettings -= AddHlxRestoreDefaultSettings;
                     DB.Instance.HikVisionRecording -= AddHikVisionRecording;
                     DB.Instance.DoRestartSyncronization -= AddTKRestartSyncronization;
+                    DB.Instance.HikVisionCommand -= AddHikVisionCommand;
                     DB.Instance.DahuaCamera.DahuaCommand -= AddDahuaCommand;
                     DB.Instance.DahuaCamera.DahuaRecording -= AddDahuaRecording;
 
