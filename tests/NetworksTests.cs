@@ -45,7 +45,7 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.NotNull(raised.Wait<AnswerEventsEventArgs>("AnswerEvents", e => e.Events.Any(ev => ev != null && EventNumber(ev) == 3), WAIT));
                 var events = raised.All<AnswerEventsEventArgs>("AnswerEvents").SelectMany(e => e.Events).Where(ev => ev != null).ToArray();
                 Assert.Equal(new[] { 1, 2, 3 }, events.Select(EventNumber));
-                Assert.All(events, ev => Assert.Equal(0x20, ev[5]));
+                Assert.Equal(new byte[] { 0x11, 0x20, 0x20 }, events.Select(ev => ev[5]));
                 Assert.Equal(3, ((Panel)net[1]).Info.iEventNum);
                 Assert.Equal((byte)eNetworkStatus.Network_connected, net.Info.wStatus);
                 Assert.Equal((byte)ePanelStatus.Panel_connected, ((Panel)net[1]).Info.wStatus);
@@ -280,6 +280,8 @@ namespace Brarenix.Musketeer.Server.Tests
                 try
                 {
                     Assert.NotNull(raised.Wait<HLXDeviceEventArgs>("PanelInformationReceived", e => true, WAIT));
+                    // the network raises PanelInformationReceived before it takes the versions into its Info
+                    Assert.True(Engine.Until(() => net.Info.fDBVersion != 0 && !string.IsNullOrEmpty(net.Info.tFWVersion), WAIT));
                     Assert.Equal(2.8, net.Info.fDBVersion, 3);
                     Assert.Equal("HLX40 V2.80", net.Info.tFWVersion);
                     test(net, raised, standin);

@@ -9,8 +9,8 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
     internal sealed class PanelState
     {
         public const int OUTPUTS = 32, READERS = 8, EVENTS = 3;
-        /// <summary>Event type of the stand-in's own events: an access event in the range MainEngine handles (17..207).</summary>
-        public const byte EVENT_TYPE = 0x20;
+        /// <summary>Event types of the stand-in's own events, in the range MainEngine handles (17..207): event 1 access granted, the others local open.</summary>
+        public const byte ACCESS_TYPE = 0x11, EVENT_TYPE = 0x20;
 
         public readonly object Lock = new object();
         public TimeSpan ClockOffset;
@@ -46,8 +46,9 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
             e[2] = (byte)t.Second;
             e[3] = (byte)t.Minute;
             e[4] = (byte)t.Hour;
-            e[5] = EVENT_TYPE;
-            e[7] = 1; // source: reader 1; [6] sub-type 0
+            e[5] = num == 1 ? ACCESS_TYPE : EVENT_TYPE;
+            e[6] = (byte)(num == 1 ? 1 : 0); // access granted: entry
+            e[7] = 1; // source: reader 1
             Frames.PutBe(e, 12, num, 2);
             Frames.PutBe(e, 14, num, 2);
             return e;
