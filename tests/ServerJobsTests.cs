@@ -289,9 +289,11 @@ namespace Brarenix.Musketeer.Server.Tests
                 EventPanelInfo stored = Client.Events.GetEvent(granted.ID);
                 Assert.NotNull(stored);
                 Assert.Equal(granted.dtEventReal, stored.dtEventReal);
-                EventPanelInfo[] all = Client.Events.GetEventsAll(from, DateTime.Now.AddHours(1)).Where(e => e.tDesc.StartsWith("Events network")).ToArray();
-                // the panel's initialisation may read its events once more (ClearDuplicateEvents takes the copies away later)
-                Assert.True(all.Select(e => new { e.iEventType, e.dtEventReal }).Distinct().Count() == 3,
+                EventPanelInfo[] all = null;
+                // the panel's initialisation may read its events once more (ClearDuplicateEvents takes the copies away
+                // later), so the copies of the first two can be stored before the third
+                Assert.True(Engine.Until(() => (all = Client.Events.GetEventsAll(from, DateTime.Now.AddHours(1)).Where(e => e.tDesc.StartsWith("Events network")).ToArray())
+                                                   .Select(e => new { e.iEventType, e.dtEventReal }).Distinct().Count() == 3, WAIT),
                     string.Join("; ", all.Select(e => e.ID + " " + e.iEventType + " " + e.dtEventReal.ToString("HH:mm:ss"))));
                 Assert.True(Engine.Until(() => Client.Panels.GetPanelsById(panel.ID).iEventNum == 3, WAIT), "the panel's event number is kept");
             }
