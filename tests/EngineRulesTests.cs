@@ -136,6 +136,10 @@ namespace Brarenix.Musketeer.Server.Tests
             string folder = Path.Combine(server.Folder, "backups");
             Thread engine = MainEngine.Instance.Engine;
             int connects = server.Panels.Lines.Count(l => l.Contains("-- connected"));
+            var read = new List<eServerStatus>();
+            var status = new EventSink();
+            status.Received += (s, e) => { lock (read) read.Add(Client.ServerStatus); };   // what a client reads when told
+            Client.ServerStatusChanged += status.Handle;
 
             Client.Backup.BackupNow(folder, "client");
 
@@ -145,6 +149,8 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.False(engine.IsAlive, "the engine thread ended");
             Assert.NotNull(Seen.Wait<ServerEventArgs>("DBEvent", e => e.DbAction == eDataBaseAction.Backup && e.Received, 60000));
             Assert.Single(Directory.GetFiles(folder, "client*.sqlite"));
+            Client.ServerStatusChanged -= status.Handle;
+            lock (read) Assert.Contains(eServerStatus.DBWork, read);
 
             Assert.True(Engine.Until(() => ServerFixture.Works && MainEngine.Instance.Engine != engine && MainEngine.Instance.Engine.IsAlive, WAIT), "the engine runs again");
             Assert.True(server.Panels.WaitLines(l => l.Contains("-- connected"), connects + 1, WAIT), "the network connects again");
@@ -157,6 +163,45 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 38"), outputs + 1, WAIT));
             Thread.Sleep(1000);
             Assert.Equal(outputs + 1, server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 38")));
+        }
+
+        /// <summary>
+        /// A clear asked by a client leaves the minute timer recording the server's live time (the engine keeps its
+        /// logon across the job); the database is brought back from a backup after.
+        /// </summary>
+        [Fact]
+        public void AfterAClearTheTimerStillRecordsTheServersLiveTime()
+        {
+            string folder = Path.Combine(server.Folder, "beforeclear");
+            int ticks = server.Ticks;
+            Client.Backup.BackupNow(folder, "kept");
+            Assert.NotNull(Seen.Wait<ServerEventArgs>("DBEvent", e => e.DbAction == eDataBaseAction.Backup && e.Received, 60000));
+            try
+            {
+                using (var log = new LogWatch())
+                {
+                    ticks = StartTick(ticks);
+                    Client.Backup.ClearNow();
+                    Assert.NotNull(Seen.Wait<ServerEventArgs>("DBEvent", e => e.DbAction == eDataBaseAction.Clear && e.Received, 60000));
+                    StartTick(ticks);   // the tick of the engine's start after the clear
+                    Assert.Empty(log.Errors);
+                    var logon = (LogonServerInfo)ServerFixture.Field("lsiLogon");
+                    Assert.True(ACDAL.LogonServerDB.Instance.GetEntityById<LogonServerInfo>(logon.ID).LastInLiveTime > DateTime.Now.AddMinutes(-1));
+                }
+            }
+            finally
+            {
+                Client.Backup.ImportNow(Directory.GetFiles(folder).Single(), false, true);
+                Assert.NotNull(Seen.Wait<ServerEventArgs>("DBEvent", e => e.DbAction == eDataBaseAction.Import && e.Received, 60000));
+                Assert.True(Engine.Until(() => ServerFixture.Works && Client.Networks.GetNetworkById(server.Network.ID)?.wStatus == (byte)eNetworkStatus.Network_connected, WAIT));
+            }
+        }
+
+        /// <summary>Waits for the minute tick that the engine's start makes after <paramref name="ticks"/> ticks, until it ends.</summary>
+        private int StartTick(int ticks)
+        {
+            Assert.True(Engine.Until(() => ServerFixture.Works && server.Ticks > ticks, WAIT));
+            lock (ServerFixture.Field("objTimerLock")) return server.Ticks;
         }
 
         /// <summary>A restart asked by a client (no wait in its job) opens the database again and leaves one engine.</summary>

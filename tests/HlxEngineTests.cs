@@ -43,12 +43,18 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.Equal("HLX40 V2.80", DB.Instance.GetHlxPanelInfo(Hlx).tFWVersion);   // the panel's version is stored
 
             int downloads = StandInCount("21");
+            AbstractHlxPanelInfo panel = DB.Instance.GetHlxPanelInfo(Hlx);
+            panel.Communication.tPanelPhone = "035551234";
+            panel.Communication.CentralStation.CSPrimary.tAccountCode = "1234";
             mark = engine.Client.Count;
-            DB.Instance.SendUpdate(DB.Instance.GetHlxPanelInfo(Hlx), new[] { eHlxActions.ZoneInformation });
+            DB.Instance.SendUpdate(panel, new[] { eHlxActions.ZoneInformation, eHlxActions.Communication });
 
             Assert.True(StandInGot("21", downloads), "the zones are written to the panel");
             Assert.NotNull(engine.Client.Wait<HlxCommandResponseEventArgs>("HlxAcknowledgeReceived",
                 e => e.Command == eHlxCommands.ZONE_INFORMATION_DOWNLOAD && e.Acknowledge == eHlxAcknowledgeResponse.ACK, WAIT, mark));
+            Assert.NotNull(engine.Client.Wait<HlxCommandResponseEventArgs>("HlxAcknowledgeReceived",
+                e => e.Command == eHlxCommands.CommunicationNumbersAndCodesDownload && e.Acknowledge == eHlxAcknowledgeResponse.ACK, WAIT, mark));
+            Assert.Contains(engine.Hlx.Lines, l => l.Contains(" cmd 09 ") && l.Contains(" 21 43 FF "));   // the account code, nibbles flipped
         }
 
         [Fact]
@@ -88,13 +94,18 @@ namespace Brarenix.Musketeer.Server.Tests
 
             int blocks = StandInCount("32") + StandInCount("31");
             mark = engine.Client.Count;
-            DB.Instance.StartFirmwareUpgrade(Hlx, Enumerable.Range(0, 100).Select(i => (byte)i).ToArray(), 32);
+            int starts = StandInCount("30");
+            DB.Instance.StartFirmwareUpgrade(Hlx, Enumerable.Range(0, 128).Select(i => (byte)i).ToArray(), 32);
 
             HlxLinkedMessageFinishedEventArgs done = engine.Client.Wait<HlxLinkedMessageFinishedEventArgs>("HlxLinkedMessageFinished",
                 e => e.Command == eHlxCommands.FirmwareUpgrade_D, 30000, mark);
             Assert.NotNull(done);
             Assert.True(done.Success, "the firmware is taken; the client had " + engine.Client.Names(mark));
             Assert.True(engine.Hlx.Lines.Count(l => l.Contains(" RX hlx ") && (l.Contains(" cmd 31 ") || l.Contains(" cmd 32 "))) >= blocks + 4, "4 blocks sent");
+            string[] start = engine.Hlx.Lines.Where(l => l.Contains(" RX hlx ") && l.Contains(" cmd 30 ")).Skip(starts).First().Split('|')[1].Trim().Split(' ');
+            Assert.Equal(4, Convert.ToInt32(start[14] + start[15], 16));   // the blocks announced: 128 bytes in blocks of 32
+            var partLast = new Messages.HlxProtocol.FullFirmwareUpgradeMessage(1, HlxSample.Auth, new byte[100], 32).PopLinkedMessage();
+            Assert.Equal(4, (partLast.Data[3] << 8) | partLast.Data[4]);   // 100 bytes: three full blocks and a part
             Assert.NotEmpty(engine.Client.All<ServerEventArgs>("HlxDownloadStatusChanged", mark));
         }
 

@@ -9,6 +9,7 @@ using System.Threading;
 using Brarenix.Musketeer.Server.ServiceReference1;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
+using Brarenix.Musketeer.Shared.RILShared;
 using Xunit;
 
 namespace Brarenix.Musketeer.Server.Tests
@@ -66,6 +67,8 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(server.Panels.WaitLine(l => l.Contains("RX ac215 panel 1 type 3"), WAIT), "the stand-in is polled");
             Assert.True(MainEngine.Instance.Engine.IsAlive, "the engine thread runs");
             Assert.True(server.Ticks >= 1, "the minute timer ticked at the start");
+            Assert.True(Engine.Until(() => Client.ServerStatus == eServerStatus.eServerStatus_Normal || Client.ServerStatus == eServerStatus.eServerStatus_NoComponents, WAIT),
+                "the client reads the state last announced: " + Client.ServerStatus);
             Assert.Equal(TimeSpan.FromMinutes(1), typeof(MainEngine).GetField("TIMER_LOOP", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null));
         }
 
@@ -99,10 +102,22 @@ namespace Brarenix.Musketeer.Server.Tests
                     remote.DoNothing();
                     Assert.True(remote.IsDbReady);
                     Assert.Empty(remote.Networks.GetNetworks());
-                    // a client's change reaches the program's engine (its events are not taken here: the sender of
-                    // each is the program's /Connect, which Mono would file over this process's own /Connect)
+                    // the log lines reach a subscribed client; a client whose handler fails is dropped once
+                    var lines = new Raised();
+                    var log = new EventSink();
+                    log.Received += (s, e) => lines.Add("log", null, e);
+                    var failing = new EventSink();
+                    failing.Received += (s, e) => throw new InvalidOperationException("client gone");
+                    remote.MessageAdded += log.Handle;
+                    remote.ErrorAdded += log.Handle;
+                    remote.MessageAdded += failing.Handle;
+                    // a client's change reaches the program's engine
                     remote.Networks.InsertNetwork(new NetworkInfo { tDesc = "Program network", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = FreePort() });
                     Assert.True(first.WaitLine(l => l.Contains("OnEntitiesChanged ADDED NETWORK Program network"), WAIT), "the program's engine takes the new network");
+                    Assert.NotNull(lines.Wait<LogEventArgs>("log", e => e.Text.Contains("OnEntitiesChanged ADDED NETWORK Program network"), WAIT));
+                    Assert.True(first.WaitLine(l => l.Contains("A client's handler failed and is dropped"), WAIT));
+                    // once, or as often as lines were being raised to it at that moment: not without end
+                    Assert.InRange(first.Log.Split('\n').Count(l => l.Contains("A client's handler failed and is dropped")), 1, 3);
                     using (var tcp = new TcpClient())
                     {
                         tcp.Connect("127.0.0.1", lpr);  // the LPR host listens

@@ -122,11 +122,16 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.True(RunningEngine.Until(() => networks.ContainsKey(second.ID), WAIT), "the engine runs the new network");
                 for (int id = 1; id <= 64; id++)
                 {
+                    if (id == 64)
+                    {
+                        RunningEngine.Tick();
+                        Assert.True(networks[second.ID].Info.bEnabled, "64 panels in all stay enabled");
+                    }
                     PanelsDB.Instance.InsertPanel(new PanelInfo { tDesc = "Far " + id, IdNetwork = second.ID, IdHardware = id, bEnabled = true }, new[] { false }, new[] { false, false }, null);
                 }
                 Assert.Equal(64, HaspObject.PanelsHaspLimit());   // no dongle: the server's own limit
 
-                RunningEngine.Tick();
+                RunningEngine.Tick();   // the 65th
 
                 Assert.False(networks[second.ID].Info.bEnabled, "the network past the limit is disabled");
                 Assert.True(networks[engine.Network.ID].Info.bEnabled, "the first network stays");

@@ -11,9 +11,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return InsertEntity("LogonServer", info);
         }
 
+        /// <summary>Stores the logon; one that a database job removed (the engine keeps its record) is stored again.</summary>
         public void UpdateLogonServer(LogonServerInfo info)
         {
-            if (UpdateEntity("LogonServer", info) == 0) throw new System.ArgumentException("No server logon " + info.ID);
+            if (UpdateEntity("LogonServer", info) == 0) InsertEntity("LogonServer", info);
         }
     }
 }

@@ -392,7 +392,7 @@ namespace Brarenix.Musketeer.Server
 
             foreach (IAcNetwork network in dctNetworks.Values.Reverse())
             {
-                if (enabledPanels < HaspObject.PanelsHaspLimit())
+                if (enabledPanels <= HaspObject.PanelsHaspLimit())
                 {
                     break;
                 }

@@ -292,18 +292,21 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
             Raise(DBEvent, this, new ServerEventArgs { DbAction = action, Received = finished });
         }
 
+        /// <summary>A log line to the clients, without its sender: the logger cannot cross remoting.</summary>
         public void FireError(object sender, LogEventArgs args)
         {
-            Raise(ErrorAdded, sender, args);
+            Raise(ErrorAdded, null, args);
         }
 
         public void FireMessage(object sender, LogEventArgs args)
         {
-            Raise(MessageAdded, sender, args);
+            Raise(MessageAdded, null, args);
         }
 
+        /// <summary>Announces the server's state, which ServerStatus reads from now on.</summary>
         public void FireServerStatusChanged(ServerStatusChangedEventArgs args)
         {
+            ServerStatus = args.ServerStatus;
             Raise(ServerStatusChanged, this, args);
         }
 
@@ -502,8 +505,8 @@ namespace Brarenix.Musketeer.Shared.ACCSInterface
                 }
                 catch (Exception ex)
                 {
+                    Drop(h);   // before the log line, which is raised to the clients' handlers too
                     RILCommonDebug.DBG("A client's handler failed and is dropped: " + ex.Message, false);
-                    Drop(h);
                 }
             }
         }

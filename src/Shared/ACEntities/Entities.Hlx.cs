@@ -446,8 +446,8 @@ namespace Brarenix.Musketeer.Shared.ACEntities
             cs.CSPrimary.tPhoneNumber = HlxCodec.Phone(data, offset + 40, 8);
             cs.CSSecondary.tPhoneNumber = HlxCodec.Phone(data, offset + 48, 8);
             c.tPanelPhone = HlxCodec.Phone(data, offset + 56, 8);
-            cs.CSPrimary.tAccountCode = HlxCodec.Phone(data, offset + 67, 2);
-            cs.CSSecondary.tAccountCode = HlxCodec.Phone(data, offset + 70, 2);
+            cs.CSPrimary.tAccountCode = HlxCodec.Phone(data, offset + 67, 3);
+            cs.CSSecondary.tAccountCode = HlxCodec.Phone(data, offset + 70, 3);
             cs.CSPrimary.iAcknowlegeTimeout = data[offset + 73];
             cs.CSPrimary.iSignalGain = data[offset + 74] | (data[offset + 75] << 8);
             cs.CSSecondary.iAcknowlegeTimeout = data[offset + 76];

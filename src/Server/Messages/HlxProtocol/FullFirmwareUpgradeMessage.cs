@@ -19,7 +19,7 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
         {
             Command = eHlxCommands.FirmwareUpgrade_D;
             Data = new byte[0];
-            AddMessage(new StartFirmwareUpgradeMessage(netid,authcode,blocklen,firmware.Length/blocklen+1,GetDataCRC(firmware)));
+            AddMessage(new StartFirmwareUpgradeMessage(netid,authcode,blocklen,(firmware.Length + blocklen - 1)/blocklen,GetDataCRC(firmware)));
             lstFirmwareMessages = new List<BaseHlxMessage>();
             for (int i = 0, j = 1; i < firmware.Length; i += blocklen, j++)
             {

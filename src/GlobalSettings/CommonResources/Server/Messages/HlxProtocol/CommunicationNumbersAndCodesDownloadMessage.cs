@@ -23,8 +23,8 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
             Phone2Data(info.CentralStation.CSPrimary.tPhoneNumber, 42, 16);
             Phone2Data(info.CentralStation.CSSecondary.tPhoneNumber, 42 + 8, 16);
             Phone2Data(info.tPanelPhone, 42 + 8 + 8, 16);
-            Phone2Data(info.CentralStation.CSPrimary.tAccountCode, 69, 3);
-            Phone2Data(info.CentralStation.CSSecondary.tAccountCode, 69 + 3, 3);
+            Phone2Data(info.CentralStation.CSPrimary.tAccountCode, 69, 6);
+            Phone2Data(info.CentralStation.CSSecondary.tAccountCode, 69 + 3, 6);
             Data[75] = (byte)(info.CentralStation.CSPrimary.iAcknowlegeTimeout);
             Data[76] = (byte)(info.CentralStation.CSPrimary.iSignalGain & 0xff);
             Data[77] = (byte)((info.CentralStation.CSPrimary.iSignalGain >> 8) & 0xff);
