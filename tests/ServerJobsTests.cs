@@ -400,5 +400,31 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(Engine.Until(() => Client.Download.GetDownloadsByNetwork(server.Network.ID).Length == 0, WAIT), "the acknowledged download is deleted");
             Assert.NotNull(Seen.Seen.Wait<ServerEventArgs>("DownloadStatusChanged", e => e.Numbers[0] == 0, WAIT));
         }
+
+        /// <summary>An AC-825 network a client adds waits for its panel, added next; they connect, a manual operation reaches the panel and its events the client.</summary>
+        [Fact]
+        public void AnAc825NetworkAndItsPanelAddedByAClientComeUp()
+        {
+            StandIn standin = server.Own(new StandIn("ac825"));
+            using (var log = new LogWatch())
+            {
+                BaseNetworkInfo net = Client.Networks.InsertNetwork(new Ac825NetworkInfo { tDesc = "AC-825 added", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = standin.Port, bEnabled = true });
+                try
+                {
+                    Assert.True(Engine.Until(() => ((System.Collections.IDictionary)ServerFixture.Field("dctNetworks")).Contains(net.ID), WAIT), "the engine takes the network");
+                    BasePanelInfo panel = Client.Panels.InsertPanel(new Ac825PanelInfo { tDesc = "AC-825 panel", IdNetwork = net.ID, IdHardware = 1, bDoublePanel = true, bEnabled = true },
+                        new[] { false, false }, new[] { false, false, false, false }, null);
+                    Assert.True(Engine.Until(() => Connected(Client.Networks.GetNetworkById(net.ID)) && PanelConnected(panel.ID), WAIT), "they connect");
+                    Client.Panels.ManualOperaionPanel(panel.ID, new ManualOperaionInfo { ManualType = eManual.Output, arrId = new[] { 1 }, iType = 3 });
+                    Assert.True(standin.WaitLine(l => l.Contains("RX ac825 ") && l.Contains("cmd 38"), WAIT), "the output command reaches the panel");
+                    Assert.True(Seen.Device(AC215Commands.COMM_SET_MANUAL_OUTPUT, e => e is InOutInfo o && o.IdPanel == panel.ID, WAIT)?.Received, "the panel acknowledged");
+                    ServerEventArgs access = Seen.Seen.Wait<ServerEventArgs>("AccessEvent", e => e.Entity is EventPanelInfo ev && ev.IdPanel == panel.ID, WAIT);
+                    Assert.NotNull(Client.Events.GetEvent(access.Entity.ID));
+                    Assert.Empty(log.Errors);
+                }
+                catch (Exception) { Console.WriteLine(Dump(standin)); throw; }
+                finally { Client.Networks.DeleteNetwork(net); }
+            }
+        }
     }
 }

@@ -133,7 +133,7 @@ namespace Brarenix.Musketeer.Server
 		/// <summary>
 		/// Panels
 		/// </summary>
-		public override IEnumerable<IPanel> Panels { get { return new Ac825Panel[] { pnlPanel }; } }
+		public override IEnumerable<IPanel> Panels { get { return pnlPanel == null ? new Ac825Panel[0] : new Ac825Panel[] { pnlPanel }; } }
 
 		public static string VersionControl { get { return VERSION_CONTROL; } }
 
@@ -381,7 +381,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				if (info != null)
+				if (info != null && pnlPanel != null)
 				{
 					CorrectPanelInfo(info);
 					int eventNum = pnlPanel.Info.iEventNum;
@@ -402,7 +402,7 @@ namespace Brarenix.Musketeer.Server
 				TimeSpan ts;
 				lock (objDictonaryLock)
 				{
-					if (pnlPanel.Info.bEnabled && pnlPanel.Info.wStatus == (byte)eNetworkStatus.STATUS_OK)
+					if (pnlPanel != null && pnlPanel.Info.bEnabled && pnlPanel.Info.wStatus == (byte)eNetworkStatus.STATUS_OK)
 					{
 						TimeSpan zoneTick = Info.NetworkDaylight == null ? new TimeSpan(0) : Info.NetworkDaylight.GetTimespan();
 						ts = zoneTick;
@@ -416,6 +416,11 @@ namespace Brarenix.Musketeer.Server
 		#endregion
 
 		#region overrides
+		public override void StartPooling()
+		{
+			if (pnlPanel != null) base.StartPooling(); // waits for its panel
+		}
+
 		protected override void Pooling()
 		{
 			int iTimes = 0;

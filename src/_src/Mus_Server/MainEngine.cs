@@ -201,6 +201,10 @@ namespace Brarenix.Musketeer.Server
 						if (net != null) {
 							net.InsertPanel (info as PanelInfo, true);
 						}
+						else if (dctNetworks[info.IdNetwork] is Ac825Network ac825 && ac825.Panels.All (p => p.BaseInfo.ID != info.ID)) {
+							ac825.UpdatePanel ((Ac825PanelInfo) info, DB.Instance.GetLinksPanel ());
+							ac825.StartPooling ();
+						}
 					}
 				}
 			}

@@ -43,7 +43,7 @@ namespace Brarenix.Musketeer.Server
             if (dwStatus != ac825.Info.wStatus)
                 AddNetworkStatusChanged(ac825, new StatusChangedEventArgs(ac825.Info, ni.wStatus));
 
-            if (ni.ID != 0)
+            if (ni.ID != 0 && DB.Instance.GetPanelsByNet(ni.ID).Any())
                 ac825.UpdatePanel(DB.Instance.GetPanelsByNet(ni.ID).Cast<Ac825PanelInfo>().First(),
                     DB.Instance.GetLinksPanel());
             return ac825;
