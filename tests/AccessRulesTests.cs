@@ -146,7 +146,7 @@ namespace Brarenix.Musketeer.Server.Tests
             reader.IsRuleType = true;
             Db.UpdateReader(reader);
 
-            ReaderFormatInfo got = Db.GetReaderFormats().Single();
+            ReaderFormatInfo got = Db.GetReaderFormats().Single(x => x.ID == id);
             Assert.Equal(65535UL, got.iMaxCardID);
             Assert.Equal("EFFFFFFFFCCCCCCCCCCCCCCCCO", string.Concat(got.Formats.Select(x => x.tDesc)));
             Assert.Equal(new byte[] { 1, 2, 3 }, Db.GetReaderRuleByFormatRuleId(id).Single().wByte);

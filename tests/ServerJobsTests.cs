@@ -283,6 +283,7 @@ namespace Brarenix.Musketeer.Server.Tests
                 var granted = (EventPanelInfo)access.Entity;
                 Assert.Equal((int)eEventCategory.Access_Granted, granted.iEventType);
                 Assert.Equal(panel.ID, granted.IdPanel);
+                Assert.EndsWith(" - Reader 1", granted.tDesc);
                 Assert.True(Engine.Until(() => Seen.Seen.All<ServerEventArgs>("PoolingEvent").Count(ours) >= 2, WAIT), "the two door events reach the client");
                 Assert.NotNull(Seen.Seen.Wait<ServerEventArgs>("ReaderStatusEvent", e => e.Entity is ReaderInfo r && r.IdPanel == panel.ID, WAIT));
 
@@ -399,6 +400,38 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 56"), doors + 1, WAIT), "the door configuration reaches the panel" + Dump(server.Panels));
             Assert.True(Engine.Until(() => Client.Download.GetDownloadsByNetwork(server.Network.ID).Length == 0, WAIT), "the acknowledged download is deleted");
             Assert.NotNull(Seen.Seen.Wait<ServerEventArgs>("DownloadStatusChanged", e => e.Numbers[0] == 0, WAIT));
+        }
+
+        /// <summary>
+        /// Issue 19: a user of an access group and its card download to the panel (cmd 49, cmd 50), the user with the
+        /// group's time zone on reader 1 as the panel numbers it, the card in the standard format of its type.
+        /// </summary>
+        [Fact]
+        public void AUserOfAnAccessGroupAndItsCardDownloadToThePanel()
+        {
+            int net = server.Network.ID, pnl = server.Panel.ID;
+            Assert.True(Engine.Until(() => PanelConnected(pnl) && Client.Download.GetDownloadsByNetwork(net).Length == 0, WAIT), "the panel answers");
+            var tz = new TimezoneInfo { tDesc = "Office hours" };
+            tz.arrDays.Add(new TimezoneDayInfo { eDay = 1, tStart = new DateTime(2000, 1, 1, 8, 0, 0), tEnd = new DateTime(2000, 1, 1, 17, 0, 0) });
+            int tzid = Client.TimeZone.InsertTimezone(tz), grp = Client.AccessGrp.InsertAccGrp(new AccGrpInfo { tDesc = "Staff" });
+            ReaderInfo reader = Client.Readers.GetReadersByPanel(pnl).Single(r => r.wReader == 1);
+            Client.AccReaderTZ.InsertAccReaderTZ(new AccReaderTZInfo { IdAccGrp = grp, IdReader = reader.ID, IdTimeZone = tzid });
+            int emp = Client.Employees.InsertEmployee(new EmployeeInfo { tFirstName = "Issue", tLastName = "Nineteen", UserAccGrp = new AccGrpInfo { ID = grp },
+                dtStartDate = DateTime.Today, UserCards = new[] { new CardInfo { iCardCode = 191919, eCardType = (byte)eCardType.UNIQUE_CARD } } });
+            int card = Client.Cards.GetCardsByUser(emp).Single().ID;
+            Assert.True(Client.Slot.InsertSlotUser(new SlotInfo { IdPanel = pnl, IdUser = emp }) && Client.Slot.InsertSlotCard(new SlotInfo { IdPanel = pnl, IdUser = emp, IdCard = card }));
+            int users = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 49")), cards = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 50"));
+
+            foreach (DownloadInfo d in new[] { new DownloadInfo(net, pnl, AC215Commands.UPDATE_TIMEZONES, tzid, 0, 0), new DownloadInfo(net, pnl, AC215Commands.UPDATE_TIMEZONES, tzid, 1, 0),
+                new DownloadInfo(net, pnl, AC215Commands.UPDATE_READERS, reader.ID, 1, 0), new DownloadInfo(net, pnl, AC215Commands.UPDATE_USER_PROP, 0, 0, 0) { MassIds = new[] { emp } },
+                new DownloadInfo(net, pnl, AC215Commands.UPDATE_ID_CODES_DOWNLOAD, 0, 0, 0) { MassIds = new[] { card } } })
+                Client.Download.InsertDownload(d);
+
+            Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 49"), users + 1, WAIT), "the user reaches the panel" + Dump(server.Panels));
+            Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 50"), cards + 1, WAIT), "the card reaches the panel" + Dump(server.Panels));
+            Assert.True(Engine.Until(() => Client.Download.GetDownloadsByNetwork(net).Length == 0, WAIT), "the acknowledged downloads are deleted");
+            string[] user = server.Panels.Lines.Last(l => l.Contains("RX ") && l.Contains("cmd 49")).Split('|')[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal((tzid - 1).ToString("X2"), user[11 + 12]);  // the frame's data from byte 11, reader 1's time zone at 12
         }
     }
 }

@@ -52,11 +52,11 @@ namespace Brarenix.Musketeer.Server.ACDAL
         public EmployeeInfo GetEmployeeByPIN(string pin) => One("WHERE e.tCodePIN = @p0 AND e.tCodePIN <> ''", pin);
 
         /// <summary>Employee <paramref name="usr"/> with its slot in the panel (iEmpSlot 0: it has none).</summary>
-        public EmployeeInfo GetUserByPanel(int usr, int pnl) => First(Select(SlotCol, "WHERE e.ID = @p1", pnl, usr));
+        public EmployeeInfo GetUserByPanel(int usr, int pnl) => First(WithTZReaders(Select(SlotCol, "WHERE e.ID = @p1", pnl, usr), pnl));
 
         /// <summary>The employees download <paramref name="dwn"/> lists, with their slots in the panel.</summary>
         public IEnumerable<EmployeeInfo> GetEmployeesByDownloadId(int dwn, int pnl) =>
-            Select(SlotCol, "WHERE e.ID IN (" + CardsDB.IdList(CardsDB.Instance.DownloadIds(dwn)) + ") ORDER BY e.ID", pnl);
+            WithTZReaders(Select(SlotCol, "WHERE e.ID IN (" + CardsDB.IdList(CardsDB.Instance.DownloadIds(dwn)) + ") ORDER BY e.ID", pnl), pnl);
 
         public EmployeeInfo[] GetEmployeesByDep(int dep) => Select("", "WHERE e.IdDepartment = @p0 ORDER BY e.ID", dep);
 
@@ -277,6 +277,18 @@ namespace Brarenix.Musketeer.Server.ACDAL
                 e.Counters = new Dictionary<int, int>();
                 foreach (UserStatusInfo s in statuses[e.ID]) e.Counters[s.PanelId] = s.iCounter;
             }
+            return emps;
+        }
+
+        /// <summary>
+        /// IdTZReader for panel <paramref name="pnl"/>: per reader of the panel (by wReader), the time zone in which the
+        /// employee's access group may pass it, numbered as the panels number them (ID less one; 0 Never).
+        /// </summary>
+        private static EmployeeInfo[] WithTZReaders(EmployeeInfo[] emps, int pnl)
+        {
+            ReaderInfo[] readers = ReaderDB.Instance.GetReadersByPanel(pnl);
+            foreach (EmployeeInfo e in emps)
+                e.IdTZReader = readers.Select(r => (byte)Math.Max(AccReaderTZDB.Instance.GetReadresTZNumByAccessGroupReader(e.IdAccGrp, r.ID) - 1, 0)).ToArray();
             return emps;
         }
 

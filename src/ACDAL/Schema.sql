@@ -58,6 +58,7 @@ CREATE TABLE ReaderAccess (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReader INTEGER,
 CREATE TABLE DoorWarning (ID INTEGER PRIMARY KEY, tDesc TEXT, IdDoor INTEGER, tPcName TEXT, bPopupEnabled INTEGER);
 CREATE TABLE ReaderFormat (ID INTEGER PRIMARY KEY, tDesc TEXT, wNumberOfBytes INTEGER, eAuxType INTEGER, bFasility INTEGER,
     iMaxFasility INTEGER, iMaxCardID INTEGER);
+INSERT INTO ReaderFormat (ID, tDesc) VALUES (2, 'Unique card'), (12, 'Unique PIN');
 CREATE TABLE ReaderFormatRules (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReaderFormat INTEGER);
 CREATE TABLE ReaderRuleData (ID INTEGER PRIMARY KEY, tDesc TEXT, IdReaderFormat INTEGER, eRuleType INTEGER, wByte BLOB);
 CREATE TABLE ExtraAction (ID INTEGER PRIMARY KEY, tDesc TEXT, eAction INTEGER, tPath TEXT, iPeriodDays INTEGER, dtLastAction DATETIME);

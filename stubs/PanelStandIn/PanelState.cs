@@ -48,7 +48,7 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
             e[4] = (byte)t.Hour;
             e[5] = num == 1 ? ACCESS_TYPE : EVENT_TYPE;
             e[6] = (byte)(num == 1 ? 1 : 0); // access granted: entry
-            e[7] = 1; // source: reader 1
+            e[7] = 0; // source: reader 1 (the server reads the low nibble as the reader's number less one)
             Frames.PutBe(e, 12, num, 2);
             Frames.PutBe(e, 14, num, 2);
             return e;
