@@ -141,5 +141,30 @@ namespace Brarenix.Musketeer.Server.Tests
             string[] hex = line.Substring(line.IndexOf('|') + 1).Trim().Split(' ');
             return Convert.ToInt32(hex[11 + (output - 1) * 4], 16);
         }
+
+        /// <summary>An HLX panel a client adds, enables and deletes while the server runs: its network comes up and goes.</summary>
+        [Fact]
+        public void PanelAddedAndEnabledByAClientComesUpAndADeleteStopsIt()
+        {
+            using (var stand = new StandIn("hlx"))
+            {
+                var hlxs = RunningEngine.Get<Dictionary<int, HlxNetwork>>("dctHlxNetworks");
+                AbstractHlxPanelInfo panel = DB.Instance.InsertHlxPanelInfo(new HLX40PanelInfo
+                {
+                    tDesc = "Added HLX", wType = eHlxNetworkType.TCPIP, wIp = new byte[] { 127, 0, 0, 1 }, iPort = stand.Port, bEnabled = false,
+                });
+                panel.bEnabled = true;
+                DB.Instance.UpdateHlxPanelInfo(panel);
+
+                Assert.True(RunningEngine.Until(() => hlxs.TryGetValue(panel.ID, out HlxNetwork n) && n.Info.wStatus == (byte)eHlxStatus.Connected, WAIT), "the panel comes up");
+                Assert.True(stand.WaitLine(l => l.Contains(" RX hlx "), WAIT), "the enabled panel is polled");
+
+                DB.Instance.DeleteHlxPanelInfo(panel.ID);
+                Assert.True(RunningEngine.Until(() => !hlxs.ContainsKey(panel.ID), WAIT), "the deleted panel's network goes");
+                int polls = stand.Lines.Count(l => l.Contains(" RX hlx "));
+                System.Threading.Thread.Sleep(2000);
+                Assert.Equal(polls, stand.Lines.Count(l => l.Contains(" RX hlx ")));
+            }
+        }
     }
 }

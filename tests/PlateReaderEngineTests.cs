@@ -119,5 +119,35 @@ namespace Brarenix.Musketeer.Server.Tests
                 host.Abort();
             }
         }
+
+        /// <summary>A plate-reader camera a client adds while the server runs (the database's one switched off meanwhile) reports its plates.</summary>
+        [Fact]
+        public void PlateReaderCameraAddedWhileRunningReportsItsPlates()
+        {
+            var readers = RunningEngine.Get<Dictionary<int, IPlateDetectionAgent>>("luxLprCameras");
+            CameraViTraxInfo gate = DB.Instance.GetCameraViTraxById(engine.PlateCamera.ID);
+            gate.bLPREnabled = false;
+            DB.Instance.UpdateCameraViTrax(gate);
+            CameraViTraxInfo added = DB.Instance.InsertCameraViTrax(new CameraViTraxInfo
+            {
+                tDesc = "Back gate", ServerVitraxId = engine.VitraxServer, tCameraIdent = "3", bLPREnabled = true, Type = 2, TransmitTo = 2,
+            });
+            DB.Instance.InsertLPROutput(new[] { new LPROutputInfo { LPRCameraId = added.ID, PanelId = engine.Panel.ID, wOtputSlot = RunningEngine.GATE_OUTPUT } });
+            try
+            {
+                Assert.True(RunningEngine.Until(() => readers.ContainsKey(added.ID) && !readers.ContainsKey(gate.ID), WAIT), "the added camera's plate reader listens");
+                int mark = engine.Client.Count, gates = engine.Ac215.Lines.Count(GateOpened);
+                ((DetectionAgentNetw)readers[added.ID]).ReportPlate("BOSS33");
+                Assert.NotNull(engine.Client.Wait<ServerEventArgs>("AccessEvent", a => a.Command == AC215Commands.LPRPlateDetected && ((EventPanelInfo)a.Entity).CameraId == added.ID, WAIT, mark));
+                Assert.True(engine.Ac215.WaitLines(GateOpened, gates + 1, WAIT), "its gate output opens");
+            }
+            finally
+            {
+                DB.Instance.DeleteCameraViTrax(added.ID);
+                gate.bLPREnabled = true;
+                DB.Instance.UpdateCameraViTrax(gate);
+            }
+            Assert.True(RunningEngine.Until(() => !readers.ContainsKey(added.ID) && readers.ContainsKey(gate.ID), WAIT), "deleted, and the database's one back");
+        }
     }
 }

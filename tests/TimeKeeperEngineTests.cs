@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
@@ -24,6 +25,8 @@ namespace Brarenix.Musketeer.Server.Tests
             protected override string ConnectionString => TimeKeeperDB.TimeKeeperConnectionString;
 
             public void Run(string sql) => Execute(sql);
+
+            public int Count(string sql) => ScalarInt(sql);
         }
 
         private TKStatusChangedEventArgs Status(eTKStatus to, int mark) =>
@@ -57,5 +60,50 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(RunningEngine.Until(() => DB.Instance.GetEmployeeByCompanyNum(42)?.tDesc == "Tina", WAIT), "the TimeKeeper's new user is taken");
             sync.Stop();
         }
+
+        /// <summary>
+        /// Runs <paramref name="work"/> with a TimeKeeper database, so that no synchronisation pass meanwhile finds none; it goes
+        /// again when there was none before (the test above starts without one).
+        /// </summary>
+        private void WithTimeKeeperDatabase(Action work)
+        {
+            string file = Path.Combine(engine.Folder, "AxTraxNGTimeKeeper.sqlite");
+            bool had = File.Exists(file);
+            Assert.True(DB.Instance.ImportToTimeKeeper());
+            work();
+            if (!had) File.Delete(file);
+        }
+
+        [Fact]
+        public void TimeKeeperSwitchedOnInTheRunSettingsStartsTheSynchronisation() => WithTimeKeeperDatabase(() =>
+        {
+            RunningEngine.Get<TimeKeeperSync>("tksSync").Stop();
+            RunInfo run = DB.Instance.GetRun();
+            int mark = engine.Client.Count;
+
+            run.bTimeKeeper = true;
+            DB.Instance.UpdateRun(run, Environment.MachineName);
+            Assert.NotNull(Status(eTKStatus.Connected, mark));
+
+            mark = engine.Client.Count;
+            run.bTimeKeeper = false;
+            DB.Instance.UpdateRun(run, Environment.MachineName);
+            Assert.NotNull(Status(eTKStatus.Disconnected, mark));
+        });
+
+        [Fact]
+        public void EmployeeAClientAddsOrDeletesIsPassedOnToTheTimeKeeper() => WithTimeKeeperDatabase(() =>
+        {
+            var sync = RunningEngine.Get<TimeKeeperSync>("tksSync");
+            var tk = new TimeKeeperSide();
+            sync.Start();
+
+            int id = DB.Instance.InsertEmployee(new EmployeeInfo { tDesc = "Ann", tFirstName = "Ann", EmpNumCompany = 43 });
+            Assert.True(RunningEngine.Until(() => tk.Count("SELECT COUNT(*) FROM TKUser WHERE ID = 43") == 1, WAIT), "the new employee reaches the TimeKeeper");
+
+            DB.Instance.DeleteEmployee(id);
+            Assert.True(RunningEngine.Until(() => tk.Count("SELECT COUNT(*) FROM TKUser WHERE ID = 43") == 0, WAIT), "the deleted employee leaves it");
+            sync.Stop();
+        });
     }
 }

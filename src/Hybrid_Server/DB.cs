@@ -251,10 +251,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return ReaderFormatDB.Instance.InsertReaderFormat(ReaderFormat);
+                    ret = ReaderFormatDB.Instance.InsertReaderFormat(ReaderFormat);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ReaderFormat }, EntityType.READER_WIEGAND_FORMAT, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -273,6 +276,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderFormatDB.Instance.UpdateReaderFormat(ReaderFormat);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ReaderFormat }, EntityType.READER_WIEGAND_FORMAT, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -293,6 +297,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderFormatDB.Instance.DeleteReaderFormat(idReaderFormat);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new ReaderFormatInfo { ID = idReaderFormat } }, EntityType.READER_WIEGAND_FORMAT, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -336,10 +341,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return ReaderFormatRulesDB.Instance.InsertReaderFormatRule(ReaderFormatRule);
+                    ret = ReaderFormatRulesDB.Instance.InsertReaderFormatRule(ReaderFormatRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ReaderFormatRule }, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -358,6 +366,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderFormatRulesDB.Instance.UpdateReaderFormatRule(ReaderFormatRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ReaderFormatRule }, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -374,6 +383,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderFormatRulesDB.Instance.DeleteReaderFormatRule(idReaderFormatRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new ReaderFormatRuleInfo { ID = idReaderFormatRule } }, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -438,6 +448,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderRuleDataDB.Instance.InsertReaderRuleData(ReaderRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(ReaderRule, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.NEW, false, false));
             }
             catch (Exception ex)
             {
@@ -454,6 +465,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderRuleDataDB.Instance.UpdateReaderRule(ReaderRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { ReaderRule }, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -470,6 +482,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     ReaderRuleDataDB.Instance.DeleteReaderRule(idReaderRule);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new ReaderRuleDataInfo { ID = idReaderRule } }, EntityType.READER_WIEGAND_FORMATS_CONTENT, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {

@@ -440,6 +440,7 @@ namespace Brarenix.Musketeer.Server
                 lock (objUpdateLock)   RunDB.Instance.UpdateRun(info, pcname);
                 
                 SetCurrentLanguage(info);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.RUN, EntityAction.UPD, false, false));
             }
 
             catch (Exception ex)

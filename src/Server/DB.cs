@@ -128,8 +128,10 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                EmployeeInfo info = EmployeesDB.Instance.GetEmployeeByNumber(id, false);
                 lock (objUpdateLock)
                     EmployeesDB.Instance.DeleteEmployee(id);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.EMPLOYEE, EntityAction.DELETE, false, false));
             }
             catch (Exception e)
             {
@@ -142,8 +144,11 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
-                    return EmployeesDB.Instance.InsertEmployee(info);
+                    ret = EmployeesDB.Instance.InsertEmployee(info);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.EMPLOYEE, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception e)
             {
@@ -157,8 +162,11 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int[] ret;
                 lock (objUpdateLock)
-                    return EmployeesDB.Instance.MassInsertEmployees(employees, accgrp);
+                    ret = EmployeesDB.Instance.MassInsertEmployees(employees, accgrp);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(employees, EntityType.EMPLOYEE, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception e)
             {
@@ -191,6 +199,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     EmployeesDB.Instance.UpdateEmployee(info);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.EMPLOYEE, EntityAction.UPD, false, false));
             }
             catch (Exception e)
             {

@@ -364,6 +364,7 @@ namespace Brarenix.Musketeer.Server
 				{
                     BaseDB<AccAreaDB>.Instance.DeleteAccessArea(info);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_AREA, EntityAction.DELETE, false, false));
 			}
 			catch (Exception ex)
 			{
@@ -380,6 +381,7 @@ namespace Brarenix.Musketeer.Server
 				{
                     BaseDB<AccAreaDB>.Instance.DeleteAccessArea(id);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new AccAreaInfo { ID = id } }, EntityType.ACCESS_AREA, EntityAction.DELETE, false, false));
 			}
 			catch (Exception ex)
 			{
@@ -392,10 +394,13 @@ namespace Brarenix.Musketeer.Server
 			SetThreadPriorityAndCulture();
 			try
 			{
+				Int32 ret;
 				lock (objUpdateLock)
 				{
-					return BaseDB<AccAreaDB>.Instance.InsertAccessArea(info);
+					ret = BaseDB<AccAreaDB>.Instance.InsertAccessArea(info);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_AREA, EntityAction.NEW, false, false));
+				return ret;
 			}
 			catch (Exception ex)
 			{
@@ -418,6 +423,7 @@ namespace Brarenix.Musketeer.Server
 				{
                     BaseDB<AccAreaDB>.Instance.UpdateAccessArea(info, noevents);
 				}
+				if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_AREA, EntityAction.UPD, false, false));
 			}
 			catch (Exception ex)
 			{
@@ -439,6 +445,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     BaseDB<AccAreaDB>.Instance.UpdateAccessAreaMaxCounter( info );
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_AREA, EntityAction.UPD, false, false));
             }
             catch ( Exception ex )
             {
@@ -455,6 +462,7 @@ namespace Brarenix.Musketeer.Server
 				{
 					BaseDB<AccAreaDB>.Instance.UpdateAccessAreaCounter(info, noevents);
 				}
+				if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_AREA_COUNTER, EntityAction.UPD, false, false));
 			}
 			catch (Exception ex)
 			{
@@ -519,10 +527,13 @@ namespace Brarenix.Musketeer.Server
 			SetThreadPriorityAndCulture();
 			try
 			{
+				int ret;
 				lock (objUpdateLock)
 				{
-                    return BaseDB<AccGrpDB>.Instance.InsertAccGrp(info);
+                    ret = BaseDB<AccGrpDB>.Instance.InsertAccGrp(info);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_GROUP, EntityAction.NEW, false, false));
+				return ret;
 			}
 			catch (Exception ex)
 			{
@@ -540,6 +551,7 @@ namespace Brarenix.Musketeer.Server
 				{
                     BaseDB<AccGrpDB>.Instance.UpdateAccGrp(info);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.ACCESS_GROUP, EntityAction.UPD, false, false));
 			}
 			catch (Exception ex)
 			{
@@ -556,6 +568,7 @@ namespace Brarenix.Musketeer.Server
 				{
                     BaseDB<AccGrpDB>.Instance.DeleteAccGrp(id);
 				}
+				RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new AccGrpInfo { ID = id } }, EntityType.ACCESS_GROUP, EntityAction.DELETE, false, false));
 			}
 			catch (Exception ex)
 			{

@@ -240,6 +240,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     BaseDB<HlxSecurityDB>.Instance.UpdateHlxSecurityInfo<SecurityType>(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_SECURITY, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -274,6 +275,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     BaseDB<HlxSirensDB>.Instance.UpdateHlxSirensInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_SIRENS, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -322,6 +324,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                    BaseDB<HlxZoneDB>.Instance.UpdateHlxZoneInfo(zone, num, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { zone }, EntityType.HLX_ZONE, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -341,6 +344,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                    BaseDB<HlxZoneDB>.Instance.UpdateHlxZoneInfos(zone, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(zone, EntityType.HLX_ZONE, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {

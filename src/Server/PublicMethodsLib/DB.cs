@@ -239,6 +239,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     CardsDB.Instance.DeleteCard(id);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new CardInfo { ID = id } }, EntityType.EMPLOYEECARD, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -255,6 +256,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     CardsDB.Instance.DeleteCards(ids);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(ids.Select(id => new CardInfo { ID = id }).ToArray(), EntityType.EMPLOYEECARD, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -267,10 +269,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return CardsDB.Instance.InsertCard(info);
+                    ret = CardsDB.Instance.InsertCard(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.EMPLOYEECARD, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -284,10 +289,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                CardInfo[] ret;
                 lock (objUpdateLock)
                 {
-                    return CardsDB.Instance.MassInsertCards(cards, accgrp);
+                    ret = CardsDB.Instance.MassInsertCards(cards, accgrp);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(ret, EntityType.EMPLOYEECARD, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -301,10 +309,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                CardInfo[] ret;
                 lock (objUpdateLock)
                 {
-                    return CardsDB.Instance.MassInsertCards(cards);
+                    ret = CardsDB.Instance.MassInsertCards(cards);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(ret, EntityType.EMPLOYEECARD, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -322,6 +333,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     CardsDB.Instance.UpdateCard(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.EMPLOYEECARD, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -338,6 +350,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     CardsDB.Instance.MassUpdateCards(infos);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(infos, EntityType.EMPLOYEECARD, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -461,6 +474,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     DepartmentDB.Instance.DeleteDepartment(id);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new DepartmentInfo { ID = id } }, EntityType.DEPARTMENT, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -473,10 +487,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return DepartmentDB.Instance.InsertDepartment(info);
+                    ret = DepartmentDB.Instance.InsertDepartment(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.DEPARTMENT, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -494,6 +511,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     DepartmentDB.Instance.UpdateDepartment(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.DEPARTMENT, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {

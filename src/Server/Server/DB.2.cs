@@ -391,10 +391,12 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                UserGroupCarParkingInfo info = UserGroupCarParkingDB.Instance.GetUserGroupCarParkingById(grpinfoID);
                 lock (objUpdateLock)
                 {
                     UserGroupCarParkingDB.Instance.DeleteUserGroupCarParkingById(grpinfoID);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.USER_GROUP_CAR_PARKING, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -407,10 +409,12 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                UserGroupCarParkingInfo[] infos = UserGroupCarParkingDB.Instance.GetUserGroupCarParkingByAccAreaId(accID);
                 lock (objUpdateLock)
                 {
                     UserGroupCarParkingDB.Instance.DeleteUserGroupCarParkingByAccArea(accID);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(infos, EntityType.USER_GROUP_CAR_PARKING, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -423,10 +427,13 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return UserGroupCarParkingDB.Instance.InsertUserGroupCarParking(grp);
+                    ret = UserGroupCarParkingDB.Instance.InsertUserGroupCarParking(grp);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { grp }, EntityType.USER_GROUP_CAR_PARKING, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -444,6 +451,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     UserGroupCarParkingDB.Instance.UpdateUserGroupCarParking(grp);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { grp }, EntityType.USER_GROUP_CAR_PARKING, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -460,6 +468,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     UserGroupCarParkingDB.Instance.UpdateUserGroupCarParkingMaxCounter(grp);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { grp }, EntityType.USER_GROUP_CAR_PARKING, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -481,6 +490,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     UserGroupCarParkingDB.Instance.UpdateUserGroupCarParkingCounter(grp, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { grp }, EntityType.USER_GROUP_CAR_PARKING_COUNTER, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {

@@ -178,6 +178,7 @@ namespace Brarenix.Musketeer.Server
                 };
 
                 RaiseCamerasUpdated(infos);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.CAMERA_VITRAX, EntityAction.NEW, false, false));
 
                 return info;
 
@@ -211,6 +212,7 @@ namespace Brarenix.Musketeer.Server
                 };
 
                 RaiseCamerasUpdated(infos);
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { CameraViTrax }, EntityType.CAMERA_VITRAX, EntityAction.UPD, false, false));
 
             }
             catch (Exception ex)
@@ -239,6 +241,7 @@ namespace Brarenix.Musketeer.Server
                         GetTraxServerByID(camera.ServerVitraxId)
                     };
                     BaseDB<CameraViTraxDB>.Instance.DeleteCameraViTrax(IdCamera);
+                    RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { camera }, EntityType.CAMERA_VITRAX, EntityAction.DELETE, false, false));
                 }
 
                 RaiseCamerasUpdated(infos);
@@ -274,6 +277,7 @@ namespace Brarenix.Musketeer.Server
                     }
 
                     BaseDB<CameraViTraxDB>.Instance.DeleteCameraViTraxByPanel(PanelNum);
+                    RaiseEntityChanged(this, new EntitiesChangedEventArgs(cameras, EntityType.CAMERA_VITRAX, EntityAction.DELETE, false, false));
                 }
 
                 RaiseCamerasUpdated(infos.ToArray());
@@ -308,6 +312,7 @@ namespace Brarenix.Musketeer.Server
                     infos.Add(panel);
                 }
                 RaiseCamerasUpdated(infos.ToArray());
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(cameras, EntityType.CAMERA_VITRAX, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {

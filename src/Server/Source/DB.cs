@@ -201,6 +201,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     ACDAL.HikVisionCameraDB.Instance.DeleteHikVisionCamera(camopid);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { new HikVisionCameraInfo { ID = camopid } }, EntityType.HIK_VISION_CAMERAS, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -216,6 +217,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     HikVisionCameraDB.Instance.UpdateHikVisionCamera(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HIK_VISION_CAMERAS, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {
@@ -227,10 +229,13 @@ namespace Brarenix.Musketeer.Server {
             SetThreadPriorityAndCulture();
             try
             {
+                int ret;
                 lock (objUpdateLock)
                 {
-                    return HikVisionCameraDB.Instance.InsertHikVisionCamera(info);
+                    ret = HikVisionCameraDB.Instance.InsertHikVisionCamera(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HIK_VISION_CAMERAS, EntityAction.NEW, false, false));
+                return ret;
             }
             catch (Exception ex)
             {
@@ -309,6 +314,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     info = HLXACLinkDB.Instance.InsertHLXACLinkInfo(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.NEW, false, false));
                 return info;
             }
             catch (Exception ex)
@@ -326,6 +332,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     info = HLXACLinkDB.Instance.UpdateHLXACLinkInfo(info);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.UPD, false, false));
                 return info;
             }
             catch (Exception ex)
@@ -339,10 +346,12 @@ namespace Brarenix.Musketeer.Server {
             SetThreadPriorityAndCulture();
             try
             {
+                HLXACLinkInfo info = HLXACLinkDB.Instance.GetHLXACLinkInfoByID(id);
                 lock (objUpdateLock)
                 {
                     HLXACLinkDB.Instance.DeleteHLXACLinkInfo(id);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {
@@ -465,6 +474,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     HlxAutoArmingDB.Instance.UpdateHlxAutoArmingInfos(infos, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(infos, EntityType.HLX_AUTO_ARMING, EntityAction.UPD, false, false));
             }
             catch (Exception ex)
             {

@@ -157,6 +157,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     HlxGprsDB.Instance.UpdateHlxGprsInfo(info, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_GPRS, EntityAction.UPD, false, false));
             }
             catch (System.Exception ex)
             {
@@ -208,6 +209,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     HlxMessageDB.Instance.UpdateHlxMessageInfo(msg, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { msg }, EntityType.HLX_MESSAGE, EntityAction.UPD, false, false));
             }
             catch (System.Exception ex)
             {
@@ -258,6 +260,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     HlxMiscellaneousDB.Instance.UpdateHlxMiscellaneousInfo(info, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_MISCELLANEOUS, EntityAction.UPD, false, false));
             }
             catch (System.Exception ex)
             {
@@ -347,6 +350,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     retVal = HlxPanelDB.Instance.InsertHlxPanelInfo(pnl);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { retVal }, EntityType.HLX_PANEL, EntityAction.NEW, false, false));
                 return retVal;
             }
             catch (System.Exception ex)
@@ -392,6 +396,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     retVal = HlxPanelDB.Instance.UpdateHlxPanelInfo(pnl, noevent);
                 }
+                if (!noevent) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { pnl }, EntityType.HLX_PANEL, EntityAction.UPD, false, false));
                 return retVal;
             }
             catch (System.Exception ex)
@@ -482,10 +487,12 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
+                AbstractHlxPanelInfo info = HlxPanelDB.Instance.GetHlxPanelInfo(id);
                 lock (objUpdateLock)
                 {
                     HlxPanelDB.Instance.DeleteHlxPanelInfo(id);
                 }
+                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_PANEL, EntityAction.DELETE, false, false));
             }
             catch (System.Exception ex)
             {
@@ -528,6 +535,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     HlxPrivateReportingDB.Instance.UpdateHlxPrivateReportingInfo(info, type, noevents);
                 }
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_PRIVATE_REPORTING, EntityAction.UPD, false, false));
             }
             catch (System.Exception ex)
             {

@@ -43,6 +43,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxAutomationSettingsDB.Instance.UpdateHlxAutomationSettingsInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_AUTO_SETTINGS, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -79,6 +80,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxCentralStationDB.Instance.UpdateHlxCentralStationInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_CENTRAL_STATION, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -115,6 +117,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxCommunicationDB.Instance.UpdateHlxCommunicationInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_COMMUNICATION, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -153,6 +156,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxDelaysDB.Instance.UpdateHlxDelaysInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_DELAYS, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -326,6 +330,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxEnrollmentDB.Instance.UpdateHlxEnrollmentInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ENROLLMENT, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -442,6 +447,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxExtendedOptionDB.Instance.UpdateHlxExtendedOptionInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_EXTENDED_OPTION, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
@@ -478,6 +484,7 @@ namespace Brarenix.Musketeer.Server
             {
                 lock (objUpdateLock)
                     HlxGeneralSecurityDB.Instance.UpdateHlxGeneralSecurityInfo(info, noevents);
+                if (!noevents) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_GENERAL_SECURITY, EntityAction.UPD, false, false));
             }
             catch (Exception exc)
             {
