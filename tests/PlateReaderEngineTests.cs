@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel;
 using System.Threading;
 using Brarenix.Musketeer.LPR_Server;
-using Brarenix.Musketeer.Server.ServiceReference1;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
-using Wcf_LPRClients;
 using Xunit;
 
 namespace Brarenix.Musketeer.Server.Tests
@@ -16,7 +13,7 @@ namespace Brarenix.Musketeer.Server.Tests
     /// Job 5: a plate reported by the plate-reader stand-in of the database's LPR camera, on the running engine: the
     /// vehicle, its access group and the group's time zone at that camera are looked up, the gate (an output of the
     /// AC-215 panel) opens when allowed, and the event is stored and reported to the clients; then the rule that a plate
-    /// is refused outside its time zone. And the LPR service: plate data one client sends reaches the registered clients.
+    /// is refused outside its time zone.
     /// </summary>
     [Collection("running engine")]
     public sealed class PlateReaderEngineTests : EngineTest
@@ -73,51 +70,6 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(DB.Instance.GetEvent(evt.ID).ID > 0);
             Thread.Sleep(1000);
             Assert.Equal(gates, engine.Ac215.Lines.Count(GateOpened));
-        }
-
-        /// <summary>A client of the LPR service that remembers what it was called back with.</summary>
-        [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-        private sealed class LprClient : ILprDataCallback
-        {
-            public readonly List<string[]> Received = new List<string[]>();
-
-            public void OnCallBack(string[] args)
-            {
-                lock (Received) Received.Add(args);
-            }
-        }
-
-        [Fact]
-        public void PlateDataSentToTheLprServiceReachesItsRegisteredClients()
-        {
-            var address = new Uri("net.tcp://127.0.0.1:" + RunningEngine.ClosedPort() + "/LprData");
-            var binding = new NetTcpBinding(SecurityMode.None);
-            var host = new ServiceHost(typeof(LprData));
-            host.AddServiceEndpoint(typeof(ILprData), binding, address);
-            host.Open();
-            var a = new LprClient();
-            var b = new LprClient();
-            var fa = new DuplexChannelFactory<ILprData>(new InstanceContext(a), binding, new EndpointAddress(address));
-            var fb = new DuplexChannelFactory<ILprData>(new InstanceContext(b), binding, new EndpointAddress(address));
-            try
-            {
-                ILprData ca = fa.CreateChannel(), cb = fb.CreateChannel();
-                ca.RegisterClient("gate screen");
-                cb.RegisterClient("office");
-                Thread.Sleep(500);   // one-way calls
-
-                ca.SendLPRData(new[] { "12-345-67", "Gate" });
-
-                Assert.True(RunningEngine.Until(() => { lock (a.Received) lock (b.Received) return a.Received.Count == 1 && b.Received.Count == 1; }, WAIT),
-                    "both registered clients are called back");
-                Assert.Equal(new[] { "12-345-67", "Gate" }, b.Received[0]);
-            }
-            finally
-            {
-                fa.Abort();
-                fb.Abort();
-                host.Abort();
-            }
         }
     }
 }

@@ -184,7 +184,7 @@ namespace Brarenix.Musketeer.Server.Tests
             }
         }
 
-        /// <summary>An LPR client of the WCF host that ServerRoot opens: the plate data one client sends reaches every registered client.</summary>
+        /// <summary>LPR clients of the WCF host that ServerRoot opens, registering at once: the plate data one client sends reaches every registered client.</summary>
         [Fact]
         public void LprClientsReceiveThePlateDataOneOfThemSends()
         {
@@ -197,8 +197,14 @@ namespace Brarenix.Musketeer.Server.Tests
             try
             {
                 ILprData ca = fa.CreateChannel(), cb = fb.CreateChannel();
-                ca.RegisterClient("gate A");
-                cb.RegisterClient("gate B");
+                ((ICommunicationObject)ca).Open();
+                ((ICommunicationObject)cb).Open();
+                var together = new Barrier(2);
+                var ta = new Thread(() => { together.SignalAndWait(); ca.RegisterClient("gate A"); });
+                ta.Start();
+                together.SignalAndWait();
+                cb.RegisterClient("gate B");   // at once with gate A: the service's first requests
+                ta.Join();
                 Thread.Sleep(300);
                 cb.SendLPRData(new[] { "12-345-67", "gate B" });
                 Assert.True(a.Wait(WAIT) && b.Wait(WAIT), "both registered clients receive the data");
