@@ -287,8 +287,10 @@ namespace Brarenix.Musketeer.Server.ACDAL
         private static EmployeeInfo[] WithTZReaders(EmployeeInfo[] emps, int pnl)
         {
             ReaderInfo[] readers = ReaderDB.Instance.GetReadersByPanel(pnl);
+            Dictionary<int, byte[]> byGroup = emps.Select(e => e.IdAccGrp).Distinct().ToDictionary(g => g,
+                g => readers.Select(r => (byte)Math.Max(AccReaderTZDB.Instance.GetReadresTZNumByAccessGroupReader(g, r.ID) - 1, 0)).ToArray());
             foreach (EmployeeInfo e in emps)
-                e.IdTZReader = readers.Select(r => (byte)Math.Max(AccReaderTZDB.Instance.GetReadresTZNumByAccessGroupReader(e.IdAccGrp, r.ID) - 1, 0)).ToArray();
+                e.IdTZReader = (byte[])byGroup[e.IdAccGrp].Clone();
             return emps;
         }
 
