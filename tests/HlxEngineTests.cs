@@ -177,5 +177,23 @@ namespace Brarenix.Musketeer.Server.Tests
                 Assert.Equal(polls, stand.Lines.Count(l => l.Contains(" RX hlx ")));
             }
         }
+
+        /// <summary>
+        /// A link to an HLX panel that does not exist, and the delete of an unknown link and panel, reach no handler (the server
+        /// logs no error); a real link after them reaches the panel's network, and its delete takes it away.
+        /// </summary>
+        [Fact]
+        public void OnlyALinkThatWasStoredOrFoundReachesTheEngine()
+        {
+            HlxNetwork network = RunningEngine.Get<Dictionary<int, HlxNetwork>>("dctHlxNetworks")[Hlx];
+            Assert.Null(DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = Hlx + 100 }));
+            DB.Instance.DeleteHLXACLinkInfo(999);
+            DB.Instance.DeleteHlxPanelInfo(Hlx + 100);
+
+            HLXACLinkInfo link = DB.Instance.InsertHLXACLinkInfo(new HLXACLinkInfo { HLXPanelId = Hlx, EventCode = 99 });
+            Assert.True(RunningEngine.Until(() => network.Links.ToArray().Any(l => l.ID == link.ID), WAIT), "the real link reaches the network");
+            DB.Instance.DeleteHLXACLinkInfo(link.ID);
+            Assert.True(RunningEngine.Until(() => network.Links.ToArray().All(l => l.ID != link.ID), WAIT), "its delete takes it away");
+        }
     }
 }

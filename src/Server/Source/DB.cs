@@ -314,7 +314,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     info = HLXACLinkDB.Instance.InsertHLXACLinkInfo(info);
                 }
-                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.NEW, false, false));
+                if (info != null) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.NEW, false, false));
                 return info;
             }
             catch (Exception ex)
@@ -332,7 +332,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     info = HLXACLinkDB.Instance.UpdateHLXACLinkInfo(info);
                 }
-                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.UPD, false, false));
+                if (info != null) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.UPD, false, false));
                 return info;
             }
             catch (Exception ex)
@@ -351,7 +351,7 @@ namespace Brarenix.Musketeer.Server {
                 {
                     HLXACLinkDB.Instance.DeleteHLXACLinkInfo(id);
                 }
-                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.DELETE, false, false));
+                if (info != null) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_ACLINK, EntityAction.DELETE, false, false));
             }
             catch (Exception ex)
             {

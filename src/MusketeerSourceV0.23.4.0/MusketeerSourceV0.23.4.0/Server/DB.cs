@@ -492,7 +492,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     HlxPanelDB.Instance.DeleteHlxPanelInfo(id);
                 }
-                RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_PANEL, EntityAction.DELETE, false, false));
+                if (info != null) RaiseEntityChanged(this, new EntitiesChangedEventArgs(new BaseEntityInfo[] { info }, EntityType.HLX_PANEL, EntityAction.DELETE, false, false));
             }
             catch (System.Exception ex)
             {
