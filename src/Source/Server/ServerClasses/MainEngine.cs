@@ -43,8 +43,9 @@ namespace Brarenix.Musketeer.Server
             if (dwStatus != ac825.Info.wStatus)
                 AddNetworkStatusChanged(ac825, new StatusChangedEventArgs(ac825.Info, ni.wStatus));
 
-            if (ni.ID != 0 && DB.Instance.GetPanelsByNet(ni.ID).Any())
-                ac825.UpdatePanel(DB.Instance.GetPanelsByNet(ni.ID).Cast<Ac825PanelInfo>().First(),
+            Ac825PanelInfo panel = ni.ID != 0 ? DB.Instance.GetPanelsByNet(ni.ID).Cast<Ac825PanelInfo>().FirstOrDefault() : null;
+            if (panel != null)
+                ac825.UpdatePanel(panel,
                     DB.Instance.GetLinksPanel());
             return ac825;
         }
