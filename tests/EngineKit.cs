@@ -203,8 +203,8 @@ namespace Brarenix.Musketeer.Server.Tests
             DB.Instance.InsertVehicle(new VehicleInfo { VehiclePlateInfo = "LATE22", AccessGroup = nightGroup });
             DB.Instance.InsertVehicle(new VehicleInfo { VehiclePlateInfo = "BOSS33", AccessGroup = VehicleAccessGroupInfo.Unlimited });
 
-            new DeviceRows().Run("INSERT INTO DaServer (ID, tDesc, tIPAddress) VALUES (1, 'NVR', '127.0.0.1'); " +
-                                 "INSERT INTO DaCamera (ID, tDesc, IdDahuaServer, iChannel, IsMotionDetection, SaveSnapshot) VALUES (@p0, 'Yard', 1, 1, 1, 1)", DahuaCamera);
+            new Sql().Run("INSERT INTO DaServer (ID, tDesc, tIPAddress) VALUES (1, 'NVR', '127.0.0.1'); " +
+                          "INSERT INTO DaCamera (ID, tDesc, IdDahuaServer, iChannel, IsMotionDetection, SaveSnapshot) VALUES (@p0, 'Yard', 1, 1, 1, 1)", DahuaCamera);
             HikVisionServerInfo dvr = DB.Instance.InsertHikVisionServer(new HikVisionServerInfo { tDesc = "DVR", tIPAddress = "127.0.0.1" });
             HikVisionCamera = DB.Instance.InsertHikVisionCamera(new HikVisionCameraInfo
             {
@@ -344,12 +344,6 @@ namespace Brarenix.Musketeer.Server.Tests
                 Hlx.Dispose();
                 try { Directory.Delete(Folder, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
             }
-        }
-
-        /// <summary>Rows of the tables that no server code writes (Dahua recorders and cameras): what their set-up puts there.</summary>
-        private sealed class DeviceRows : BaseDB
-        {
-            public void Run(string sql, params object[] args) => Execute(sql, args);
         }
 
         /// <summary>A look into the engine's database, as a person would look.</summary>

@@ -86,7 +86,7 @@ namespace Brarenix.Musketeer.Server.Tests
             string folder = Path.Combine(Path.GetTempPath(), "musketeer-program-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             foreach (string f in Directory.GetFiles(built)) File.Copy(f, Path.Combine(folder, Path.GetFileName(f)));
-            int port = FreePort(), lpr = FreePort();
+            int port = RunningEngine.ClosedPort(), lpr = RunningEngine.ClosedPort();
             string cfg = Path.Combine(folder, "Brarenix.Musketeer.Server.exe.config");
             File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("port=\"1001\"", $"port=\"{port}\"")
                 .Replace("<value>1001</value>", $"<value>{port}</value>").Replace("127.0.0.1:1002", "127.0.0.1:" + lpr));
@@ -112,7 +112,7 @@ namespace Brarenix.Musketeer.Server.Tests
                     remote.ErrorAdded += log.Handle;
                     remote.MessageAdded += failing.Handle;
                     // a client's change reaches the program's engine
-                    remote.Networks.InsertNetwork(new NetworkInfo { tDesc = "Program network", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = FreePort() });
+                    remote.Networks.InsertNetwork(new NetworkInfo { tDesc = "Program network", wType = eNetworkType.Ethernet, wIp1 = 127, wIp4 = 1, iPort = RunningEngine.ClosedPort() });
                     Assert.True(first.WaitLine(l => l.Contains("OnEntitiesChanged ADDED NETWORK Program network"), WAIT), "the program's engine takes the new network");
                     Assert.NotNull(lines.Wait<LogEventArgs>("log", e => e.Text.Contains("OnEntitiesChanged ADDED NETWORK Program network"), WAIT));
                     Assert.True(first.WaitLine(l => l.Contains("A client's handler failed and is dropped"), WAIT));
@@ -138,15 +138,6 @@ namespace Brarenix.Musketeer.Server.Tests
                 }
             }
             try { Directory.Delete(folder, true); } catch (IOException) { }
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         /// <summary>The server program run by mono in its folder, its output collected; disposing kills it.</summary>

@@ -222,7 +222,7 @@ namespace Brarenix.Musketeer.Server.Tests
         #region TimeKeeper
 
         /// <summary>TimeKeeper's side: plain SQL on the TimeKeeper database, as the TimeKeeper program writes it.</summary>
-        private sealed class TimeKeeperSide : BaseDB
+        internal sealed class TimeKeeperSide : BaseDB
         {
             protected override string ConnectionString
             {
@@ -237,6 +237,11 @@ namespace Brarenix.Musketeer.Server.Tests
             public string Text(string sql)
             {
                 return Convert.ToString(Scalar(sql));
+            }
+
+            public int Count(string sql)
+            {
+                return ScalarInt(sql);
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Brarenix.Musketeer.Server.ACDAL;
 using Brarenix.Musketeer.Shared.ACCSInterface;
 using Brarenix.Musketeer.Shared.ACEntities;
 using Xunit;
@@ -18,15 +17,6 @@ namespace Brarenix.Musketeer.Server.Tests
 
         public TimeKeeperEngineTests(RunningEngine engine) : base(engine)
         {
-        }
-
-        private sealed class TimeKeeperSide : BaseDB
-        {
-            protected override string ConnectionString => TimeKeeperDB.TimeKeeperConnectionString;
-
-            public void Run(string sql) => Execute(sql);
-
-            public int Count(string sql) => ScalarInt(sql);
         }
 
         private TKStatusChangedEventArgs Status(eTKStatus to, int mark) =>
@@ -51,7 +41,7 @@ namespace Brarenix.Musketeer.Server.Tests
 
             sync.Stop();
             Assert.NotNull(Status(eTKStatus.Disconnected, mark));
-            new TimeKeeperSide().Run("INSERT INTO TKUser (ID, tDesc, tFirstName) VALUES (42, 'Tina', 'Tina'); INSERT INTO TimeKeeper (eChange, IdEntity) VALUES (1, 42)");
+            new TimeAttendanceTests.TimeKeeperSide().Run("INSERT INTO TKUser (ID, tDesc, tFirstName) VALUES (42, 'Tina', 'Tina'); INSERT INTO TimeKeeper (eChange, IdEntity) VALUES (1, 42)");
             mark = engine.Client.Count;
 
             DB.Instance.RestartSyncronization();
@@ -95,7 +85,7 @@ namespace Brarenix.Musketeer.Server.Tests
         public void EmployeeAClientAddsOrDeletesIsPassedOnToTheTimeKeeper() => WithTimeKeeperDatabase(() =>
         {
             var sync = RunningEngine.Get<TimeKeeperSync>("tksSync");
-            var tk = new TimeKeeperSide();
+            var tk = new TimeAttendanceTests.TimeKeeperSide();
             sync.Start();
 
             int id = DB.Instance.InsertEmployee(new EmployeeInfo { tDesc = "Ann", tFirstName = "Ann", EmpNumCompany = 43 });
