@@ -177,6 +177,8 @@ namespace Brarenix.Musketeer.Server
 			}
 		}
 
+		private EventPanelInfo[] unsavedEvents;
+
 		/// <summary>
 		/// get events from the buffer and save to DataBase
 		/// </summary>
@@ -186,9 +188,15 @@ namespace Brarenix.Musketeer.Server
 			{
 				DateTime dt = DateTime.Now;
 
-				EventPanelInfo[] eventInfos = EventBuffer.Instance.PopEvents();
-				if (eventInfos.Length > 0)
-                    MassInsertEvent(eventInfos);
+				EventPanelInfo[] eventInfos;
+				lock (objUpdateLock)
+				{
+					eventInfos = unsavedEvents ?? EventBuffer.Instance.PopEvents();
+					unsavedEvents = eventInfos;
+					if (eventInfos.Length > 0)
+						MassInsertEvent(eventInfos);
+					unsavedEvents = null;
+				}
 
 				Dictionary<Int32, Int32> InforEvent = EventBuffer.Instance.PopEventNums();
 				if (InforEvent.Count > 0)
