@@ -461,7 +461,7 @@ namespace Brarenix.Musketeer.Server.Tests
             BaseNetworkInfo net = Net();
             BasePanelInfo pnl = Panel(net.ID, 1);
             ReaderInfo r = Db.GetReaderBySlot(2, pnl.ID);
-            r.IdReaderFormat = 6;
+            r.eReader2 = 6;
             Db.UpdateReader(r);
             raised.Clear();
 

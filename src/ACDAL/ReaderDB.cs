@@ -47,7 +47,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
 
         public ReaderInfo[] GetReadersByReaderFormat(int format)
         {
-            return Query<ReaderInfo>("SELECT * FROM Reader WHERE IdReaderFormat = @p0 ORDER BY ID", format);
+            return Query<ReaderInfo>("SELECT * FROM Reader WHERE eReader = @p0 OR eReader2 = @p0 ORDER BY ID", format);
         }
 
         public ReaderInfo GetReaderBySlot(byte reader, int pnl)
