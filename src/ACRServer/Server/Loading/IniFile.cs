@@ -56,17 +56,24 @@ namespace Brarenix.Musketeer.Server
                         if (str_Line.StartsWith("["))
                         {
                             str_Category = str_Line;
-                            dctCategories.Add(str_Category, new List<string>());
+                            if (!dctCategories.ContainsKey(str_Category))
+                            {
+                                dctCategories.Add(str_Category, new List<string>());
+                            }
 
                         }
                         else
                         {
-                            string[] strings = str_Line.Split(new[] { '=' });
+                            string[] strings = str_Line.Split(new[] { '=' }, 2);
                             if (strings.Length == 2)
                             {
                                 if (!dctValues.ContainsKey(strings[0].Trim()))
                                 {
                                     dctValues.Add(strings[0].Trim(), strings[1].Trim());
+                                    if (!dctCategories.ContainsKey(str_Category))
+                                    {
+                                        dctCategories.Add(str_Category, new List<string>());
+                                    }
                                     dctCategories[str_Category].Add(strings[0].Trim());
                                 }
                             }
