@@ -86,7 +86,7 @@ namespace Brarenix.Musketeer.Server {
                 RILCommonDebug.ErrorLog(ex);
                 return RILCommonDebug.GetCallerFunction(1) == RILCommonDebug.GetCallerFunction(2)
                 ? null
-                : GetDoorAvailableByOperator(operID);
+                : GetDoorAvailableByOperatorRenewed(operID);
 
             }
         }
@@ -163,7 +163,11 @@ namespace Brarenix.Musketeer.Server {
                 lock (objUpdateLock) {
                     door =
                         DoorsDB.Instance.InsertDoor(info);
-                    RaiseDoorsUpdated(GetPanelsById(info.IdPanel));
+                    try {
+                        RaiseDoorsUpdated(GetPanelsById(info.IdPanel));
+                    } catch (Exception ex) {
+                        RILCommonDebug.ErrorLog(ex);
+                    }
                 }
                 return door;
             } catch (Exception ex) {
