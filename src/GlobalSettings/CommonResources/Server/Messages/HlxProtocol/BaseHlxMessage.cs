@@ -56,7 +56,7 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
                 if (MessageId == msg.MessageId
                     && NetworkId == msg.NetworkId
                     && Command == msg.Command
-                    && Equals(Data, msg.Data))
+                    && (Data == msg.Data || (Data != null && msg.Data != null && Data.SequenceEqual(msg.Data))))
                     return true;
             }
             return false;
@@ -64,7 +64,7 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
 
         public override int GetHashCode()
         {
-            return MessageId ^ NetworkId ^ (int)Command ^ Data.GetHashCode();
+            return MessageId ^ NetworkId ^ (int)Command ^ Data.Aggregate(0, (h, b) => unchecked(h * 31 + b));
         }
 
         public virtual bool CheckResponse(eHlxCommands response)
