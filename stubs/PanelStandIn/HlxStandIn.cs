@@ -63,13 +63,6 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
                 };
             }
             byte[] a = Frames.Build(f[6], f[7], f[4], f[5], ver, (byte)rsp, data, crc);
-            if (rsp == eHlxCommands.EventsLogUpload && !crc)
-            {
-                // HlxNetwork reads records past the frame end, so the check byte would become a phantom record:
-                // the unused d[0] makes it zero.
-                data[0] = (byte)-a[a.Length - 1];
-                a = Frames.Build(f[6], f[7], f[4], f[5], ver, (byte)rsp, data, crc);
-            }
             Log.Line($"TX hlx ver {ver:X2} cmd {(byte)rsp:X2} | {Frames.Hex(a)}");
             return a;
         }
@@ -108,7 +101,7 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
         }
 
         /// <summary>
-        /// EventsLogUpload for a page of 31 events: [0] (set for the check), [1] page, then 8-byte records
+        /// EventsLogUpload for a page of 31 events: [0] unused, [1] page, then 8-byte records
         /// [type, reporter (zone), minute, hour, day of year LE16, year - 2008, 0].
         /// </summary>
         private byte[] EventsPage(int page)

@@ -470,7 +470,7 @@ public sealed class HlxNetwork : NetworkBase<BaseHlxMessage, AbstractHlxPanelInf
 								break;
 							}
 							
-							for (j = 2, i = 0; (j + 1) < msgAnswerEnd; j += 8, i++)
+							for (j = 2, i = 0; (j + 6) < (msgAnswerEnd - 11); j += 8, i++)
 							{
 								if (buff.Skip(msgAnswerBegin + j).Take(8).All(b => b == 0))
 								{
