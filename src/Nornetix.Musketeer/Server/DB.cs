@@ -197,6 +197,7 @@ namespace Brarenix.Musketeer.Server
             catch (System.Exception exc)
             {
                 RILCommonDebug.ErrorLog(exc);
+                throw;
             }
         }
 
@@ -239,6 +240,7 @@ namespace Brarenix.Musketeer.Server
             catch (System.Exception exc)
             {
                 RILCommonDebug.ErrorLog(exc);
+                throw;
             }
         }
         public void ClearNow()
