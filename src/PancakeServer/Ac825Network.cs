@@ -241,7 +241,7 @@ namespace Brarenix.Musketeer.Server
 					msgs = msgs.Where(msg => msg is RequestFirmwareMessage || msg is InitPanelMessage).ToArray();
 					if (!msgs.Any())
 					{
-						return msgs;
+						return failedMessages;
 					}
 				}
 
@@ -1157,9 +1157,9 @@ namespace Brarenix.Musketeer.Server
 
 								bytArrUSrOld = new byte[3];
 								buff.CopyTo(iDataStart + 32, bytArrUSrOld);
-								if (System.BitConverter.IsLittleEndian) System.Array.Reverse(bytArrUSrOld);
 								bytArrUSrOld =
 									new byte[] { 00 }.Concat(bytArrUSrOld).ToArray();
+								if (System.BitConverter.IsLittleEndian) System.Array.Reverse(bytArrUSrOld);
 								pnl.iEventNum = System.BitConverter.ToInt32(bytArrUSrOld, 0);
 								if (pnl.iFullUploadNum > 0 && pnlPanel != null)
 								{
