@@ -80,9 +80,9 @@ namespace Brarenix.Musketeer.Server
                                     OpenOutputs(outputs, emp.AutoOpen.dtTimer, 2);
                                 }
                             }
-                            hlxArm = emp.bHLXArm;
+                            hlxArm = emp != null && emp.bHLXArm;
                             var readerInfo = DB.Instance.GetReaderById(result.IdReader);
-                            if (emp.bEnabledCount && pnl.BaseInfo.bCurrentUserCount && readerInfo.bCounter &&
+                            if (emp != null && emp.bEnabledCount && pnl.BaseInfo.bCurrentUserCount && readerInfo.bCounter &&
                                 dctNetworks.ContainsKey(pnl.BaseInfo.IdNetwork))
                             {
                                 dctNetworks[pnl.BaseInfo.IdNetwork].AddRequestUserStatus(pnl.BaseInfo.IdHardware,
@@ -99,7 +99,7 @@ namespace Brarenix.Musketeer.Server
                                 }
                             }
                             // Visitor that reached its disabling area
-                            if (emp.UserDepartment.ID == 10000 && emp.iVisitorEnableArea != 0)
+                            if (emp != null && emp.UserDepartment.ID == 10000 && emp.iVisitorEnableArea != 0)
                             {
                                 var area = DB.Instance.GetAccessAreaByID(emp.iVisitorEnableArea);
                                 var idReader = result.IdReader;
