@@ -198,7 +198,7 @@ namespace Brarenix.Musketeer.Server
 										{
 											oDestination = dctHikVisionCameras[vitraxLink.DestinationId].Info;
 										}
-										else if (link.eCameraType == eCameraType.Dahua)
+										else if (link.eCameraType == eCameraType.Dahua && dctDahuaCameras.ContainsKey(vitraxLink.DestinationId))
 										{
 											oDestination = dctDahuaCameras[vitraxLink.DestinationId].Info;
 										}
