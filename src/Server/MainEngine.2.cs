@@ -693,7 +693,7 @@ namespace Brarenix.Musketeer.Server
                                 foreach (UserGroupCarParkingInfo userGroup in args.entArr.Cast<UserGroupCarParkingInfo>().Where(info => dctCarParkings.ContainsKey(info.iAccessAreaId)))
                                 {
                                     SendFullAreaMessage(dctCarParkings[userGroup.iAccessAreaId], (byte)userGroup.ID, false);
-                                    dctCarParkings.Remove(userGroup.ID);
+                                    dctCarParkings[userGroup.iAccessAreaId] = DB.Instance.GetAccessAreaByID(userGroup.iAccessAreaId);
                                 }
                                 break;
                         }
