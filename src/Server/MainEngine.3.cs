@@ -234,7 +234,11 @@ namespace Brarenix.Musketeer.Server
                         {
                             case eHlxActions.SystemStatus:
                             {
-                                messages.Add(new PanelInformationRequestMessage(e.HlxId, network.Info.AuthCode.ToArray()));
+                                if (network.Info is HLX20PanelInfo)
+                                    for (int i = 0; i < 4; i++)
+                                        messages.Add(new SystemStatusRequestMessage(e.HlxId, network.Info.AuthCode.ToArray(), i + 1));
+                                else
+                                    messages.Add(new SystemStatusRequestMessage(e.HlxId, network.Info.AuthCode.ToArray()));
                             }
                             continue;
                             case eHlxActions.PanelInformation:
