@@ -135,7 +135,7 @@ namespace Brarenix.Musketeer.Server
             int[] panels = (acc.AreaReaders.Select(r => r.IdPanel)).Distinct().ToArray();
             foreach (int pnlid1 in panels)
             {
-                IAcNetwork nt = dctNetworks.Values.FirstOrDefault(n => n.Panels.First(p => p.BaseInfo.ID == pnlid1).BaseInfo.IdNetwork == n.Info.ID);
+                IAcNetwork nt = dctNetworks.Values.FirstOrDefault(n => n.Panels.Any(p => p.BaseInfo.ID == pnlid1 && p.BaseInfo.IdNetwork == n.Info.ID));
                 if (nt != null)
                 {
                     IPanel pnl = nt.Panels.First(p => p.BaseInfo.ID == pnlid1);
