@@ -520,8 +520,7 @@ namespace Brarenix.Musketeer.Server
                 try
                 {
                     //Gets LPR Cameras Outputs Details Relays
-                    CameraViTraxInfo lpr = luxLprCameras.Values
-                            .Where(plate => plate != null).Select(plate => plate.Info)
+                    CameraViTraxInfo lpr = new[] { mLprcamerainfo }
                             .FirstOrDefault(m => m != null && m.Type == 2 /*refers to the 'Output Device' option*/
                                 && m.TransmitTo == 2 /*refers to the 'Panel' option*/);
                     if (lpr != null)
@@ -610,7 +609,7 @@ namespace Brarenix.Musketeer.Server
                                 }
                                 else
                                 {
-                                    bool tzRes = TimezoneChecker.Instance.IsTimezoneNow(tzs.First());
+                                    bool tzRes = tzs.Any(tz => TimezoneChecker.Instance.IsTimezoneNow(tz));
 
                                     if (tzRes)
                                     {
