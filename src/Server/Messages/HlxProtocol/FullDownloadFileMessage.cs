@@ -13,7 +13,7 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
         {
             Command = eHlxCommands.DownloadFile_D;
             Data = new byte[0];
-            AddMessage(new StartDownloadFileMessage(netid, authcode, blocklen, file.Length / blocklen + 1, filenum));
+            AddMessage(new StartDownloadFileMessage(netid, authcode, blocklen, (file.Length + blocklen - 1) / blocklen, filenum));
             lstFirmwareMessages = new List<BaseHlxMessage>();
             for (int i = 0, j = 1; i < file.Length; i += blocklen, j++)
             {
