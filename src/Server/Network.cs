@@ -1276,9 +1276,12 @@ namespace Brarenix.Musketeer.Server
         }
         private void MoveFromBuffer(int pnlid)
         {
-            if (lstPanelBuffer.Any(pnl => pnl.ID == pnlid))
+            lock (objPanelBufferLock)
             {
-                MoveFromBuffer();
+                if (lstPanelBuffer.Any(pnl => pnl.ID == pnlid))
+                {
+                    MoveFromBuffer();
+                }
             }
         }
         protected override void Received(byte[] data, ByteBuffer buff)
@@ -1598,7 +1601,7 @@ namespace Brarenix.Musketeer.Server
                         case AC215Commands.PASSWORD:
                             if (panel != null)
                             {
-                                string password = buff.GetString(13, 8).Trim('?');
+                                string password = buff.GetString(bytMsg, 8).Trim('?');
                                 if (password != itInfo.tPassword)
                                 {
                                     panel.Info.bEnabled = false;
