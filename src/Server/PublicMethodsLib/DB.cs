@@ -244,6 +244,7 @@ namespace Brarenix.Musketeer.Server
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex);
+                throw;
             }
         }
 
@@ -261,6 +262,7 @@ namespace Brarenix.Musketeer.Server
             catch (Exception ex)
             {
                 RILCommonDebug.ErrorLog(ex);
+                throw;
             }
         }
 
