@@ -375,7 +375,7 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.ErrorLog(ex);
                 return (RILCommonDebug.GetCallerFunction(1) != RILCommonDebug.GetCallerFunction(2))
-                    ? GetCardAutomations()
+                    ? GetCardAutomationsWithCards(exceptShown)
                     : null;
             }
         }
