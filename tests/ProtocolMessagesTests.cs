@@ -98,5 +98,13 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.Equal(Sum8(frame, 4, 12), frame[13]);
             Assert.True(msg.CheckResponse(eHlxCommands.PanelInfoUpload));
         }
+
+        [Fact]
+        public void AUserMessageCarriesEachUserItHolds()
+        {
+            var users = Enumerable.Range(1, 7).Select(n => new UserInfo((ushort)n)).ToList();
+            foreach (byte[] data in new[] { new UpdateUserPropertiesMessage(1, 1, 1, users).Data, new P825.UpdateUserPropertiesMessage(1, 1, users).Data })
+                Assert.Equal(Enumerable.Range(1, 7), Enumerable.Range(0, data.Length / 34).Select(i => (data[i * 34] << 8) + data[i * 34 + 1]));
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             }
             Data = new byte[usrs.Count() * 34];
             Infos = usrs.Where(u => u.Info != null).Select(u => u.Info).Cast<BaseEntityInfo>().ToArray();
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < usrs.Count(); i++)
             {
                 int nOffset = i * 34;
                 if (i < usrs.Count())
