@@ -228,6 +228,11 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
+                foreach (var srv in dctVitrax.Values)
+                {
+                    RemoveVitraxEventHandlers(srv);
+                    srv.Dispose();
+                }
                 dctVitrax.Clear();
                 var info = DB.Instance.GetTraxServers();
                 if (info != null)
@@ -301,6 +306,8 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
+                foreach (var id in dctHikVisionCameras.Keys.ToList())
+                    RemoveHikVisionCamera(id);
                 dctHikVisionCameras.Clear();
                 var info = DB.Instance.GetHikVisionCameras();
                 if (info != null && bHaspExists)
