@@ -25,7 +25,7 @@ namespace Brarenix.Musketeer.Server
             {
                 areSync = new AutoResetEvent(false);
                 tmrSyncLoop = new Timer(OnTimerTick);
-                trdSync = new Thread(RunSync) { Name = "TimeKeeper" };
+                trdSync = new Thread(RunSync) { Name = "TimeKeeper", IsBackground = true };
 
                 trdSync.Start();
             }
@@ -131,9 +131,9 @@ namespace Brarenix.Musketeer.Server
                             bool blnConn = DB.Instance.IsTimeKeeperDBExists();
                             bool blnLic = DB.Instance.IsTimeKeeperDBValid();
 
-                            if (blcConn && !blnConn)
+                            if ((blcConn || RunningStatus == eTKStatus.Connected) && !blnConn)
                                 RunningStatus = eTKStatus.DisconnectedInvalidServer;
-                            if (blcLic && !blnLic)
+                            if ((blcLic || RunningStatus == eTKStatus.Connected) && !blnLic)
                                 RunningStatus = eTKStatus.DisconnectedInvalidLicense;
 
                             blcConn = blnConn;
