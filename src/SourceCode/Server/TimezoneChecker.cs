@@ -14,7 +14,7 @@ namespace Brarenix.Musketeer.Server
 
         private static TimezoneChecker tzcInstance;
         private readonly Dictionary<int, TimezoneInfo> dctTimeZones;
-        private HolidayInfo[] hdiHolidays;
+        private HolidayInfo[] hdiHolidays = new HolidayInfo[0];
 
         private TimezoneChecker()
         {
@@ -118,7 +118,7 @@ namespace Brarenix.Musketeer.Server
         {
             try
             {
-                hdiHolidays = DB.Instance.GetHolidays();
+                hdiHolidays = DB.Instance.GetHolidays() ?? hdiHolidays;
             }
             catch (Exception exc)
             {
