@@ -143,6 +143,7 @@ namespace Brarenix.Musketeer.Server
             catch (Exception exp)
             {
                 RILCommonDebug.ErrorLog(exp);
+                throw;
             }
         }
         #endregion
