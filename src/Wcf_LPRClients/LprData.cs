@@ -49,7 +49,9 @@ namespace Wcf_LPRClients
                     RILCommonDebug.ErrorLog(ex);
                     lock (dctClients)
                     {
-                        dctClients.Remove(client.Key);
+                        ILprDataCallback current;
+                        if (dctClients.TryGetValue(client.Key, out current) && ReferenceEquals(current, client.Value))
+                            dctClients.Remove(client.Key);
                     }
                 }
             }
