@@ -23,7 +23,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
                 rr[g.Key - 1] = g.ToArray();
             }
 
-            for (int i = 0; i < gr.Length; i += GROUPS_PER_MESSAGE)
+            for (int i = 0; i < gr.Select(g => g.Key).DefaultIfEmpty().Max(); i += GROUPS_PER_MESSAGE)
             {
                 AddMessage(new UpdateInputsGroupsMessage(id, netid, pnlid, rr.Skip(i).Take(GROUPS_PER_MESSAGE).ToList<System.Collections.Generic.IEnumerable<InOutPanelInfo>>(), i + 1));
             }
