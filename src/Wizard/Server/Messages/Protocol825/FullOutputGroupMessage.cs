@@ -22,7 +22,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
                 rr[g.Key - 1] = g.ToArray();
             }
 
-            for (int i = 0; i < gr.Length; i += GROUPS_PER_MESSAGE)
+            for (int i = 0; i < gr.Select(g => g.Key).DefaultIfEmpty().Max(); i += GROUPS_PER_MESSAGE)
             {
                 AddMessage(new UpdateOutputsGroupsMessage(id, netid, pnlid, rr.Skip(i).Take(GROUPS_PER_MESSAGE).ToArray(), i + 1));
             }
