@@ -13,7 +13,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             Priority = 130;
             Data = new byte[5];
 
-            Data[0] = (byte)(((dt.Year - 2000 & 0x38) << 1) + dt.Day);
+            Data[0] = (byte)(((dt.Year - 2000 & 0x38) << 2) + dt.Day);
             Data[1] = (byte)((dt.Year - 2000 & 0x7) + (dt.Month << 3));
         }
     }
