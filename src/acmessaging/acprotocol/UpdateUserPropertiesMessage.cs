@@ -109,7 +109,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol
 			Data = new byte[usrs.Count*34];
 			Infos = usrs.Where(u => u.Info != null).Select(u => u.Info).Cast<BaseEntityInfo>().ToArray();
 
-			for (int i = 0; i < 5; ++i)
+			for (int i = 0; i < usrs.Count; ++i)
 			{
 				int offset = i * 34;
 				if (i < usrs.Count)
