@@ -264,7 +264,7 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.Equal(new[] { tz + ":0", tz + ":1" }, back.Where(d => d.eCommand == AC215Commands.UPDATE_TIMEZONE).Select(d => d.IdRecord + ":" + d.iTemp1));
             Assert.Equal(Db.GetDoorsByPanel(pnl.ID).Select(d => d.ID), back.Where(d => d.eCommand == AC215Commands.UPDATE_READER_CONFIG).Select(d => d.IdRecord));
             Assert.Equal(Db.GetReadersByPanel(pnl.ID).Select(d => d.ID), back.Where(d => d.eCommand == AC215Commands.UPDATE_READERS).Select(d => d.IdRecord));
-            Assert.Equal(new[] { 7, 3, 1 }, back.Where(d => d.eCommand == AC215Commands.UPDATE_INPUT_GROUPS || d.eCommand == AC215Commands.UPDATE_OUTPUT_GROUPS ||
+            Assert.Equal(new[] { 0, 0, 1 }, back.Where(d => d.eCommand == AC215Commands.UPDATE_INPUT_GROUPS || d.eCommand == AC215Commands.UPDATE_OUTPUT_GROUPS ||
                                                             d.eCommand == AC215Commands.UPDATE_LINK_CONFIG).Select(d => d.iTemp1));
             Assert.Equal(link, back.Single(d => d.eCommand == AC215Commands.UPDATE_LINK_CONFIG).IdRecord);
             Assert.Equal(new[] { user }, Db.GetEmployeesByDownloadId(back[14].ID, pnl.ID).Select(e => e.ID));
@@ -528,7 +528,7 @@ namespace Brarenix.Musketeer.Server.Tests
             Db.ChangeOutputPanels(new[] { Member(pnl.ID, 2, grp), Member(pnl.ID, 3, grp) }, null);
             Db.ChangeOutputPanels(null, new[] { Member(pnl.ID, 3, grp) });
 
-            Assert.Equal(new[] { 2 }, Db.GetOutputForCommand(grp, pnl.ID).Select(o => o.IdInOut));
+            Assert.Equal(new[] { 2 }, Db.GetOutputForCommand(0, pnl.ID).Select(o => o.IdInOut));
             Assert.Equal(new[] { grp }, Db.GetOutputGroupsByPanel(pnl.ID).Select(g => g.ID));
             Assert.Single(Db.GetOutputsByGroup(grp));
 

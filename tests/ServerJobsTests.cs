@@ -412,6 +412,14 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 56"), doors + 1, WAIT), "the door configuration reaches the panel" + Dump(server.Panels));
             Assert.True(Engine.Until(() => Client.Download.GetDownloadsByNetwork(server.Network.ID).Length == 0, WAIT), "the acknowledged download is deleted");
             Assert.NotNull(Seen.Seen.Wait<ServerEventArgs>("DownloadStatusChanged", e => e.Numbers[0] == 0, WAIT));
+
+            // the input groups go by page, groups 1 to 64 from range 0: group 2's input 1 is bit 0 of the page's byte 3
+            int groups = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 59"));
+            Client.InputPanel.InsertInputPanel(new InOutPanelInfo { IdPanel = server.Panel.ID, IdInOut = 1, IdInOutGroup = 2 });
+            Client.Download.InsertDownload(new DownloadInfo(server.Network.ID, server.Panel.ID, AC215Commands.UPDATE_INPUT_GROUPS, 0, 0, 0));
+            Assert.True(server.Panels.WaitLines(l => l.Contains("RX ") && l.Contains("cmd 59"), groups + 1, WAIT), "the group page reaches the panel" + Dump(server.Panels));
+            string[] page = server.Panels.Lines.Last(l => l.Contains("RX ") && l.Contains("cmd 59")).Split('|')[1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("01", page[11 + 3]);
         }
 
         /// <summary>An AC-825 network a client adds waits for its panel, added next; they connect, a manual operation reaches the panel and its events the client.</summary>

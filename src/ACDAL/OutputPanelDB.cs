@@ -25,10 +25,13 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return Query<InOutPanelInfo>("SELECT * FROM OutputPanel WHERE IdPanel = @p0 AND IdInOutGroup = @p1 ORDER BY IdInOut", pnl, grp);
         }
 
-        /// <summary>The members of the group on the panel, for the panel's group download.</summary>
-        public InOutPanelInfo[] GetOutputForCommand(int grp, int pnl)
+        /// <summary>
+        /// The members of the panel's groups on the page after <paramref name="range"/> (0: groups 1 to 64, 64: groups 65 to 128),
+        /// for the AC-215 panel's group download, which sends a page in a message.
+        /// </summary>
+        public InOutPanelInfo[] GetOutputForCommand(int range, int pnl)
         {
-            return GetOutputPanelByGroupPanel(pnl, grp);
+            return Query<InOutPanelInfo>("SELECT * FROM OutputPanel WHERE IdPanel = @p0 AND IdInOutGroup > @p1 AND IdInOutGroup <= @p1 + 64 ORDER BY IdInOutGroup, IdInOut", pnl, range);
         }
 
         public void InsertOutputPanel(InOutPanelInfo info)

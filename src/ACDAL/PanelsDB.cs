@@ -262,7 +262,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
                     add(cmd, 0, 0);
                     continue;
                 }
-                foreach (int g in Query<int>("SELECT DISTINCT IdInOutGroup FROM " + table + " WHERE IdPanel = @p0 ORDER BY IdInOutGroup", p.ID)) add(cmd, g, g);
+                foreach (int g in Query<int>("SELECT DISTINCT (IdInOutGroup - 1) / 64 * 64 FROM " + table + " WHERE IdPanel = @p0 ORDER BY 1", p.ID)) add(cmd, g, g);
             }
             foreach (LinksPanelInfo l in Query<LinksPanelInfo>("SELECT * FROM LinksPanel WHERE ID IN (SELECT MIN(ID) FROM LinksPanel WHERE IdPanel = @p0 " +
                                                                "GROUP BY wSource, eSourceType) ORDER BY wSource, eSourceType", p.ID))
