@@ -272,6 +272,11 @@ namespace Brarenix.Musketeer.Server.Tests
 
             Db.DownloadPanel(new PanelInfo { ID = 99 });
             Assert.Equal(back.Length, Db.GetDownloadsNumber(""));
+
+            // a user message holds 4 users: 9 go in three downloads
+            for (int k = 0; k < 8; k++) Db.InsertSlotUser(new SlotInfo { IdPanel = pnl.ID, IdUser = Db.InsertEmployee(new EmployeeInfo { tFirstName = "Bob" + k }) });
+            Db.DownloadPanel(pnl);
+            Assert.Equal(new[] { 4, 4, 1 }, Db.GetDownloads("").Skip(back.Length).Where(d => d.eCommand == AC215Commands.UPDATE_USER_PROP).Select(d => d.MassIds.Length));
         }
 
         [Fact]

@@ -272,8 +272,9 @@ namespace Brarenix.Musketeer.Server.ACDAL
             add(AC215Commands.UPDATE_GLOBAL_ANTIPASSBACK, 0, 0);
             int[] users = Query<int>("SELECT IdUser FROM Slot WHERE IdPanel = @p0 AND IdCard = 0 ORDER BY iSlot", p.ID);
             int[] cards = Query<int>("SELECT IdCard FROM Slot WHERE IdPanel = @p0 AND IdCard <> 0 ORDER BY iSlot", p.ID);
-            if (users.Length > 0) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_USER_PROP, 0, 0, 0) { tDesc = p.tDesc, MassIds = users });
-            if (cards.Length > 0) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_ID_CODES_DOWNLOAD, 0, 0, 0) { tDesc = p.tDesc, MassIds = cards });
+            // a user message holds 4 users (34 bytes each, in a frame of at most 255), a card message 8 cards
+            for (int k = 0; k < users.Length; k += 4) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_USER_PROP, 0, 0, 0) { tDesc = p.tDesc, MassIds = users.Skip(k).Take(4).ToArray() });
+            for (int k = 0; k < cards.Length; k += 8) list.Add(new DownloadInfo(p.IdNetwork, p.ID, AC215Commands.UPDATE_ID_CODES_DOWNLOAD, 0, 0, 0) { tDesc = p.tDesc, MassIds = cards.Skip(k).Take(8).ToArray() });
             foreach (DownloadInfo d in list) DownloadDB.Instance.InsertDownload(d);
             return list.ToArray();
         }
