@@ -154,8 +154,8 @@ namespace Brarenix.Musketeer.Server.Tests
 
             Assert.True(Engine.Until(() => ServerFixture.Works && MainEngine.Instance.Engine != engine && MainEngine.Instance.Engine.IsAlive, WAIT), "the engine runs again");
             Assert.True(server.Panels.WaitLines(l => l.Contains("-- connected"), connects + 1, WAIT), "the network connects again");
-            Assert.True(Engine.Until(() => Handlers("iq", "AddPanelManualOperat") > 0, WAIT), "the engine takes the DB's events again");
-            AssertOneHandler("iq", "AddPanelManualOperat");
+            Assert.True(Engine.Until(() => Handlers("panelManualOperation", "AddPanelManualOperat") > 0, WAIT), "the engine takes the DB's events again");
+            AssertOneHandler("panelManualOperation", "AddPanelManualOperat");
 
             // a request reaches the panel once
             int outputs = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 38"));
@@ -214,9 +214,9 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(Engine.Until(() => ServerFixture.Works && MainEngine.Instance.Engine != engine && MainEngine.Instance.Engine.IsAlive, WAIT), "the engine runs again");
             Assert.False(engine.IsAlive);
             Assert.True(Client.IsDbReady);
-            Assert.True(Engine.Until(() => Handlers("iq", "AddPanelManualOperat") > 0, WAIT), "the engine takes the DB's events again");
-            AssertOneHandler("iq", "AddPanelManualOperat");
-            AssertOneHandler("jg", "AddEntitiesChanged");
+            Assert.True(Engine.Until(() => Handlers("panelManualOperation", "AddPanelManualOperat") > 0, WAIT), "the engine takes the DB's events again");
+            AssertOneHandler("panelManualOperation", "AddPanelManualOperat");
+            AssertOneHandler("entitiesChanged", "AddEntitiesChanged");
             AssertOneHandler("HikVisionCommand", "AddHikVisionCommand");
             Assert.True(Engine.Until(() => Client.Networks.GetNetworkById(server.Network.ID).wStatus == (byte)eNetworkStatus.Network_connected, WAIT));
         }

@@ -191,14 +191,14 @@ namespace Brarenix.Musketeer.Server
         
         public event EventHandler<EntitiesChangedEventArgs> EntitiesChanged
         {
-            add { jg += value; }
-            remove { jg -= value; }
+            add { entitiesChanged += value; }
+            remove { entitiesChanged -= value; }
         }
 
         private void RaiseEntityChanged(object sender, EntitiesChangedEventArgs args)
         {
-            if (jg != null)
-                jg(sender, args);
+            if (entitiesChanged != null)
+                entitiesChanged(sender, args);
         }
     
     }

@@ -200,27 +200,27 @@ namespace Brarenix.Musketeer.Server {
         public event EventHandler<EntityEventArgs> DoorsUpdated {
             add {
                 EventHandler<EntityEventArgs> handler2;
-                EventHandler<EntityEventArgs> handler = this.hm;
+                EventHandler<EntityEventArgs> handler = this.doorsUpdated;
                 do {
                     handler2 = handler;
                     EventHandler<EntityEventArgs> handler3 = (EventHandler<EntityEventArgs>)Delegate.Combine(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.hm, handler3, handler2);
+                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, handler3, handler2);
                 } while (handler != handler2);
             }
             remove {
                 EventHandler<EntityEventArgs> handler2;
-                EventHandler<EntityEventArgs> handler = this.hm;
+                EventHandler<EntityEventArgs> handler = this.doorsUpdated;
                 do {
                     handler2 = handler;
                     EventHandler<EntityEventArgs> handler3 = (EventHandler<EntityEventArgs>)Delegate.Remove(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.hm, handler3, handler2);
+                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, handler3, handler2);
                 } while (handler != handler2);
             }
         }
 
         private void RaiseDoorsUpdated(BaseEntityInfo info) {
-            if (this.hm != null) {
-                this.hm(this, new EntityEventArgs(info, info.ID));
+            if (this.doorsUpdated != null) {
+                this.doorsUpdated(this, new EntityEventArgs(info, info.ID));
             }
         }
 

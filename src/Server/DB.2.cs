@@ -556,24 +556,24 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                var eh = ie;
+                var eh = linkChanged;
                 EventHandler<LinkChangedEventArgs> eh2;
                 do
                 {
                     eh2 = eh;
                     var eh3 = (EventHandler<LinkChangedEventArgs>)Delegate.Combine(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref ie, eh3, eh2);
+                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, eh3, eh2);
                 } while (eh != eh2);
             }
             remove
             {
-                var eh = ie;
+                var eh = linkChanged;
                 EventHandler<LinkChangedEventArgs> eh2;
                 do
                 {
                     eh2 = eh;
                     var eh3 = (EventHandler<LinkChangedEventArgs>)Delegate.Remove(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref ie, eh3, eh2);
+                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, eh3, eh2);
                 } while (eh != eh2);
             }
         }

@@ -385,57 +385,57 @@ namespace Brarenix.Musketeer.Server
 
         public event EventHandler<EntityEventArgs> StartedFindPanel
         {
-            add { ih += value; }
-            remove { ih -= value; }
+            add { startedFindPanel += value; }
+            remove { startedFindPanel -= value; }
         }
 
         public event EventHandler<EntityEventArgs> StoppedFindPanel
         {
-            add { ii += value; }
-            remove { ii -= value; }
+            add { stoppedFindPanel += value; }
+            remove { stoppedFindPanel -= value; }
         }
 
         public event EventHandler<EntityEventArgs> ModemInitialize
         {
-            add { ij += value; }
-            remove { ij -= value; }
+            add { modemInitialize += value; }
+            remove { modemInitialize -= value; }
         }
 
         public event EventHandler<EntityEventArgs> ModemConnect
         {
-            add { ik += value; }
-            remove { ik -= value; }
+            add { modemConnect += value; }
+            remove { modemConnect -= value; }
         }
 
         public event EventHandler<EntityEventArgs> ModemDisconnect
         {
-            add { il += value; }
-            remove { il -= value; }
+            add { modemDisconnect += value; }
+            remove { modemDisconnect -= value; }
         }
 
         void RaiseStartedFindPanel(object sender, EntityEventArgs args)
         {
-            ih?.Invoke(sender, args);
+            startedFindPanel?.Invoke(sender, args);
         }
 
         void RaiseStoppedFindPanel(object sender, EntityEventArgs args)
         {
-            ii?.Invoke(sender, args);
+            stoppedFindPanel?.Invoke(sender, args);
         }
 
         void RaiseModemConnect(object sender, EntityEventArgs args)
         {
-            ik?.Invoke(sender, args);
+            modemConnect?.Invoke(sender, args);
         }
 
         void RaiseModemDisconnect(object sender, EntityEventArgs args)
         {
-            il?.Invoke(sender, args);
+            modemDisconnect?.Invoke(sender, args);
         }
 
         void RaiseModemInitialize(object sender, EntityEventArgs args)
         {
-            ij?.Invoke(sender, args);
+            modemInitialize?.Invoke(sender, args);
         }
 
         #endregion

@@ -184,25 +184,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<FullUploadEventArgs> handler = io;
+                EventHandler<FullUploadEventArgs> handler = fullUploadInitialized;
                 EventHandler<FullUploadEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<FullUploadEventArgs> newHandler = (EventHandler<FullUploadEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref io, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref fullUploadInitialized, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<FullUploadEventArgs> handler = io;
+                EventHandler<FullUploadEventArgs> handler = fullUploadInitialized;
                 EventHandler<FullUploadEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<FullUploadEventArgs> newHandler = (EventHandler<FullUploadEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref io, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref fullUploadInitialized, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -213,9 +213,9 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                if (io != null)
+                if (fullUploadInitialized != null)
                 {
-                    io(this, new FullUploadEventArgs(pnl, false));
+                    fullUploadInitialized(this, new FullUploadEventArgs(pnl, false));
                 }
             }
             catch (Exception e)
@@ -229,9 +229,9 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                if (io != null)
+                if (fullUploadInitialized != null)
                 {
-                    io(this, new FullUploadEventArgs(pnl, false, from));
+                    fullUploadInitialized(this, new FullUploadEventArgs(pnl, false, from));
                 }
             }
             catch (Exception e)
@@ -245,9 +245,9 @@ namespace Brarenix.Musketeer.Server
             SetThreadPriorityAndCulture();
             try
             {
-                if (io != null)
+                if (fullUploadInitialized != null)
                 {
-                    io(this, new FullUploadEventArgs(pnl, false, from));
+                    fullUploadInitialized(this, new FullUploadEventArgs(pnl, false, from));
                 }
             }
             catch (Exception e)
@@ -319,9 +319,9 @@ namespace Brarenix.Musketeer.Server
 
         public void FirmwareUpdatePanel(BasePanelInfo pnl, string frm)
         {
-            if (it != null)
+            if (firmwareUpdate != null)
             {
-                it(this, new FirmwareUpdateEventArgs(pnl, frm));
+                firmwareUpdate(this, new FirmwareUpdateEventArgs(pnl, frm));
             }
         }
 
@@ -329,25 +329,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> handler = iq;
+                EventHandler<EntityEventArgs> handler = panelManualOperation;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iq, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref panelManualOperation, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<EntityEventArgs> handler = iq;
+                EventHandler<EntityEventArgs> handler = panelManualOperation;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iq, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref panelManualOperation, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -357,25 +357,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> handler = ir;
+                EventHandler<EntityEventArgs> handler = panelTest;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref ir, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref panelTest, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<EntityEventArgs> handler = ir;
+                EventHandler<EntityEventArgs> handler = panelTest;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref ir, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref panelTest, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -385,25 +385,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<FirmwareUpdateEventArgs> handler = it;
+                EventHandler<FirmwareUpdateEventArgs> handler = firmwareUpdate;
                 EventHandler<FirmwareUpdateEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<FirmwareUpdateEventArgs> newHandler = (EventHandler<FirmwareUpdateEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref it, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref firmwareUpdate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<FirmwareUpdateEventArgs> handler = it;
+                EventHandler<FirmwareUpdateEventArgs> handler = firmwareUpdate;
                 EventHandler<FirmwareUpdateEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<FirmwareUpdateEventArgs> newHandler = (EventHandler<FirmwareUpdateEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref it, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref firmwareUpdate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -411,17 +411,17 @@ namespace Brarenix.Musketeer.Server
 
         void RaisePanelManualOperat(object sender, EntityEventArgs args)
         {
-            if (iq != null)
+            if (panelManualOperation != null)
             {
-                iq(sender, args);
+                panelManualOperation(sender, args);
             }            
         }
 
         void RaisePanelTest(object sender, EntityEventArgs args)
         {
-            if (ir != null)
+            if (panelTest != null)
             {
-                ir(sender, args);
+                panelTest(sender, args);
             }       
         }
 
@@ -442,25 +442,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<UpdateTimeDateEventArgs> handler = iu;
+                EventHandler<UpdateTimeDateEventArgs> handler = updateTimeDate;
                 EventHandler<UpdateTimeDateEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<UpdateTimeDateEventArgs> newHandler = (EventHandler<UpdateTimeDateEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iu, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref updateTimeDate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<UpdateTimeDateEventArgs> handler = iu;
+                EventHandler<UpdateTimeDateEventArgs> handler = updateTimeDate;
                 EventHandler<UpdateTimeDateEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<UpdateTimeDateEventArgs> newHandler = (EventHandler<UpdateTimeDateEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iu, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref updateTimeDate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -471,25 +471,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> handler = iv;
+                EventHandler<EntityEventArgs> handler = requestUserStatus;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iv, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref requestUserStatus, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<EntityEventArgs> handler = iv;
+                EventHandler<EntityEventArgs> handler = requestUserStatus;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iv, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref requestUserStatus, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
@@ -499,25 +499,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> handler = iw;
+                EventHandler<EntityEventArgs> handler = requestTimeDate;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Combine(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iw, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref requestTimeDate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }
             remove
             {
-                EventHandler<EntityEventArgs> handler = iw;
+                EventHandler<EntityEventArgs> handler = requestTimeDate;
                 EventHandler<EntityEventArgs> previousHandler;
                 do
                 {
                     previousHandler = handler;
                     EventHandler<EntityEventArgs> newHandler = (EventHandler<EntityEventArgs>)Delegate.Remove(previousHandler, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref iw, newHandler, previousHandler);
+                    handler = System.Threading.Interlocked.CompareExchange(ref requestTimeDate, newHandler, previousHandler);
                 }
                 while (handler != previousHandler);
             }

@@ -37,14 +37,14 @@ namespace Brarenix.Musketeer.Server
 
 		public event EventHandler<ACCSInterface.EntityEventArgs> MassManualOperation
 		{
-			add { EventHandler<ACCSInterface.EntityEventArgs> h = ix; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref ix, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
-			remove { EventHandler<ACCSInterface.EntityEventArgs> h = ix; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref ix, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
+			add { EventHandler<ACCSInterface.EntityEventArgs> h = massManualOperation; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref massManualOperation, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
+			remove { EventHandler<ACCSInterface.EntityEventArgs> h = massManualOperation; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref massManualOperation, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
 		}
 
 		public event EventHandler<RecordStatusEventArgs> RecordStatus
 		{
-			add { EventHandler<RecordStatusEventArgs> h = iy; EventHandler<RecordStatusEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iy, (EventHandler<RecordStatusEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
-			remove { EventHandler<RecordStatusEventArgs> h = iy; EventHandler<RecordStatusEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iy, (EventHandler<RecordStatusEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
+			add { EventHandler<RecordStatusEventArgs> h = recordStatus; EventHandler<RecordStatusEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref recordStatus, (EventHandler<RecordStatusEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
+			remove { EventHandler<RecordStatusEventArgs> h = recordStatus; EventHandler<RecordStatusEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref recordStatus, (EventHandler<RecordStatusEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
 		}
 
 		/// <summary>
@@ -52,8 +52,8 @@ namespace Brarenix.Musketeer.Server
 		/// </summary>
 		public event EventHandler<ACCSInterface.EntityEventArgs> ResetCounter
 		{
-			add { EventHandler<ACCSInterface.EntityEventArgs> h = ja; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref ja, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
-			remove { EventHandler<ACCSInterface.EntityEventArgs> h = ja; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref ja, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
+			add { EventHandler<ACCSInterface.EntityEventArgs> h = resetCounter; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref resetCounter, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Combine(d, value), d); } while (h != d); }
+			remove { EventHandler<ACCSInterface.EntityEventArgs> h = resetCounter; EventHandler<ACCSInterface.EntityEventArgs> d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref resetCounter, (EventHandler<ACCSInterface.EntityEventArgs>)Delegate.Remove(d, value), d); } while (h != d); }
 		}
 
 		#endregion Events
@@ -68,8 +68,8 @@ namespace Brarenix.Musketeer.Server
 		/// <param name="dt">The dt.</param>
 		public void SendUpdateTimeDate(BasePanelInfo[] pnls, DateTime dt)
 		{
-			if (iu != null)
-				iu(this, new UpdateTimeDateEventArgs(pnls, dt.Ticks == 0 ? new TimeSpan() : dt - DateTime.Now));
+			if (updateTimeDate != null)
+				updateTimeDate(this, new UpdateTimeDateEventArgs(pnls, dt.Ticks == 0 ? new TimeSpan() : dt - DateTime.Now));
 		}
 
 		/// <summary>
@@ -78,8 +78,8 @@ namespace Brarenix.Musketeer.Server
 		/// <param name="pnls">The list of panels to update.</param>
 		public void SendUpdateTimeDate(BasePanelInfo[] pnls)
 		{
-			if (iu != null)
-				iu(this, new UpdateTimeDateEventArgs(pnls, new TimeSpan()));
+			if (updateTimeDate != null)
+				updateTimeDate(this, new UpdateTimeDateEventArgs(pnls, new TimeSpan()));
 		}
 
 		/// <summary>
@@ -88,25 +88,25 @@ namespace Brarenix.Musketeer.Server
 		/// <param name="pnls">The PNLS.</param>
 		public void SendRequestTimeDate(BasePanelInfo[] pnls)
 		{
-			if (iw != null)
-				iw(this, new ACCSInterface.EntityEventArgs(pnls.Cast<BaseEntityInfo>().ToArray(), 0));
+			if (requestTimeDate != null)
+				requestTimeDate(this, new ACCSInterface.EntityEventArgs(pnls.Cast<BaseEntityInfo>().ToArray(), 0));
 		}
 
 		public void SendRequestUserStatus(BasePanelInfo[] pnls, int usr)
 		{
-			if (iv != null)
-				iv(this, new ACCSInterface.EntityEventArgs(pnls.Cast<BaseEntityInfo>().ToArray(), usr));
+			if (requestUserStatus != null)
+				requestUserStatus(this, new ACCSInterface.EntityEventArgs(pnls.Cast<BaseEntityInfo>().ToArray(), usr));
 		}
 		public void SendMassManualOperation(ManualOperaionInfo[] ops)
 		{
-			if (ix != null)
-				ix(this, new ACCSInterface.EntityEventArgs(ops.Cast<BaseEntityInfo>().ToArray(), 0));
+			if (massManualOperation != null)
+				massManualOperation(this, new ACCSInterface.EntityEventArgs(ops.Cast<BaseEntityInfo>().ToArray(), 0));
 		}
 
 		public void SendRecordStatus(CameraViTraxInfo cam, bool stat, string compname)
 		{
-			if (iy != null)
-				iy(this, new RecordStatusEventArgs(cam, stat, DateTime.Now, compname));
+			if (recordStatus != null)
+				recordStatus(this, new RecordStatusEventArgs(cam, stat, DateTime.Now, compname));
 		}
 
 		public bool IsDbEnabled()
@@ -302,8 +302,8 @@ namespace Brarenix.Musketeer.Server
 
 		public event EventHandler IniSettingsChanged
 		{
-			add { EventHandler h = iz; EventHandler d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iz, (EventHandler)Delegate.Combine(d, value), d); } while (h != d); }
-			remove { EventHandler h = iz; EventHandler d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iz, (EventHandler)Delegate.Remove(d, value), d); } while (h != d); }
+			add { EventHandler h = iniSettingsChanged; EventHandler d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iniSettingsChanged, (EventHandler)Delegate.Combine(d, value), d); } while (h != d); }
+			remove { EventHandler h = iniSettingsChanged; EventHandler d; do { d = h; h = System.Threading.Interlocked.CompareExchange(ref iniSettingsChanged, (EventHandler)Delegate.Remove(d, value), d); } while (h != d); }
 		}
 		public void SetIniSettings(Dictionary<string, string> dct, bool optionsonly)
 		{
@@ -312,8 +312,8 @@ namespace Brarenix.Musketeer.Server
 				IniFile.Values = dct;
 				IniFile.SaveIniFile();
 				if (optionsonly)
-					if (iz != null)
-						iz(this, new EventArgs());
+					if (iniSettingsChanged != null)
+						iniSettingsChanged(this, new EventArgs());
 				//update buffer to sqlite
 				bUseEventBuffer = GetEventBuffer();
 				if (!bUseEventBuffer)
@@ -441,8 +441,8 @@ namespace Brarenix.Musketeer.Server
 			try
 			{
 				SetThreadPriorityAndCulture();
-				if (ja != null)
-					ja(this, new ACCSInterface.EntityEventArgs(info, info.ID));
+				if (resetCounter != null)
+					resetCounter(this, new ACCSInterface.EntityEventArgs(info, info.ID));
 			}
 			catch (Exception e)
 			{

@@ -32,25 +32,25 @@ namespace Brarenix.Musketeer.Server
         internal readonly object objUpdateLock = new object();
         internal readonly object objTKUpdateLock = new object();
 
-        private EventHandler<LanguageChangedEventArgs> gx;
-        private EventHandler<ServerStatusChangedEventArgs> gy;
-        private EventHandler<EntityEventArgs> gz, hd, hk, hl, hm, hn, ic, ih, ii, ij, ik, il, im, iq, ir, iv, iw, ix, ja, jd, je;
-        private EventHandler<WatchdogMessageEventArgs> ha;
-        private EventHandler<BackupEventArgs> hb, hf, hg;
-        private EventHandler<ImportEventArgs> hc;
-        private EventHandler<ClearEventsEventArgs> he;
-        private EventHandler hh, hi, iz, jc;
-        private EventHandler<CopyDBEventArgs> hj;
-        private EventHandler<HlxRequestEventArgs> ht;
-        private EventHandler<HlxUpdateEventArgs> hu;
-        private EventHandler<DeviceIdEventArgs> hv, hw;
-        private EventHandler<LinkChangedEventArgs> ie;
-        private EventHandler<SystemEventArgs> ig;
-        private EventHandler<FullUploadEventArgs> io;
-        private EventHandler<FirmwareUpdateEventArgs> it;
-        private EventHandler<UpdateTimeDateEventArgs> iu;
-        private EventHandler<RecordStatusEventArgs> iy;
-        private EventHandler<EntitiesChangedEventArgs> jg;
+        private EventHandler<LanguageChangedEventArgs> languageChanged;
+        private EventHandler<ServerStatusChangedEventArgs> dbStatusChanged;
+        private EventHandler<EntityEventArgs> backupUpdated, clear, snapshotAdded, camerasUpdated, doorsUpdated, downloadInserted, inputsUpdated, startedFindPanel, stoppedFindPanel, modemInitialize, modemConnect, modemDisconnect, outputsUpdated, panelManualOperation, panelTest, requestUserStatus, requestTimeDate, massManualOperation, resetCounter, vitraxServerDeleted, vitraxServerInserted;
+        private EventHandler<WatchdogMessageEventArgs> watchdogMessage;
+        private EventHandler<BackupEventArgs> backup, importOld, importEarlier;
+        private EventHandler<ImportEventArgs> import;
+        private EventHandler<ClearEventsEventArgs> clearEvents;
+        private EventHandler restart, shrink, iniSettingsChanged, restartSynchronization;
+        private EventHandler<CopyDBEventArgs> copyDB;
+        private EventHandler<HlxRequestEventArgs> hlxRequest;
+        private EventHandler<HlxUpdateEventArgs> hlxUpdate;
+        private EventHandler<DeviceIdEventArgs> startSearchHlx, startReceiveEventsHlx;
+        private EventHandler<LinkChangedEventArgs> linkChanged;
+        private EventHandler<SystemEventArgs> messageInserted;
+        private EventHandler<FullUploadEventArgs> fullUploadInitialized;
+        private EventHandler<FirmwareUpdateEventArgs> firmwareUpdate;
+        private EventHandler<UpdateTimeDateEventArgs> updateTimeDate;
+        private EventHandler<RecordStatusEventArgs> recordStatus;
+        private EventHandler<EntitiesChangedEventArgs> entitiesChanged;
 
         internal static DB Instance
         {
@@ -83,8 +83,8 @@ namespace Brarenix.Musketeer.Server
 
         public event EventHandler<LanguageChangedEventArgs> LanguageChanged
         {
-            add { gx += value; }
-            remove { gx -= value; }
+            add { languageChanged += value; }
+            remove { languageChanged -= value; }
         }
 
         static DB()

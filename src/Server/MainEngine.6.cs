@@ -152,11 +152,11 @@ namespace Brarenix.Musketeer.Server
         {
             get
             {
-                return lj;
+                return isRemotingStarted;
             }
             private set
             {
-                lj = value;
+                isRemotingStarted = value;
             }
         }
 
@@ -164,11 +164,11 @@ namespace Brarenix.Musketeer.Server
         {
             get
             {
-                return lk;
+                return engineThread;
             }
             private set
             {
-                lk = value;
+                engineThread = value;
             }
         }
 
@@ -178,26 +178,26 @@ namespace Brarenix.Musketeer.Server
             {
                 EventHandler previousHandler;
 
-                EventHandler currentHandler = li;
+                EventHandler currentHandler = timerTick;
                 do
                 {
                     previousHandler = currentHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Combine(previousHandler, value);
                     currentHandler = System.Threading.Interlocked.CompareExchange(
-                        ref li, newHandler, previousHandler);
+                        ref timerTick, newHandler, previousHandler);
                 } while (currentHandler != previousHandler);
             }
             remove
             {
                 EventHandler previousHandler;
 
-                EventHandler currentHandler = li;
+                EventHandler currentHandler = timerTick;
                 do
                 {
                     previousHandler = currentHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Remove(previousHandler, value);
                     currentHandler = System.Threading.Interlocked.CompareExchange(
-                        ref li, newHandler, previousHandler);
+                        ref timerTick, newHandler, previousHandler);
                 } while (currentHandler != previousHandler);
             }
         }

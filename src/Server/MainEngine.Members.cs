@@ -7,12 +7,12 @@ namespace Brarenix.Musketeer.Server
     internal sealed partial class MainEngine
     {
         /// <summary>Backing field of IsRemotingStarted.</summary>
-        private bool lj;
+        private bool isRemotingStarted;
 
         /// <summary>Backing field of Engine, the engine's thread.</summary>
-        private Thread lk;
+        private Thread engineThread;
 
         /// <summary>Backing field of the TimerTick event, raised on each minute tick.</summary>
-        private EventHandler li;
+        private EventHandler timerTick;
     }
 }

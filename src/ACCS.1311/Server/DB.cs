@@ -93,8 +93,8 @@ namespace Brarenix.Musketeer.Server
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo(run.NeitralCulture);
 
 			// raise language changed event
-			if (gx != null)
-				gx(this, new LanguageChangedEventArgs(Thread.CurrentThread.CurrentUICulture,
+			if (languageChanged != null)
+				languageChanged(this, new LanguageChangedEventArgs(Thread.CurrentThread.CurrentUICulture,
 													  Thread.CurrentThread.CurrentCulture));
 		}
 
@@ -103,7 +103,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			add
 			{
-				EventHandler<ServerStatusChangedEventArgs> handler = gy;
+				EventHandler<ServerStatusChangedEventArgs> handler = dbStatusChanged;
 				EventHandler<ServerStatusChangedEventArgs> orig;
 				do
 				{
@@ -111,13 +111,13 @@ namespace Brarenix.Musketeer.Server
 					EventHandler<ServerStatusChangedEventArgs> updated =
 						orig + value;
 					handler = Interlocked.CompareExchange(
-						ref gy, updated, orig);
+						ref dbStatusChanged, updated, orig);
 				}
 				while (handler != orig);
 			}
 			remove
 			{
-				EventHandler<ServerStatusChangedEventArgs> handler = gy;
+				EventHandler<ServerStatusChangedEventArgs> handler = dbStatusChanged;
 				EventHandler<ServerStatusChangedEventArgs> orig;
 				do
 				{
@@ -125,7 +125,7 @@ namespace Brarenix.Musketeer.Server
 					EventHandler<ServerStatusChangedEventArgs> updated =
 						orig - value;
 					handler = Interlocked.CompareExchange(
-						ref gy, updated, orig);
+						ref dbStatusChanged, updated, orig);
 				}
 				while (handler != orig);
 			}
@@ -134,8 +134,8 @@ namespace Brarenix.Musketeer.Server
 
 		private void RaiseDBStatusChanged(eServerStatus status, eWathcdogMessageType msg)
 		{
-			if (gy != null)
-				gy(this, new ServerStatusChangedEventArgs(status, msg));
+			if (dbStatusChanged != null)
+				dbStatusChanged(this, new ServerStatusChangedEventArgs(status, msg));
 		}
 
 

@@ -120,9 +120,9 @@ namespace Brarenix.Musketeer.Server
             {
             try
             {
-                if(li != null)
+                if(timerTick != null)
                 {
-                    li(this, new EventArgs());
+                    timerTick(this, new EventArgs());
                 }
 
                 if (DB.Instance.Started)

@@ -19,56 +19,56 @@ namespace Brarenix.Musketeer.Server
     {
         public event EventHandler<BackupEventArgs> Backup
         {
-            add { hb += value; }
-            remove { hb -= value; }
+            add { backup += value; }
+            remove { backup -= value; }
         }
 
         public event EventHandler<ImportEventArgs> Import
         {
-            add { hc += value; }
-            remove { hc -= value; }
+            add { import += value; }
+            remove { import -= value; }
         }
 
         public event EventHandler<EntityEventArgs> Clear
         {
-            add { hd += value; }
-            remove { hd -= value; }
+            add { clear += value; }
+            remove { clear -= value; }
         }
 
         public event EventHandler<ClearEventsEventArgs> ClearEvents
         {
-            add { he += value; }
-            remove { he -= value; }
+            add { clearEvents += value; }
+            remove { clearEvents -= value; }
         }
 
         public event EventHandler<BackupEventArgs> ImportOld
         {
-            add { hf += value; }
-            remove { hf -= value; }
+            add { importOld += value; }
+            remove { importOld -= value; }
         }
 
         public event EventHandler<BackupEventArgs> ImportEarlier
         {
-            add { hg += value; }
-            remove { hg -= value; }
+            add { importEarlier += value; }
+            remove { importEarlier -= value; }
         }
 
         public event EventHandler Restart
         {
-            add { hh += value; }
-            remove { hh -= value; }
+            add { restart += value; }
+            remove { restart -= value; }
         }
 
         public event EventHandler Shrink
         {
-            add { hi += value; }
-            remove { hi -= value; }
+            add { shrink += value; }
+            remove { shrink -= value; }
         }
 
         public event EventHandler<CopyDBEventArgs> CopyDB
         {
-            add { hj += value; }
-            remove { hj -= value; }
+            add { copyDB += value; }
+            remove { copyDB -= value; }
         }
        
         public BackupInfo GetBackup(eDataBaseAction act)
@@ -321,72 +321,72 @@ namespace Brarenix.Musketeer.Server
         }
         private void RaiseRestartServer()
         {
-            if (hh != null)
+            if (restart != null)
             {
-                hh(this, new EventArgs());
+                restart(this, new EventArgs());
             }
         }
 
         private void RaiseCopyDB(string newdb)
         {
-            if (hj != null)
+            if (copyDB != null)
             {
-                hj(this, new CopyDBEventArgs(newdb));
+                copyDB(this, new CopyDBEventArgs(newdb));
             }
         }
 
         private void RaiseImportOld(string path, string photofolder)
         {
-            if (hf != null)
+            if (importOld != null)
             {
-                hf(this, new BackupEventArgs(path, false, photofolder));
+                importOld(this, new BackupEventArgs(path, false, photofolder));
             }
         }
 
         private void RaiseImportEarlier(string path, string photofolder)
         {
-            if (hg != null)
+            if (importEarlier != null)
             {
-                hg(this, new BackupEventArgs(path, false, photofolder));
+                importEarlier(this, new BackupEventArgs(path, false, photofolder));
             }
         }
 
         private void RaiseBackup(string tBackupPath, string filepref)
         {
-            if (hb != null)
+            if (backup != null)
             {
-                hb(this, new BackupEventArgs(tBackupPath, filepref, false));
+                backup(this, new BackupEventArgs(tBackupPath, filepref, false));
             }
         }
 
         private void RaiseShrink()
         {
-            if (hi != null)
+            if (shrink != null)
             {
-                hi(this, new EventArgs());
+                shrink(this, new EventArgs());
             }
         }
 
         private void RaiseClearEvents(DateTime until, string path)
         {
-            if (he != null)
+            if (clearEvents != null)
             {
-                he(this, new ClearEventsEventArgs(until, path));
+                clearEvents(this, new ClearEventsEventArgs(until, path));
             }
         }
 
         private void RaiseImport(string tBakPath, bool ConfigOnly, bool bNoMessage)
         {
-            if (hc != null)
+            if (import != null)
             {
-                hc(this, new ImportEventArgs(tBakPath, ConfigOnly, bNoMessage));
+                import(this, new ImportEventArgs(tBakPath, ConfigOnly, bNoMessage));
             }
         }
         private void RaiseClear()
         {
-            if (hd != null)
+            if (clear != null)
             {
-                hd(this, new EntityEventArgs(0));
+                clear(this, new EntityEventArgs(0));
             }
         }
 

@@ -27,8 +27,8 @@ namespace Brarenix.Musketeer.Server
         #region IACComm
         private void RaiseLinkChanged(LinkChangedEventArgs args)
         {
-            if (ie != null)
-                ie(this, args);
+            if (linkChanged != null)
+                linkChanged(this, args);
         }
 
         public void DeleteLinksPanel(LinksPanelInfo info)
@@ -346,31 +346,31 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<SystemEventArgs> current = ig;
+                EventHandler<SystemEventArgs> current = messageInserted;
                 EventHandler<SystemEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<SystemEventArgs> combined = (EventHandler<SystemEventArgs>)Delegate.Combine(previous, value);
-                    current = Interlocked.CompareExchange(ref ig, combined, previous);
+                    current = Interlocked.CompareExchange(ref messageInserted, combined, previous);
                 } while (current != previous);
             }
             remove
             {
-                EventHandler<SystemEventArgs> current = ig;
+                EventHandler<SystemEventArgs> current = messageInserted;
                 EventHandler<SystemEventArgs> previous;
                 do
                 {
                     previous = current;
                     EventHandler<SystemEventArgs> removed = (EventHandler<SystemEventArgs>)Delegate.Remove(previous, value);
-                    current = Interlocked.CompareExchange(ref ig, removed, previous);
+                    current = Interlocked.CompareExchange(ref messageInserted, removed, previous);
                 } while (current != previous);
             }
         }
         private void RaiseMessageInserted(object sender, SystemEventArgs e)
         {
-            if (ig != null)
-                ig(sender, e);
+            if (messageInserted != null)
+                messageInserted(sender, e);
         }
 
         public string GetDesc(int id)

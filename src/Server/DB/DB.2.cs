@@ -27,14 +27,14 @@ namespace Brarenix.Musketeer.Server
         #region Events
         public event EventHandler<Shared.ACCSInterface.EntityEventArgs> VitraxServerDeleted
         {
-            add { jd += value; }
-            remove { jd -= value; }
+            add { vitraxServerDeleted += value; }
+            remove { vitraxServerDeleted -= value; }
         }
 
         public event EventHandler<Shared.ACCSInterface.EntityEventArgs> VitraxServerInserted
         {
-            add { je += value; }
-            remove { je -= value; }
+            add { vitraxServerInserted += value; }
+            remove { vitraxServerInserted -= value; }
         }
         #endregion
 
@@ -451,8 +451,8 @@ namespace Brarenix.Musketeer.Server
                     id = ViTraxServerDB.Instance.InsertVitraxServer(VitraxServer);
                 }
                 
-                if (id != 0 && je != null)
-                    je(this, 
+                if (id != 0 && vitraxServerInserted != null)
+                    vitraxServerInserted(this, 
                         new Shared.ACCSInterface.EntityEventArgs(VitraxServer, id));
 
                 return id;
@@ -500,8 +500,8 @@ namespace Brarenix.Musketeer.Server
                 }
 
                 // Notify change
-                if (jd != null)
-                    jd(this,
+                if (vitraxServerDeleted != null)
+                    vitraxServerDeleted(this,
                         new Shared.ACCSInterface.EntityEventArgs(IdServer));   
             }
             catch (Exception ex)

@@ -17,20 +17,20 @@ namespace Brarenix.Musketeer.Server
 
         public void SendRequest(int hlxid, eHlxActions[] actions)
         {
-            if (ht != null)
-                ht(this, new HlxRequestEventArgs(hlxid, actions));
+            if (hlxRequest != null)
+                hlxRequest(this, new HlxRequestEventArgs(hlxid, actions));
         }
 
         public void SendUpdate(AbstractHlxPanelInfo hlx, eHlxActions[] actions)
         {
-            if (hu != null)
-                hu(this, new HlxUpdateEventArgs(hlx, actions));
+            if (hlxUpdate != null)
+                hlxUpdate(this, new HlxUpdateEventArgs(hlx, actions));
         }
 
         public void StartSearchBaudrate(int hlxid)
         {
-            if (hv != null)
-                hv(this, new DeviceIdEventArgs(hlxid));
+            if (startSearchHlx != null)
+                startSearchHlx(this, new DeviceIdEventArgs(hlxid));
         }
 
 
@@ -47,8 +47,8 @@ namespace Brarenix.Musketeer.Server
 
         public void StartReceiveEvents(int hlxid)
         {
-            if(hw != null)
-                hw(this, new DeviceIdEventArgs(hlxid));
+            if(startReceiveEventsHlx != null)
+                startReceiveEventsHlx(this, new DeviceIdEventArgs(hlxid));
         }
 
         public void StartFirmwareUpgrade(int hlxid, byte[] firmware, byte blocklen)

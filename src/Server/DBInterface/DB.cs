@@ -337,31 +337,31 @@ namespace Brarenix.Musketeer.Server
 
         public void RestartSyncronization()
         {
-            if (jc != null)
-                jc(this, new EventArgs());
+            if (restartSynchronization != null)
+                restartSynchronization(this, new EventArgs());
         }
         public event EventHandler DoRestartSyncronization
         {
             add
             {
-                EventHandler OriginalHandler = jc;
+                EventHandler OriginalHandler = restartSynchronization;
                 EventHandler wantedHandler;
                 do
                 {
                     wantedHandler = OriginalHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Combine(wantedHandler, value);
-                    OriginalHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref jc, newHandler, wantedHandler);
+                    OriginalHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref restartSynchronization, newHandler, wantedHandler);
                 } while (OriginalHandler != wantedHandler);
             }
             remove
             {
-                EventHandler OriginalHandler = jc;
+                EventHandler OriginalHandler = restartSynchronization;
                 EventHandler wantedHandler;
                 do
                 {
                     wantedHandler = OriginalHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Remove(wantedHandler, value);
-                    OriginalHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref jc, newHandler, wantedHandler);
+                    OriginalHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref restartSynchronization, newHandler, wantedHandler);
                 } while (OriginalHandler != wantedHandler);
             }
         }

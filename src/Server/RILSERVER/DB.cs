@@ -204,13 +204,13 @@ namespace Brarenix.Musketeer.Server
 
         public event EventHandler<EntityEventArgs> DownloadInserted
         {
-            add { hn += value; }
-            remove { hn -= value; }
+            add { downloadInserted += value; }
+            remove { downloadInserted -= value; }
         }
 
         private void RaiseDownloadInserted( object sender, EntityEventArgs e )
         {
-            var handler = hn;
+            var handler = downloadInserted;
 
             if ( handler != null ) handler( sender, e );
         }

@@ -125,25 +125,25 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                var handler = hl;
+                var handler = camerasUpdated;
                 EventHandler<EntityEventArgs> eventHandler;
                 do
                 {
                     eventHandler = handler;
                     var value2 = (EventHandler<EntityEventArgs>) Delegate.Combine(eventHandler, value);
-                    handler = Interlocked.CompareExchange(ref hl, value2, eventHandler);
+                    handler = Interlocked.CompareExchange(ref camerasUpdated, value2, eventHandler);
                 }
                 while (handler != eventHandler);
             }
             remove
             {
-                var handler = hl;
+                var handler = camerasUpdated;
                 EventHandler<EntityEventArgs> eventHandler;
                 do
                 {
                     eventHandler = handler;
                     var value2 = (EventHandler<EntityEventArgs>) Delegate.Remove(handler, value);
-                    handler = Interlocked.CompareExchange(ref hl, value2, eventHandler);
+                    handler = Interlocked.CompareExchange(ref camerasUpdated, value2, eventHandler);
                 }
                 while (handler != eventHandler);
             }
@@ -151,7 +151,7 @@ namespace Brarenix.Musketeer.Server
 
         private void RaiseCamerasUpdated(BaseEntityInfo[] infos)
         {
-            if (hl != null) hl(this, new EntityEventArgs(infos, 0));
+            if (camerasUpdated != null) camerasUpdated(this, new EntityEventArgs(infos, 0));
         }
 
         #region CameraViTrax

@@ -522,7 +522,7 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                var original = ic;
+                var original = inputsUpdated;
                 EventHandler<EntityEventArgs> current;
                 do
                 {
@@ -531,13 +531,13 @@ namespace Brarenix.Musketeer.Server
                         (EventHandler<EntityEventArgs>)
                         Delegate.Combine(current, value);
                     original =
-                        Interlocked.CompareExchange(ref ic, afterAdd, current);
+                        Interlocked.CompareExchange(ref inputsUpdated, afterAdd, current);
                 } while (!ReferenceEquals(original, current));
             }
 
             remove
             {
-                var original = ic;
+                var original = inputsUpdated;
                 EventHandler<EntityEventArgs> current;
 
                 do
@@ -547,16 +547,16 @@ namespace Brarenix.Musketeer.Server
                         (EventHandler<EntityEventArgs>)
                         Delegate.Remove(current, value);
                     original =
-                        Interlocked.CompareExchange(ref ic, afterRemove, current);
+                        Interlocked.CompareExchange(ref inputsUpdated, afterRemove, current);
                 } while (!ReferenceEquals(original, current));
             }
         }
 
         private void RaiseInputsUpdated(BaseEntityInfo info)
         {
-            if (ic != null)
+            if (inputsUpdated != null)
             {
-                ic(this, new EntityEventArgs(info, info.ID));
+                inputsUpdated(this, new EntityEventArgs(info, info.ID));
             }
         }
 

@@ -559,26 +559,26 @@ namespace Brarenix.Musketeer.Server
 
         public event EventHandler<HlxRequestEventArgs> HlxRequest
         {
-            add { ht += value; }
-            remove { ht -= value; }
+            add { hlxRequest += value; }
+            remove { hlxRequest -= value; }
         }
 
         public event EventHandler<HlxUpdateEventArgs> HlxUpdate
         {
-            add { hu += value; }
-            remove { hu -= value; }
+            add { hlxUpdate += value; }
+            remove { hlxUpdate -= value; }
         }
 
         public event EventHandler<DeviceIdEventArgs> StartSearchHlx
         {
-            add { hv += value; }
-            remove { hv -= value; }
+            add { startSearchHlx += value; }
+            remove { startSearchHlx -= value; }
         }
 
         public event EventHandler<DeviceIdEventArgs> StartReceiveEventsHlx
         {
-            add { hw += value; }
-            remove { hw -= value; }
+            add { startReceiveEventsHlx += value; }
+            remove { startReceiveEventsHlx -= value; }
         }
         #endregion
     }

@@ -153,33 +153,33 @@ namespace Brarenix.Musketeer.Server
         {
             add
             {
-                EventHandler<EntityEventArgs> priorValue = im;
+                EventHandler<EntityEventArgs> priorValue = outputsUpdated;
                 EventHandler<EntityEventArgs> currentValue;
                 do
                 {
                     currentValue = priorValue;
                     EventHandler<EntityEventArgs> newValue = (EventHandler<EntityEventArgs>)Delegate.Combine(currentValue, value);
-                    priorValue = Interlocked.CompareExchange(ref im, newValue, currentValue);
+                    priorValue = Interlocked.CompareExchange(ref outputsUpdated, newValue, currentValue);
                 } while (priorValue != currentValue);
             }
             remove
             {
-                EventHandler<EntityEventArgs> priorValue = im;
+                EventHandler<EntityEventArgs> priorValue = outputsUpdated;
                 EventHandler<EntityEventArgs> currentValue;
                 do
                 {
                     currentValue = priorValue;
                     EventHandler<EntityEventArgs> newValue = (EventHandler<EntityEventArgs>)Delegate.Remove(currentValue, value);
-                    priorValue = Interlocked.CompareExchange(ref im, newValue, currentValue);
+                    priorValue = Interlocked.CompareExchange(ref outputsUpdated, newValue, currentValue);
                 } while (priorValue != currentValue);
             }
         }
 
         private void RaiseOutputsUpdated(BaseEntityInfo info) 
         {
-            if (im != null)
+            if (outputsUpdated != null)
             {
-                im(this, new EntityEventArgs(info, info.ID));
+                outputsUpdated(this, new EntityEventArgs(info, info.ID));
             }
         }
         #endregion

@@ -245,7 +245,7 @@ namespace Brarenix.Musketeer.Server
                 {
                     CameraSnapshotsDB.Instance.InsertCameraSnapshots(info);
                 }
-                hk?.Invoke(this, new EntityEventArgs(info, 0));
+                snapshotAdded?.Invoke(this, new EntityEventArgs(info, 0));
             }
             catch (Exception ex)
             {
@@ -257,14 +257,14 @@ namespace Brarenix.Musketeer.Server
             add
             {
                 EventHandler<EntityEventArgs> current;
-                do { current = hk; }
-                while (Interlocked.CompareExchange(ref hk, (EventHandler<EntityEventArgs>)Delegate.Combine(current, value), current) != current);
+                do { current = snapshotAdded; }
+                while (Interlocked.CompareExchange(ref snapshotAdded, (EventHandler<EntityEventArgs>)Delegate.Combine(current, value), current) != current);
             }
             remove
             {
                 EventHandler<EntityEventArgs> current;
-                do { current = hk; }
-                while (Interlocked.CompareExchange(ref hk, (EventHandler<EntityEventArgs>)Delegate.Remove(current, value), current) != current);
+                do { current = snapshotAdded; }
+                while (Interlocked.CompareExchange(ref snapshotAdded, (EventHandler<EntityEventArgs>)Delegate.Remove(current, value), current) != current);
             }
         }
 

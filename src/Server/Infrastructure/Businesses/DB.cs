@@ -343,27 +343,27 @@ namespace Brarenix.Musketeer.Server
                 EventHandler<EntityEventArgs> current, updated;
                 do
                 {
-                    current = gz;
+                    current = backupUpdated;
                     updated = (EventHandler<EntityEventArgs>)Delegate.Combine(current, value);
                 }
-                while (Interlocked.CompareExchange(ref gz, updated, current) != current);
+                while (Interlocked.CompareExchange(ref backupUpdated, updated, current) != current);
             }
             remove
             {
                 EventHandler<EntityEventArgs> current, updated;
                 do
                 {
-                    current = gz;
+                    current = backupUpdated;
                     updated = (EventHandler<EntityEventArgs>)Delegate.Remove(current, value);
                 }
-                while (Interlocked.CompareExchange(ref gz, updated, current) != current);
+                while (Interlocked.CompareExchange(ref backupUpdated, updated, current) != current);
             }
         }
         void RaiseBackupUpdated(object sender, EntityEventArgs e)
         {
-            if (gz != null)
+            if (backupUpdated != null)
             {
-                gz(sender, e);
+                backupUpdated(sender, e);
             }
         }
         public event EventHandler<WatchdogMessageEventArgs> WatchdogMessage
@@ -373,27 +373,27 @@ namespace Brarenix.Musketeer.Server
                 EventHandler<WatchdogMessageEventArgs> current, updated;
                 do
                 {
-                    current = ha;
+                    current = watchdogMessage;
                     updated = (EventHandler<WatchdogMessageEventArgs>)Delegate.Combine(current, value);
                 }
-                while (Interlocked.CompareExchange(ref ha, updated, current) != current);
+                while (Interlocked.CompareExchange(ref watchdogMessage, updated, current) != current);
             }
             remove
             {
                 EventHandler<WatchdogMessageEventArgs> current, updated;
                 do
                 {
-                    current = ha;
+                    current = watchdogMessage;
                     updated = (EventHandler<WatchdogMessageEventArgs>)Delegate.Remove(current, value);
                 }
-                while (Interlocked.CompareExchange(ref ha, updated, current) != current);
+                while (Interlocked.CompareExchange(ref watchdogMessage, updated, current) != current);
             }
         }
         private void RaiseWatchdogMessage(object sender, WatchdogMessageEventArgs e)
         {
-            if (ha != null)
+            if (watchdogMessage != null)
             {
-                ha(sender, e);
+                watchdogMessage(sender, e);
             }
         }
         public BackupInfo[] GetBackups()

@@ -7,12 +7,12 @@ namespace Brarenix.Musketeer.Server.Messages.HlxProtocol
     internal sealed class FullFirmwareUpgradeMessage:HlxLinkedMessage
     {
         private readonly List<BaseHlxMessage> lstFirmwareMessages;
-        private int pp;
+        private int totalMessageCount;
 
         public int TotalMessageCount
         {
-            get { return pp; }
-            private set { pp = value; }
+            get { return totalMessageCount; }
+            private set { totalMessageCount = value; }
         }
 
         public FullFirmwareUpgradeMessage(int netid, byte[] authcode,  byte[] firmware, byte blocklen) : base(netid, authcode)
