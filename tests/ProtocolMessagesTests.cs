@@ -68,12 +68,12 @@ namespace Brarenix.Musketeer.Server.Tests
 
             byte[] plain = new byte[len];
             for (int i = 0; i < len; i += 16)
-                Array.Copy(P825.BaseAc825ProtocolMessage.GoFromSchool(frame.Skip(5 + i).Take(16).ToArray(), key), 0, plain, i, 16);
+                Array.Copy(P825.BaseAc825ProtocolMessage.DecipherBlock(frame.Skip(5 + i).Take(16).ToArray(), key), 0, plain, i, 16);
             Assert.Equal(new byte[] { (byte)msg.PanelType, (byte)msg.PanelId, 1, 1, 11, (byte)AC215Commands.REQUEST_USER_STATUS }, plain.Take(6).ToArray());
             Assert.Equal(msg.Data, plain.Skip(6).Take(msg.Data.Length).ToArray());
 
             // under the base key the same frame does not read back
-            byte[] wrong = P825.BaseAc825ProtocolMessage.GoFromSchool(frame.Skip(5).Take(16).ToArray(), null);
+            byte[] wrong = P825.BaseAc825ProtocolMessage.DecipherBlock(frame.Skip(5).Take(16).ToArray(), null);
             Assert.NotEqual(plain.Take(16).ToArray(), wrong);
         }
 
@@ -82,7 +82,7 @@ namespace Brarenix.Musketeer.Server.Tests
         {
             var msg = new P825.RequestFirmwareMessage(1, 1, 1, true, false) { Ticket = Enumerable.Repeat((byte)9, 16).ToArray() };
             byte[] frame = msg.GetMessage(1);
-            byte[] head = P825.BaseAc825ProtocolMessage.GoFromSchool(frame.Skip(5).Take(16).ToArray(), null);
+            byte[] head = P825.BaseAc825ProtocolMessage.DecipherBlock(frame.Skip(5).Take(16).ToArray(), null);
             Assert.Equal((byte)AC215Commands.REQUEST_FIRMWARE, head[5]);
         }
 

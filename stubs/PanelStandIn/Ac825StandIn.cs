@@ -60,7 +60,7 @@ namespace Brarenix.Musketeer.Stubs.PanelStandIn
             for (int i = 0; i + 16 <= data.Length; i += 16)
             {
                 byte[] block = Frames.Slice(data, i, 16);
-                (encipher ? BaseAc825ProtocolMessage.GoToSchool(block, key) : BaseAc825ProtocolMessage.GoFromSchool(block, key)).CopyTo(r, i);
+                (encipher ? BaseAc825ProtocolMessage.EncipherBlock(block, key) : BaseAc825ProtocolMessage.DecipherBlock(block, key)).CopyTo(r, i);
             }
             return r;
         }

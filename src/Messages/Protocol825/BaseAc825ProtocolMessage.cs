@@ -58,7 +58,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             frame[4] = (byte)DataLength;
             for (int i = 0; i < plain.Length; i += BLOCK)
             {
-                Array.Copy(GoToSchool(plain.Skip(i).Take(BLOCK).ToArray(), key), 0, frame, 5 + i, BLOCK);
+                Array.Copy(EncipherBlock(plain.Skip(i).Take(BLOCK).ToArray(), key), 0, frame, 5 + i, BLOCK);
             }
             int end = 4 + plain.Length;
             if (IsCRC)
@@ -88,7 +88,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
         }
 
         /// <summary>Deciphers one 16-byte block under the ticket (the base key when the ticket is null or empty).</summary>
-        public static byte[] GoFromSchool(byte[] block, byte[] ticket)
+        public static byte[] DecipherBlock(byte[] block, byte[] ticket)
         {
             using (ICryptoTransform t = CreateAes(ticket).CreateDecryptor())
             {
@@ -97,7 +97,7 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
         }
 
         /// <summary>Ciphers one 16-byte block under the ticket (the base key when the ticket is null or empty).</summary>
-        public static byte[] GoToSchool(byte[] block, byte[] ticket)
+        public static byte[] EncipherBlock(byte[] block, byte[] ticket)
         {
             using (ICryptoTransform t = CreateAes(ticket).CreateEncryptor())
             {

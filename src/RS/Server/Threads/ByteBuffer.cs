@@ -174,7 +174,7 @@ namespace Brarenix.Musketeer.Server
 					return -1;
 				}
 
-				if (GoFromSchool(ticket, iSpDLE + 4, totalLength))
+				if (DecryptFrame(ticket, iSpDLE + 4, totalLength))
 					bufferDump = GetStringValue();
 				
 				//If message number inside message after header conversion
@@ -254,7 +254,7 @@ namespace Brarenix.Musketeer.Server
 		/// Decrypts messages if the encryption is used. 
 		/// </summary>
 		/// <returns></returns>
-		protected virtual bool GoFromSchool(byte[] ticket, int pos, int len)
+		protected virtual bool DecryptFrame(byte[] ticket, int pos, int len)
 		{
 			return false;
 		}
@@ -466,13 +466,13 @@ namespace Brarenix.Musketeer.Server
 		/// <summary>
 		/// Decrypts the array using the specified ticket.
 		/// </summary>
-		protected override bool GoFromSchool(byte[] ticket, int pos, int len)
+		protected override bool DecryptFrame(byte[] ticket, int pos, int len)
 		{
 			int realPos = pos + 1;
 			byte[] msg = bytIn.Skip(realPos).Take(len - realPos + 1).ToArray();
 			for (int i = 0; i < msg.Length; i += 16)
 			{
-				byte[] dec = BaseAc825ProtocolMessage.GoFromSchool(msg.Skip(i).Take(16).ToArray(), ticket);
+				byte[] dec = BaseAc825ProtocolMessage.DecipherBlock(msg.Skip(i).Take(16).ToArray(), ticket);
 				Array.ConstrainedCopy(dec, 0, bytIn, realPos + i, dec.Length);
 			}
 			return true;
