@@ -23,9 +23,9 @@ namespace Brarenix.Musketeer.Server
                 if (dctHlxNetworks.ContainsKey(e.ID))
                 {
                     HlxNetwork hlxNetwork = dctHlxNetworks[e.ID];
-                    Messages.HlxProtocol.RestorePanelToDefaultsMessage hm = new Messages.HlxProtocol.RestorePanelToDefaultsMessage(e.ID, hlxNetwork.Info.AuthCode.ToArray(), e.DefaultMode);
-                    if (!hlxNetwork.AddMessage(hm))
-                        OnHlxTimeoutNow(hlxNetwork, new TimeOutNowEventArgs(hm));
+                    Messages.HlxProtocol.RestorePanelToDefaultsMessage restoreMessage = new Messages.HlxProtocol.RestorePanelToDefaultsMessage(e.ID, hlxNetwork.Info.AuthCode.ToArray(), e.DefaultMode);
+                    if (!hlxNetwork.AddMessage(restoreMessage))
+                        OnHlxTimeoutNow(hlxNetwork, new TimeOutNowEventArgs(restoreMessage));
                 }
             }
             catch (Exception ex) { RILCommonDebug.ErrorLog(ex); }
@@ -47,14 +47,14 @@ namespace Brarenix.Musketeer.Server
             {
                 RILCommonDebug.DBG("OnIniSettingsChanged");
 
-                foreach (IAcNetwork pl in dctNetworks.Values)
+                foreach (IAcNetwork network in dctNetworks.Values)
                 {
-                    pl.ReadIniSettings();
+                    network.ReadIniSettings();
                 }
 
-                foreach (HlxNetwork pl in dctHlxNetworks.Values)
+                foreach (HlxNetwork network in dctHlxNetworks.Values)
                 {
-                    pl.ReadIniSettings();
+                    network.ReadIniSettings();
                 }
 
                 ReadIniSettings();

@@ -893,10 +893,10 @@ namespace Brarenix.Musketeer.Server
                                                         }
                                                         if (msg is RequestEventMessage)//collect global antipassback
                                                         {
-                                                            var gapants = msg.Infos.Cast<GlobalAntipUserSlotInfo>().ToArray();
-                                                            if (gapants.Length > 0)
+                                                            var globalAntipassUsers = msg.Infos.Cast<GlobalAntipUserSlotInfo>().ToArray();
+                                                            if (globalAntipassUsers.Length > 0)
                                                             {
-                                                                pnl.AddGlobalAntipass(gapants);
+                                                                pnl.AddGlobalAntipass(globalAntipassUsers);
                                                             }
                                                         }
                                                         else
@@ -1875,8 +1875,8 @@ namespace Brarenix.Musketeer.Server
                         return new UpdateIdCodesMessage(info.ID, info.IdNetwork, pinf.IdHardware, new Code(new CardInfo(info.iTemp1, info.ID), true, null));
                     case AC215Commands.UPDATE_USER_PROP:
                         List<UserInfo> user2;
-                        var dcm = DB.Instance.GetEmployeesByDownloadId(info.ID, info.IdPanel);
-                        user2 = dcm.Select(t => new UserInfo(t, info.IdPanel)).ToList();
+                        var employees = DB.Instance.GetEmployeesByDownloadId(info.ID, info.IdPanel);
+                        user2 = employees.Select(t => new UserInfo(t, info.IdPanel)).ToList();
                         return new UpdateUserPropertiesMessage(info.ID, info.IdNetwork, pinf.IdHardware, user2);
                     case AC215Commands.UPDATE_USERSETS_IN_PANEL:
                         user2 = info.MassIds.Select(t => new UserInfo((ushort)(t))).ToList();

@@ -198,12 +198,12 @@ namespace Brarenix.Musketeer.Server
 					unsavedEvents = null;
 				}
 
-				Dictionary<Int32, Int32> InforEvent = EventBuffer.Instance.PopEventNums();
-				if (InforEvent.Count > 0)
-                    MassUpdateEventNum(InforEvent);
+				Dictionary<Int32, Int32> eventNums = EventBuffer.Instance.PopEventNums();
+				if (eventNums.Count > 0)
+                    MassUpdateEventNum(eventNums);
 
 				if (eventInfos.Length > 0)
-					RILCommonDebug.DBG("SaveEvents " + eventInfos.Length + "|" + InforEvent.Count + "|" + (DateTime.Now - dt), false);
+					RILCommonDebug.DBG("SaveEvents " + eventInfos.Length + "|" + eventNums.Count + "|" + (DateTime.Now - dt), false);
 			}
 			catch (Exception ex)
 			{

@@ -76,10 +76,10 @@ namespace Brarenix.Musketeer.Server
 
                     foreach (var downloads in query)
                     {
-                        IAcNetwork au = dctNetworks[downloads.Key];
-                        if (!au.AddMessages(downloads.ToArray()))
+                        IAcNetwork network = dctNetworks[downloads.Key];
+                        if (!network.AddMessages(downloads.ToArray()))
                         {
-                            RILCommonDebug.DBG("Can't add download to " + au.Info.tDesc + ": " + string.Join(",", (from d in downloads
+                            RILCommonDebug.DBG("Can't add download to " + network.Info.tDesc + ": " + string.Join(",", (from d in downloads
                                                                                                                  select d.eCommand.ToString()).ToArray()), false);
                         }
                     }
@@ -248,9 +248,9 @@ namespace Brarenix.Musketeer.Server
                             hlxNetwork.UpdateTimeDate();
                         }
 
-                        foreach (var au in dctNetworks.Values)
+                        foreach (var network in dctNetworks.Values)
                         {
-                            au.UpdateTimeDate();
+                            network.UpdateTimeDate();
                         }
                     }
 

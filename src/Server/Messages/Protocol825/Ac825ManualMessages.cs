@@ -82,18 +82,18 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
 		{
 			Command = AC215Commands.AC215_MANUAL_READER; ExpectedResponse = AC215Commands.WRONG_CHECKSUM | AC215Commands.AC215_MESSAGE; Priority = 60; Infos = new BaseEntityInfo[] { info };
 			Data = new byte[8 * 2]; rdoOperations = new ReaderOperation[8];
-			ReaderSelection[] rdsretsel = new ReaderSelection[8];
+			ReaderSelection[] readerSelections = new ReaderSelection[8];
 
 			foreach (int index in info.arrId)
 			{
 				rdoOperations[index - 1] = (ReaderOperation)info.iType;
-				rdsretsel[index - 1] = (ReaderSelection)info.iMode;
+				readerSelections[index - 1] = (ReaderSelection)info.iMode;
 			}
 
-			for (int i = 0; i < 8 && i < rdoOperations.Length && i < rdsretsel.Length; i++)
+			for (int i = 0; i < 8 && i < rdoOperations.Length && i < readerSelections.Length; i++)
 			{
 				Data[i * 2] = (byte)rdoOperations[i];
-				Data[i * 2 + 1] = (byte)rdsretsel[i];
+				Data[i * 2 + 1] = (byte)readerSelections[i];
 			}
 		}
 	}

@@ -17,21 +17,21 @@ namespace Brarenix.Musketeer.Server
         private Network AddNetwork(NetworkInfo ni)
         {
             var dwStatus = ni.wStatus;
-            var nwr = new Network(ni);
-            AddEventHandlersToNetwork(nwr);
-            nwr.PanelPassword += AddPanelPassword;
-            nwr.ModemCommandEvent += AddModemCommandEvent;
-            dctNetworks.Add(ni.ID, nwr);
+            var network = new Network(ni);
+            AddEventHandlersToNetwork(network);
+            network.PanelPassword += AddPanelPassword;
+            network.ModemCommandEvent += AddModemCommandEvent;
+            dctNetworks.Add(ni.ID, network);
 
-            if (dwStatus != nwr.Info.wStatus)
-                AddNetworkStatusChanged(nwr, new StatusChangedEventArgs(nwr.Info, ni.wStatus));
+            if (dwStatus != network.Info.wStatus)
+                AddNetworkStatusChanged(network, new StatusChangedEventArgs(network.Info, ni.wStatus));
 
             if (ni.ID != 0)
             {
-                nwr.UpdatePanels(DB.Instance.GetPanelsByNet(ni.ID).Cast<PanelInfo>(), DB.Instance.GetLinksPanel());
-                nwr.UpdateCameras(DB.Instance.GetCameraViTraxByNetworkId(ni.ID));
+                network.UpdatePanels(DB.Instance.GetPanelsByNet(ni.ID).Cast<PanelInfo>(), DB.Instance.GetLinksPanel());
+                network.UpdateCameras(DB.Instance.GetCameraViTraxByNetworkId(ni.ID));
             }
-            return nwr;
+            return network;
         }
 
         private Ac825Network AddNetwork(Ac825NetworkInfo ni)

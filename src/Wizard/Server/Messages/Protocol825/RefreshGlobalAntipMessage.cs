@@ -20,12 +20,12 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             {
                 if (!dict.ContainsKey(a.UserSlot))
                 {
-                    byte[] idx = BitConverter.GetBytes((ushort)a.UserSlot);
+                    byte[] slotNumber = BitConverter.GetBytes((ushort)a.UserSlot);
                     if (BitConverter.IsLittleEndian)
                     {
-                        Array.Reverse(idx);
+                        Array.Reverse(slotNumber);
                     }
-                    dict.Add(a.UserSlot, new byte[6] { idx[0], idx[1], 0, 0, 0, 0 });
+                    dict.Add(a.UserSlot, new byte[6] { slotNumber[0], slotNumber[1], 0, 0, 0, 0 });
                 }
                 dict[a.UserSlot][(a.ReaderNum - 1 >> 1) + 2] |= (byte)(a.Blocked << (((a.ReaderNum & 1) ^ 1) << 2));
             }
@@ -33,9 +33,9 @@ namespace Brarenix.Musketeer.Server.Messages.Protocol825
             Data = new byte[dict.Count << 3];
 
             int i = 0;
-            foreach (var album in dict.Values)
+            foreach (var slotRecord in dict.Values)
             {
-                Array.Copy(album, 0, Data, i, album.Length);
+                Array.Copy(slotRecord, 0, Data, i, slotRecord.Length);
                 i += 8;
             }
         }

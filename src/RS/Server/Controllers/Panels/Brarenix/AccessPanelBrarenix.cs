@@ -10,15 +10,15 @@ namespace Brarenix.Musketeer.Server
 	/// </summary>
 	public class AnswerAck80EventArgs: EventArgs
 	{
-		BaseAcProtocolMessage incToProt;
+		BaseAcProtocolMessage message;
 		
 		/// <summary>
 		/// Gets the message.
 		/// </summary>
 		internal BaseAcProtocolMessage Message
 		{
-			get { return incToProt; }
-			private set { incToProt = value; }
+			get { return message; }
+			private set { message = value; }
 		}
 
 		internal AnswerAck80EventArgs(BaseAcProtocolMessage msg)
@@ -114,7 +114,7 @@ namespace Brarenix.Musketeer.Server
 	public sealed class PanelFailedEventArgs: EventArgs
 	{
 		private int[] messages;
-		private Boolean iterFirstTime;
+		private Boolean firstTime;
 		internal PanelFailedEventArgs(int[] msgs, bool first)
 		{
 			Messages = msgs;
@@ -127,8 +127,8 @@ namespace Brarenix.Musketeer.Server
 		}
 		internal bool FirstTime
 		{
-			get { return iterFirstTime; }
-			private set {iterFirstTime = value; }
+			get { return firstTime; }
+			private set {firstTime = value; }
 		}
 	}
 
