@@ -12,7 +12,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 4: the ViTrax, HikVision and Dahua cameras of the database on the running engine, through the camera stand-ins:
+    /// The ViTrax, HikVision and Dahua cameras of the database on the running engine, through the camera stand-ins:
     /// loaded at the start (HikVision with the dongle that licenses it), snapshots and recordings on the events that call
     /// for them, and their status to the clients.
     /// </summary>

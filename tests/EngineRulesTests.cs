@@ -128,7 +128,7 @@ namespace Brarenix.Musketeer.Server.Tests
             }
         }
 
-        /// <summary>Job 7 and the stop and restart: a client's backup stops the engine, runs in DoDbWork, and the engine starts again.</summary>
+        /// <summary>A client's backup stops the engine, runs in DoDbWork, and the engine starts again.</summary>
         [Fact]
         public void ABackupAskedByAClientStopsTheEngineRunsAndStartsItAgain()
         {
@@ -230,7 +230,7 @@ namespace Brarenix.Musketeer.Server.Tests
             return d == null ? 0 : d.GetInvocationList().Count(h => h.Method.Name == handler);
         }
 
-        /// <summary>Job 8: a firmware file a client sends is programmed into an AC-215 panel block by block, as far as the stand-in acknowledges it.</summary>
+        /// <summary>A firmware file a client sends is programmed into an AC-215 panel block by block, as far as the stand-in acknowledges it.</summary>
         [Fact]
         public void AFirmwareFileIsProgrammedIntoThePanel()
         {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 3: an HLX panel on the running engine. A client asks through DB (the remote interfaces) to read and write the
+    /// An HLX panel on the running engine. A client asks through DB (the remote interfaces) to read and write the
     /// panel's configuration, read its status, send it a command, read its events, update its firmware and search its baud
     /// rate; the HLX network does it with the HLX stand-in, and the results reach the database and the client. The panel's
     /// own events, read at the start, trigger their AC output and camera links.

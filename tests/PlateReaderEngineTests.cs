@@ -10,7 +10,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 5: a plate reported by the plate-reader stand-in of the database's LPR camera, on the running engine: the
+    /// A plate reported by the plate-reader stand-in of the database's LPR camera, on the running engine: the
     /// vehicle, its access group and the group's time zone at that camera are looked up, the gate (an output of the
     /// AC-215 panel) opens when allowed, and the event is stored and reported to the clients; then the rule that a plate
     /// is refused outside its time zone.

@@ -238,7 +238,7 @@ namespace Brarenix.Musketeer.Server.Tests
             public bool Wait(int ms) => got.WaitOne(ms);
         }
 
-        /// <summary>Job 2: a client reads and changes data; a network and panel it adds come up on the engine.</summary>
+        /// <summary>A client reads and changes data; a network and panel it adds come up on the engine.</summary>
         [Fact]
         public void ANetworkAndPanelAddedByAClientComeUpOnTheEngine()
         {
@@ -264,7 +264,7 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.True(standin.WaitLine(l => l.Contains("-- disconnected"), WAIT), "a deleted network lets go of its panels");
         }
 
-        /// <summary>Job 3: a client's manual operation reaches the panel, and the client receives the device event.</summary>
+        /// <summary>A client's manual operation reaches the panel, and the client receives the device event.</summary>
         [Fact]
         public void AClientsManualOperationReachesThePanelAndTheClientHearsOfIt()
         {
@@ -281,7 +281,7 @@ namespace Brarenix.Musketeer.Server.Tests
             Assert.NotNull(Seen.Seen.Wait<ServerEventArgs>("DoorStatusEvent", e => e.Entity is DoorInfo d && d.IdPanel == server.Panel.ID && d.wStatus == 1, WAIT));
         }
 
-        /// <summary>Job 4: the panel's events are polled, stored and sent to the clients, with the panel's status.</summary>
+        /// <summary>The panel's events are polled, stored and sent to the clients, with the panel's status.</summary>
         [Fact]
         public void PanelEventsAreStoredAndReachTheClientsWithThePanelStatus()
         {
@@ -314,7 +314,7 @@ namespace Brarenix.Musketeer.Server.Tests
             finally { Client.Networks.DeleteNetwork(net); }
         }
 
-        /// <summary>Job 5: set and read the panel's time, read users status, test the panel (firmware version), find panels.</summary>
+        /// <summary>Set and read the panel's time, read users status, test the panel (firmware version), find panels.</summary>
         [Fact]
         public void PanelTimeUsersStatusPanelTestAndFindPanels()
         {
@@ -393,7 +393,7 @@ namespace Brarenix.Musketeer.Server.Tests
         }
 
         /// <summary>
-        /// Job 6: a client changes a door and asks for its download, as the client application does; the engine sends
+        /// A client changes a door and asks for its download, as the client application does; the engine sends
         /// it to the panel and deletes the download record when the panel acknowledges it.
         /// </summary>
         [Fact]
@@ -462,8 +462,8 @@ namespace Brarenix.Musketeer.Server.Tests
             int tzid = Client.TimeZone.InsertTimezone(tz), grp = Client.AccessGrp.InsertAccGrp(new AccGrpInfo { tDesc = "Staff" });
             ReaderInfo reader = Client.Readers.GetReadersByPanel(pnl).Single(r => r.wReader == 1);
             Client.AccReaderTZ.InsertAccReaderTZ(new AccReaderTZInfo { IdAccGrp = grp, IdReader = reader.ID, IdTimeZone = tzid });
-            int emp = Client.Employees.InsertEmployee(new EmployeeInfo { tFirstName = "Issue", tLastName = "Nineteen", UserAccGrp = new AccGrpInfo { ID = grp },
-                dtStartDate = DateTime.Today, UserCards = new[] { new CardInfo { iCardCode = 191919, eCardType = (byte)eCardType.UNIQUE_CARD } } });
+            int emp = Client.Employees.InsertEmployee(new EmployeeInfo { tFirstName = "Dana", tLastName = "Staff", UserAccGrp = new AccGrpInfo { ID = grp },
+                dtStartDate = DateTime.Today, UserCards = new[] { new CardInfo { iCardCode = 424242, eCardType = (byte)eCardType.UNIQUE_CARD } } });
             int card = Client.Cards.GetCardsByUser(emp).Single().ID;
             Assert.True(Client.Slot.InsertSlotUser(new SlotInfo { IdPanel = pnl, IdUser = emp }) && Client.Slot.InsertSlotCard(new SlotInfo { IdPanel = pnl, IdUser = emp, IdCard = card }));
             int users = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 49")), cards = server.Panels.Lines.Count(l => l.Contains("RX ") && l.Contains("cmd 50"));

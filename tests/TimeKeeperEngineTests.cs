@@ -8,7 +8,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 6: the TimeKeeper synchronisation of the running engine: a client restarts it, its status changes reach the
+    /// The TimeKeeper synchronisation of the running engine: a client restarts it, its status changes reach the
     /// clients, and once the TimeKeeper database is there a change made in it is taken.
     /// </summary>
     [Collection("running engine")]

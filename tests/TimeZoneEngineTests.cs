@@ -8,7 +8,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 2: TimezoneChecker decides by the time zones and holidays of the database, on the running engine: a modem
+    /// TimezoneChecker decides by the time zones and holidays of the database, on the running engine: a modem
     /// network dials on the minute tick only inside its time zone (the plate reader's gate is in PlateReaderEngineTests);
     /// then the rules: a time zone across midnight, and on a holiday.
     /// </summary>

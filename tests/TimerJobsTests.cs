@@ -10,7 +10,7 @@ using Xunit;
 namespace Brarenix.Musketeer.Server.Tests
 {
     /// <summary>
-    /// Job 1: the engine's minute timer (OnTimerTick, driven here by its own tick method) on the running engine, with what
+    /// The engine's minute timer (OnTimerTick, driven here by its own tick method) on the running engine, with what
     /// reaches the database, the clients and the panel stand-ins; then the rule that a scheduled time is reached once.
     /// </summary>
     [Collection("running engine")]

@@ -5,7 +5,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// <summary>The LPR cameras a vehicle access group passes, each during a time zone.</summary>
     public sealed class VehicleAccessGrpCameraTZDB : BaseDB<VehicleAccessGrpCameraTZDB>
     {
-        /// <summary>The time zone "never" (TimezoneChecker.NEVER, src/SourceCode/Server/TimezoneChecker.cs:11).</summary>
+        /// <summary>The time zone "never" (TimezoneChecker.NEVER).</summary>
         internal const int NeverTimeZone = 1;
 
         public VehicleAccessGrpCameraTZInfo[] GetVehicleAccessGrpCameraTZ()

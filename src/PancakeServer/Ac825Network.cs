@@ -1054,7 +1054,7 @@ namespace Brarenix.Musketeer.Server
 										pnlPanel.Info.dtPanelClock = DateTime.Now + new TimeSpan(pnlPanel.Info.lTimespanTicks);
 										break;
 
-									case AC215Commands.ACK: // 801.1 mantis #5679
+									case AC215Commands.ACK:
 										pnlPanel.Info.bVersionOK = false; // upload firmware after finishing boot
 										pnlPanel.Info.bEnabled = false;
 										pnlPanel.Info.wStatus = (byte)ePanelStatus.BootOnly;
@@ -1107,7 +1107,7 @@ namespace Brarenix.Musketeer.Server
 							Ac825PanelInfo pnl = (pnlPanel == null) ? new Ac825PanelInfo() { IdHardware = msgLastCommand.PanelId, IdNetwork = Info.ID } :
 								(Ac825PanelInfo)pnlPanel.Info.Clone();
 							char[] skip = { '\0' };
-							if (iDataLength == 20) // 801.1 mantis #5331
+							if (iDataLength == 20)
 							{
 								bytArrUSrOld = new byte[8];
 								buff.CopyTo(iDataStart, bytArrUSrOld);
@@ -1134,7 +1134,7 @@ namespace Brarenix.Musketeer.Server
 							}
 
 							bool flag = false;
-							if (iDataLength == 20) // 801.1 mantis #5331
+							if (iDataLength == 20)
 							{
 								pnl.tFirmware = "";
 								pnl.bVersionOK = false;
@@ -1254,7 +1254,6 @@ namespace Brarenix.Musketeer.Server
 									int eventNum = pnlPanel.Info.iEventNum;
 									if (count > 0)
 									{
-										// mantis #5877
 										pnlPanel.Info.iEventNum = pnlPanel.Info.ValidEventNum(pnlPanel.Info.iEventNum + count);
 										// check for full reupload end
 										if (pnlPanel.Info.iFullUploadNum != 0 &&
@@ -1275,7 +1274,7 @@ namespace Brarenix.Musketeer.Server
 										RaiseFullUploadStatus(pnlPanel.Info, false);
 										RaiseEventNumChanged(pnlPanel, pnlPanel.Info.iEventNum, pnlPanel.Info.iFullUploadNum);
 									}
-									if (events.Any(ev => ev != null)) // mantis #5893
+									if (events.Any(ev => ev != null))
 									{
 										RaiseAnswerEvents(pnlPanel, status, events, eventNum);
 										pnlPanel.StatusSaving(status);
@@ -1288,7 +1287,7 @@ namespace Brarenix.Musketeer.Server
 											{
 												RaiseAnswerEvents(pnlPanel, status, events, eventNum);
 											}
-											pnlPanel.StatusSaving(status); // 801.1 mantis #5392
+											pnlPanel.StatusSaving(status);
 										}
 										pnlPanel.NoEvents = true;
 									}
