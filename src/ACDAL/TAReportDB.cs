@@ -7,8 +7,8 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// <summary>Attendance report definitions, and the employees and departments they are made for.</summary>
     public sealed class TAReportDB : BaseDB<TAReportDB>
     {
-        /// <summary>The visitors' department (MainEngine.5.cs treats department 10000 as visitors); no attendance for them.</summary>
-        internal const int VisitorsDepartment = 10000;
+        /// <summary>The visitors' department, which MainEngine treats as visitors; no attendance for them.</summary>
+        internal const int VisitorsDepartment = DepartmentInfo.VisitorsId;
 
         public TAReportInfo[] GetTAReports()
         {

@@ -6,7 +6,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
     public sealed class VehicleAccessGrpCameraTZDB : BaseDB<VehicleAccessGrpCameraTZDB>
     {
         /// <summary>The time zone "never" (TimezoneChecker.NEVER).</summary>
-        internal const int NeverTimeZone = 1;
+        internal const int NeverTimeZone = TimezonesDB.NeverID;
 
         public VehicleAccessGrpCameraTZInfo[] GetVehicleAccessGrpCameraTZ()
         {

@@ -862,7 +862,7 @@ namespace Brarenix.Musketeer.Server
 
 					if (iTimeouts % 3 == 0)
 					{
-						iSkip = 30;
+						iSkip = SKIP;
 						if (iTimeouts == 6)
 						{
 							SetNetworkDisconnected();
@@ -1098,7 +1098,7 @@ namespace Brarenix.Musketeer.Server
 						case AC215Commands.GET_TIME_DATE_RESPONSE:
 							if (pnlPanel != null)
 							{
-								pnlPanel.Info.dtPanelClock = new System.DateTime(buff[iDataStart] + MODEM_WAIT, buff[iDataStart + 1], buff[iDataStart + 3], buff[iDataStart + 4], buff[iDataStart + 5], buff[iDataStart + 6]);
+								pnlPanel.Info.dtPanelClock = new System.DateTime(buff[iDataStart] + 2000, buff[iDataStart + 1], buff[iDataStart + 3], buff[iDataStart + 4], buff[iDataStart + 5], buff[iDataStart + 6]);
 								RaiseAnswerTime(pnlPanel, msgLastCommand, pnlPanel.Info.dtPanelClock);
 							}
 							break;

@@ -260,7 +260,7 @@ namespace Brarenix.Musketeer.Server
 
                 evnt_pnl.cColor = emp.cColor;
 
-                if (emp.UserDepartment.ID == 10000 && emp.iVisitorEnableArea > 0 && grant)
+                if (emp.UserDepartment.ID == DepartmentInfo.VisitorsId && emp.iVisitorEnableArea > 0 && grant)
                 {
                     AccAreaReaderInfo[] dr = DB.Instance.GetAreaReaderByAreaReader(emp.iVisitorEnableArea, evnt_pnl.IdReader);
                     if (dr.Length > 0 && dr[0].bExit)

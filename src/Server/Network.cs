@@ -1088,7 +1088,7 @@ namespace Brarenix.Musketeer.Server
                     LogPing();
                     if (iTimeouts % 3 == 0)
                     {
-                        iSkip = 30;
+                        iSkip = SKIP;
                         if (iTimeouts == 6)
                         {
                             SetNetworkDisconnected();
@@ -1139,14 +1139,14 @@ namespace Brarenix.Musketeer.Server
                 //Command mode
                 arr = encUtf8.GetBytes(MODEM_AT);
                 strModemAnswers = new[] { MODEM_OK };
-                if (!SendModem(arr, 40000))
+                if (!SendModem(arr, LONG_MODEM_TIMEOUT))
                 {
                     return false;
                 }
                 //Dial
                 arr = encUtf8.GetBytes(itInfo.tNetModDialStr + itInfo.tNumPCModem + "\n\r");
                 strModemAnswers = new[] { MODEM_CONNECT, MODEM_CONN };
-                return SendModem(arr, 40000);
+                return SendModem(arr, LONG_MODEM_TIMEOUT);
             }
             catch (Exception ex)
             {
@@ -1175,7 +1175,7 @@ namespace Brarenix.Musketeer.Server
                 //Reject hook
                 arr = encUtf8.GetBytes(MODEM_ATH);
                 strModemAnswers = new[] { MODEM_OK, MODEM_NO_CARRIER };
-                return SendModem(arr, 40000);
+                return SendModem(arr, LONG_MODEM_TIMEOUT);
             }
             catch (Exception ex)
             {
@@ -1199,7 +1199,7 @@ namespace Brarenix.Musketeer.Server
                 //Command mode
                 arr = encUtf8.GetBytes(MODEM_AT);
                 strModemAnswers = new[] { MODEM_OK };
-                if (!SendModem(arr, 40000))
+                if (!SendModem(arr, LONG_MODEM_TIMEOUT))
                 {
                     return false;
                 }
@@ -1215,7 +1215,7 @@ namespace Brarenix.Musketeer.Server
                     default:
                         return false;
                 }
-                if (!SendModem(arr, 40000))
+                if (!SendModem(arr, LONG_MODEM_TIMEOUT))
                 {
                     return false;
                 }
@@ -1230,7 +1230,7 @@ namespace Brarenix.Musketeer.Server
                     default:
                         return false;
                 }
-                return SendModem(arr, 40000);
+                return SendModem(arr, LONG_MODEM_TIMEOUT);
             }
             catch (Exception ex)
             {
@@ -1714,7 +1714,7 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
-        private bool SendModem(byte[] data, int tmout = 40000)
+        private bool SendModem(byte[] data, int tmout = LONG_MODEM_TIMEOUT)
         {
             try
             {

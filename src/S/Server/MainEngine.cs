@@ -99,7 +99,7 @@ namespace Brarenix.Musketeer.Server
                                 }
                             }
                             // Visitor that reached its disabling area
-                            if (emp != null && emp.UserDepartment.ID == 10000 && emp.iVisitorEnableArea != 0)
+                            if (emp != null && emp.UserDepartment.ID == DepartmentInfo.VisitorsId && emp.iVisitorEnableArea != 0)
                             {
                                 var area = DB.Instance.GetAccessAreaByID(emp.iVisitorEnableArea);
                                 var idReader = result.IdReader;
