@@ -169,7 +169,7 @@ namespace Brarenix.Musketeer.Server
                                         CameraViTraxInfo cInfoDel = (CameraViTraxInfo)eInfo;
                                         vSo.DeleteCameraInfo(eInfo.ID);
                                         if (cInfoDel.bLPREnabled)
-                                            RemoveLuxLpr(((BaseEntityInfo)cInfoDel).ID);
+                                            RemoveLuxLpr(cInfoDel.ID);
                                         break;
 
                                     case EntityAction.NEW:
@@ -363,8 +363,8 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxAutomationSettingsInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                dctHlxNetworks[((BaseEntityInfo)info).ID].Info.autoSettingsInfo = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                dctHlxNetworks[info.ID].Info.autoSettingsInfo = info;
                         }
                         break;
 
@@ -372,11 +372,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxCentralStationInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.CentralStation = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.CentralStation = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.CentralStation = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.CentralStation = info;
                         }
                         break;
 
@@ -384,11 +384,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (AbstractHlxCommunicationInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo = (HlxCommunicationInfo<HlxMiscellaneousInfo>)info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).commInfo = (HlxCommunicationInfo<HlxMiscellaneousInfo>)info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo = (HlxCommunicationInfo<HlxMiscellaneous40Info>)info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).commInfo = (HlxCommunicationInfo<HlxMiscellaneous40Info>)info;
                         }
                         break;
 
@@ -396,11 +396,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxDelaysInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.delaysInfo = (HlxDelays20Info)info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.delaysInfo = (HlxDelays20Info)info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.delaysInfo = (HlxDelays40Info)info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.delaysInfo = (HlxDelays40Info)info;
                         }
                         break;
 
@@ -408,11 +408,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxEnrollmentInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).enrollmentInfo = (Enrollment20Info)info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).enrollmentInfo = (Enrollment20Info)info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).enrollmentInfo = (Enrollment40Info)info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).enrollmentInfo = (Enrollment40Info)info;
                         }
                         break;
 
@@ -420,11 +420,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxExtendedOptionInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.ExtendedOption = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.ExtendedOption = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.ExtendedOption = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.ExtendedOption = info;
                         }
                         break;
 
@@ -432,11 +432,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxGeneralSecurityInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.GeneralSecurity = (HlxGeneralSecurity20Info)info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.GeneralSecurity = (HlxGeneralSecurity20Info)info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.GeneralSecurity = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.GeneralSecurity = info;
                         }
                         break;
 
@@ -444,11 +444,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxGprsInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.GPRSSettings = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.GPRSSettings = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.GPRSSettings = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.GPRSSettings = info;
                         }
                         break;
 
@@ -456,8 +456,8 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxMessageInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                dctHlxNetworks[((BaseEntityInfo)info).ID].Info.messageInfo = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                dctHlxNetworks[info.ID].Info.messageInfo = info;
                         }
                         break;
 
@@ -465,11 +465,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxMiscellaneousInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.Miscellaneous = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.Miscellaneous = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.Miscellaneous = (HlxMiscellaneous40Info)info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.Miscellaneous = (HlxMiscellaneous40Info)info;
                         }
                         break;
 
@@ -480,7 +480,7 @@ namespace Brarenix.Musketeer.Server
                             switch (args.Action)
                             {
                                 case EntityAction.NEW:
-                                    if (!dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
+                                    if (!dctHlxNetworks.ContainsKey(info.ID))
                                     {
                                         HlxNetwork nw = AddHlxNetwork(info);
                                         nw.StartPooling();
@@ -489,16 +489,16 @@ namespace Brarenix.Musketeer.Server
                                     break;
 
                                 case EntityAction.UPD:
-                                    if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
+                                    if (dctHlxNetworks.ContainsKey(info.ID))
                                     {
-                                        dctHlxNetworks[((BaseEntityInfo)info).ID].StopPooling(true);
-                                        dctHlxNetworks[((BaseEntityInfo)info).ID].Info = info;
-                                        dctHlxNetworks[((BaseEntityInfo)info).ID].StartPooling();
+                                        dctHlxNetworks[info.ID].StopPooling(true);
+                                        dctHlxNetworks[info.ID].Info = info;
+                                        dctHlxNetworks[info.ID].StartPooling();
                                     }
                                     break;
 
                                 case EntityAction.DELETE:
-                                    RemoveHlxNetwork(((BaseEntityInfo)info).ID);
+                                    RemoveHlxNetwork(info.ID);
                                     RenewServerStatus();
                                     break;
                             }
@@ -510,11 +510,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxPrivateReportingInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.PrivateReporting = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.PrivateReporting = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).commInfo.PrivateReporting = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).commInfo.PrivateReporting = info;
                         }
                         break;
 
@@ -522,11 +522,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (AbstractHlxSecurityInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo = (HlxSecurity20Info)info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo = (HlxSecurity20Info)info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo = (HlxSecurity40Info)info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo = (HlxSecurity40Info)info;
                         }
                         break;
 
@@ -534,11 +534,11 @@ namespace Brarenix.Musketeer.Server
                         if (!args.Hidden)
                         {
                             var info = (HlxSirensInfo)args.entArr[0];
-                            if (dctHlxNetworks.ContainsKey(((BaseEntityInfo)info).ID))
-                                if (dctHlxNetworks[((BaseEntityInfo)info).ID].Info is HLX20PanelInfo)
-                                    ((HLX20PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.sirens = info;
+                            if (dctHlxNetworks.ContainsKey(info.ID))
+                                if (dctHlxNetworks[info.ID].Info is HLX20PanelInfo)
+                                    ((HLX20PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.sirens = info;
                                 else
-                                    ((HLX40PanelInfo)dctHlxNetworks[((BaseEntityInfo)info).ID].Info).securityInfo.sirens = info;
+                                    ((HLX40PanelInfo)dctHlxNetworks[info.ID].Info).securityInfo.sirens = info;
                         }
                         break;
 

@@ -352,7 +352,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerFirmVer));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerFirmVer));
 			}
 			catch (Exception exc)
 			{
@@ -364,7 +364,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.TimeOutNow));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.TimeOutNow));
 			}
 			catch (Exception exc)
 			{
@@ -376,7 +376,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.TransportState));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.TransportState));
 			}
 			catch (Exception exc)
 			{
@@ -388,7 +388,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.PanelFailed));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.PanelFailed));
 			}
 			catch (Exception exc)
 			{
@@ -400,7 +400,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.PanelFailCanceled));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.PanelFailCanceled));
 			}
 			catch (Exception exc)
 			{
@@ -412,7 +412,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerAck80));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerAck80));
 			}
 			catch (Exception exc)
 			{
@@ -424,7 +424,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerUsersStatus));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerUsersStatus));
 			}
 			catch (Exception exc)
 			{
@@ -436,7 +436,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerTime));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerTime));
 			}
 			catch (Exception exc)
 			{
@@ -448,7 +448,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerFirmware));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerFirmware));
 			}
 			catch (Exception exc)
 			{
@@ -460,7 +460,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.AnswerEvents));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.AnswerEvents));
 			}
 			catch (Exception exc)
 			{
@@ -484,7 +484,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.EventNumChanged));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.EventNumChanged));
 			}
 			catch (Exception exc)
 			{
@@ -496,7 +496,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.PanelPassword));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.PanelPassword));
 			}
 			catch (Exception exc)
 			{
@@ -508,7 +508,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.ManualOperationState));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.ManualOperationState));
 			}
 			catch (Exception exc)
 			{
@@ -520,7 +520,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.PanelDetected));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.PanelDetected));
 			}
 			catch (Exception exc)
 			{
@@ -532,7 +532,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.PanelStatusChanged));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.PanelStatusChanged));
 			}
 			catch (Exception exc)
 			{
@@ -544,7 +544,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.NetworkStatusChanged));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.NetworkStatusChanged));
 			}
 			catch (Exception exc)
 			{
@@ -556,7 +556,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.LinkedMessageFinished));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.LinkedMessageFinished));
 			}
 			catch (Exception exc)
 			{
@@ -568,7 +568,7 @@ namespace Brarenix.Musketeer.Server
 		{
             try
             {
-                Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.ModemCommandEvent));
+                Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.ModemCommandEvent));
             }
             catch (Exception exc)
             {
@@ -580,7 +580,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.DownloadStatusChanged));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.DownloadStatusChanged));
 			}
 			catch (Exception exc)
 			{
@@ -592,7 +592,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.FirmwareProgrammingStatus));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.FirmwareProgrammingStatus));
 			}
 			catch (Exception exc)
 			{
@@ -604,7 +604,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, (EventArgs)args, Messages.NetworkOperation.FullUploadStatus));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseNetworkMessage(sender, args, Messages.NetworkOperation.FullUploadStatus));
 			}
 			catch (Exception exc)
 			{
@@ -632,7 +632,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseClientMessage(sender, (EventArgs)args, Messages.ServerOperation.PanelManualOperation));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseClientMessage(sender, args, Messages.ServerOperation.PanelManualOperation));
 			}
 			catch (Exception exc)
 			{
@@ -644,7 +644,7 @@ namespace Brarenix.Musketeer.Server
 		{
 			try
 			{
-				Push(new Brarenix.Musketeer.Server.Messages.BaseClientMessage(sender, (EventArgs)args, Messages.ServerOperation.HaspChanged));
+				Push(new Brarenix.Musketeer.Server.Messages.BaseClientMessage(sender, args, Messages.ServerOperation.HaspChanged));
 			}
 			catch (Exception exc)
 			{
