@@ -1,5 +1,5 @@
 // Stand-in for the Brarenix AC-215 panels (devices that cannot be had here): up to 32 panels on one TCP link, each
-// answering the requests addressed to its id and type (Network.Received in src/Server/Network.cs is the reader).
+// answering the requests addressed to its id and type (Network.Received in src/Network.cs is the reader).
 using System.Collections.Generic;
 using System.Linq;
 using Brarenix.Musketeer.Server;

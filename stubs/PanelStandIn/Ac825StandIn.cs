@@ -1,6 +1,6 @@
 // Stand-in for the Brarenix AC-825 panel (a device that cannot be had here): one panel that answers the server's
 // ciphered requests on the command link and pushes its events to the server's listener at port+1
-// (Ac825Network.Received in src/PancakeServer/Ac825Network.cs and Ac825ByteBuffer are the readers).
+// (Ac825Network.Received in src/Ac825Network.cs and Ac825ByteBuffer are the readers).
 using System;
 using System.Collections.Generic;
 using System.Linq;

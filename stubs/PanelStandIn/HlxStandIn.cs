@@ -1,5 +1,5 @@
 // Stand-in for the Brarenix HLX alarm panel (a device that cannot be had here): one panel that answers the server's
-// HLX requests (HlxNetwork.Received in src/LPR_Server/Network/HlxNetwork.cs.cs is the reader).
+// HLX requests (HlxNetwork.Received in src/HlxNetwork.cs is the reader).
 using System;
 using System.Collections.Generic;
 using System.Linq;
