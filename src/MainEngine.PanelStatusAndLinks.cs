@@ -32,12 +32,12 @@ namespace Brarenix.Musketeer.Server
                     if (i_door < pnl.Doors.Length && pnl.Doors[i_door].IdOutput == i + 1)
                     {
                         DoorInfo door = pnl.Doors[i_door];
-                        byte temp = door.wStatus;
+                        byte oldStatus = door.wStatus;
                         door.wStatus = (byte)(wVal & 1);
-                        byte temp0 = door.wStatusManual;
+                        byte oldManual = door.wStatusManual;
                         door.wStatusManual = (byte)(bMan & 1);
 
-                        if (temp != door.wStatus || temp0 != door.wStatusManual)
+                        if (oldStatus != door.wStatus || oldManual != door.wStatusManual)
                         {
                             DB.Instance.UpdateDoorStatus(door);
                             RILCommonDebug.DBG("DoorStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + door.tDesc + " " + door.wStatus);
@@ -48,11 +48,11 @@ namespace Brarenix.Musketeer.Server
                     else if (i_out < pnl.Outputs.Length)
                     {
                         InOutInfo iOut = pnl.Outputs[i_out];
-                        byte temp = iOut.wStatus;
+                        byte oldStatus = iOut.wStatus;
                         iOut.wStatus = (byte)(wVal & 1);
-                        byte temp0 = iOut.wStatusManual;
+                        byte oldManual = iOut.wStatusManual;
                         iOut.wStatusManual = (byte)(bMan & 1);
-                        if (temp != iOut.wStatus || temp0 != iOut.wStatusManual)
+                        if (oldStatus != iOut.wStatus || oldManual != iOut.wStatusManual)
                         {
                             DB.Instance.UpdateOutputStatus(iOut);
                             RILCommonDebug.DBG("OutputStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + iOut.tDesc + " " + (eInOutStatus)iOut.wStatus);
@@ -163,7 +163,7 @@ namespace Brarenix.Musketeer.Server
                 for (int i = 0; i < pnl.Inputs.Length; i++)
                 {
                     InOutInfo inp = pnl.Inputs[i];
-                    byte temp = inp.wStatus;
+                    byte oldStatus = inp.wStatus;
                     switch (status[9 + (i >> 2)] >> ((i << 1) & 0x07) & 3)
                     {
                         case 0:
@@ -176,11 +176,11 @@ namespace Brarenix.Musketeer.Server
                             inp.wStatus = 2;
                             break;
                     }
-                    byte temp0 = inp.wInputArmed;
+                    byte oldArmed = inp.wInputArmed;
                     inp.wInputArmed = (byte)(status[17 + (i >> 3)] >> (i & 0x07) & 1);
-                    byte temp1 = inp.wStatusManual;
+                    byte oldManual = inp.wStatusManual;
                     inp.wStatusManual = (byte)(status[21 + (i >> 3)] >> (i & 0x07) & 1);
-                    if (inp.wStatus != temp || inp.wInputArmed != temp0 || inp.wStatusManual != temp1)
+                    if (inp.wStatus != oldStatus || inp.wInputArmed != oldArmed || inp.wStatusManual != oldManual)
                     {
                         DB.Instance.UpdateInputStatus(inp);
                         RILCommonDebug.DBG("InputStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + inp.tDesc + " " + (eInOutStatus)inp.wStatus);
@@ -210,11 +210,11 @@ namespace Brarenix.Musketeer.Server
                     if (iDoor < pnl.Doors.Length && pnl.Doors[iDoor].IdOutput == i + 1)
                     {
                         DoorInfo door = pnl.Doors[iDoor];
-                        byte temp = door.wStatus;
+                        byte oldStatus = door.wStatus;
                         door.wStatus = val;
-                        byte temp1 = door.wStatusManual;
+                        byte oldManual = door.wStatusManual;
                         door.wStatusManual = valMan;
-                        if (temp != door.wStatus || temp1 != door.wStatusManual)
+                        if (oldStatus != door.wStatus || oldManual != door.wStatusManual)
                         {
                             DB.Instance.UpdateDoorStatus(door);
                             RILCommonDebug.DBG("DoorStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + door.tDesc + " " + door.wStatus);
@@ -226,11 +226,11 @@ namespace Brarenix.Musketeer.Server
                     if (iOutput < pnl.Outputs.Length)
                     {
                         InOutInfo iOut = pnl.Outputs[iOutput];
-                        byte temp = iOut.wStatus;
+                        byte oldStatus = iOut.wStatus;
                         iOut.wStatus = val;
-                        byte temp1 = iOut.wStatusManual;
+                        byte oldManual = iOut.wStatusManual;
                         iOut.wStatusManual = valMan;
-                        if (temp != iOut.wStatus || temp1 != iOut.wStatusManual)
+                        if (oldStatus != iOut.wStatus || oldManual != iOut.wStatusManual)
                         {
                             DB.Instance.UpdateOutputStatus(iOut);
                             RILCommonDebug.DBG("OutputStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + iOut.tDesc + " " + (eInOutStatus)iOut.wStatus);
@@ -253,11 +253,11 @@ namespace Brarenix.Musketeer.Server
                 for (int i = 0; i < pnl.Readers.Length; i++)
                 {
                     ReaderInfo rdr = pnl.Readers[i];
-                    byte temp = rdr.wStatus;
+                    byte oldStatus = rdr.wStatus;
                     rdr.wStatus = (byte)(status[25 + (i >> 1)] >> ((i & 1) << 2) & 0x7);    // rdr.OperationMode returns Disable for 825
-                    byte temp0 = rdr.wStatusManual;
+                    byte oldManual = rdr.wStatusManual;
                     rdr.wStatusManual = (byte)(status[29 + (i >> 3)] >> (i & 0x07) & 1);
-                    if (rdr.wStatus != temp || rdr.wStatusManual != temp0)
+                    if (rdr.wStatus != oldStatus || rdr.wStatusManual != oldManual)
                     {
                         DB.Instance.UpdateReaderStatus(rdr);
                         RILCommonDebug.DBG("ReaderStatusChanged " + pnl.BaseInfo.IdNetwork + "-" + pnl.BaseInfo.IdHardware + " " + rdr.tDesc + " " + (eOperationMode)rdr.wStatus + " " + rdr.wStatusManual);
