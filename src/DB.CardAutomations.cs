@@ -130,8 +130,8 @@ namespace Brarenix.Musketeer.Server
                 do
                 {
                     eventHandler = handler;
-                    var value2 = (EventHandler<EntityEventArgs>) Delegate.Combine(eventHandler, value);
-                    handler = Interlocked.CompareExchange(ref camerasUpdated, value2, eventHandler);
+                    var updated = (EventHandler<EntityEventArgs>) Delegate.Combine(eventHandler, value);
+                    handler = Interlocked.CompareExchange(ref camerasUpdated, updated, eventHandler);
                 }
                 while (handler != eventHandler);
             }
@@ -142,8 +142,8 @@ namespace Brarenix.Musketeer.Server
                 do
                 {
                     eventHandler = handler;
-                    var value2 = (EventHandler<EntityEventArgs>) Delegate.Remove(handler, value);
-                    handler = Interlocked.CompareExchange(ref camerasUpdated, value2, eventHandler);
+                    var updated = (EventHandler<EntityEventArgs>) Delegate.Remove(handler, value);
+                    handler = Interlocked.CompareExchange(ref camerasUpdated, updated, eventHandler);
                 }
                 while (handler != eventHandler);
             }

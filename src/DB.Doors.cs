@@ -199,22 +199,22 @@ namespace Brarenix.Musketeer.Server {
 
         public event EventHandler<EntityEventArgs> DoorsUpdated {
             add {
-                EventHandler<EntityEventArgs> handler2;
+                EventHandler<EntityEventArgs> previous;
                 EventHandler<EntityEventArgs> handler = this.doorsUpdated;
                 do {
-                    handler2 = handler;
-                    EventHandler<EntityEventArgs> handler3 = (EventHandler<EntityEventArgs>)Delegate.Combine(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, handler3, handler2);
-                } while (handler != handler2);
+                    previous = handler;
+                    EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Combine(previous, value);
+                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, updated, previous);
+                } while (handler != previous);
             }
             remove {
-                EventHandler<EntityEventArgs> handler2;
+                EventHandler<EntityEventArgs> previous;
                 EventHandler<EntityEventArgs> handler = this.doorsUpdated;
                 do {
-                    handler2 = handler;
-                    EventHandler<EntityEventArgs> handler3 = (EventHandler<EntityEventArgs>)Delegate.Remove(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, handler3, handler2);
-                } while (handler != handler2);
+                    previous = handler;
+                    EventHandler<EntityEventArgs> updated = (EventHandler<EntityEventArgs>)Delegate.Remove(previous, value);
+                    handler = Interlocked.CompareExchange<EventHandler<EntityEventArgs>>(ref this.doorsUpdated, updated, previous);
+                } while (handler != previous);
             }
         }
 

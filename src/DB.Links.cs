@@ -557,24 +557,24 @@ namespace Brarenix.Musketeer.Server
             add
             {
                 var eh = linkChanged;
-                EventHandler<LinkChangedEventArgs> eh2;
+                EventHandler<LinkChangedEventArgs> previous;
                 do
                 {
-                    eh2 = eh;
-                    var eh3 = (EventHandler<LinkChangedEventArgs>)Delegate.Combine(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, eh3, eh2);
-                } while (eh != eh2);
+                    previous = eh;
+                    var updated = (EventHandler<LinkChangedEventArgs>)Delegate.Combine(previous, value);
+                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, updated, previous);
+                } while (eh != previous);
             }
             remove
             {
                 var eh = linkChanged;
-                EventHandler<LinkChangedEventArgs> eh2;
+                EventHandler<LinkChangedEventArgs> previous;
                 do
                 {
-                    eh2 = eh;
-                    var eh3 = (EventHandler<LinkChangedEventArgs>)Delegate.Remove(eh2, value);
-                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, eh3, eh2);
-                } while (eh != eh2);
+                    previous = eh;
+                    var updated = (EventHandler<LinkChangedEventArgs>)Delegate.Remove(previous, value);
+                    eh = System.Threading.Interlocked.CompareExchange(ref linkChanged, updated, previous);
+                } while (eh != previous);
             }
         }
     }
