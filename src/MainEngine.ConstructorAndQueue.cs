@@ -520,9 +520,8 @@ namespace Brarenix.Musketeer.Server
                 try
                 {
                     //Gets LPR Cameras Outputs Details Relays
-                    CameraViTraxInfo lpr = new[] { mLprcamerainfo }
-                            .FirstOrDefault(m => m != null && m.Type == 2 /*refers to the 'Output Device' option*/
-                                && m.TransmitTo == 2 /*refers to the 'Panel' option*/);
+                    CameraViTraxInfo lpr = mLprcamerainfo != null && mLprcamerainfo.Type == 2 /*refers to the 'Output Device' option*/
+                                && mLprcamerainfo.TransmitTo == 2 /*refers to the 'Panel' option*/ ? mLprcamerainfo : null;
                     if (lpr != null)
                     {
                         mLproutput = DB.Instance.GetLPROutputByLPRCameraId(lpr.ID);
