@@ -234,11 +234,7 @@ namespace Brarenix.Musketeer.Server
                         {
                             case eHlxActions.SystemStatus:
                             {
-                                if (network.Info is HLX20PanelInfo)
-                                    for (int i = 0; i < 4; i++)
-                                        messages.Add(new SystemStatusRequestMessage(e.HlxId, network.Info.AuthCode.ToArray(), i + 1));
-                                else
-                                    messages.Add(new SystemStatusRequestMessage(e.HlxId, network.Info.AuthCode.ToArray()));
+                                messages.AddRange(SystemStatusRequests(e.HlxId, network));
                             }
                             continue;
                             case eHlxActions.PanelInformation:
@@ -448,6 +444,14 @@ namespace Brarenix.Musketeer.Server
             }
         }
 
+        /// <summary>The system status requests of an HLX panel: one for each of an HLX-20's four partitions, else one.</summary>
+        private static BaseHlxMessage[] SystemStatusRequests(int hlxid, HlxNetwork network)
+        {
+            if (network.Info is HLX20PanelInfo)
+                return Enumerable.Range(1, 4).Select(i => (BaseHlxMessage)new SystemStatusRequestMessage(hlxid, network.Info.AuthCode.ToArray(), i)).ToArray();
+            return new BaseHlxMessage[] { new SystemStatusRequestMessage(hlxid, network.Info.AuthCode.ToArray()) };
+        }
+
         private void OnHlxCommand(object sender, HlxCommandEventArgs e)
         {
             try
@@ -461,19 +465,7 @@ namespace Brarenix.Musketeer.Server
                         case eHlxCommands.BEEP:
                         case eHlxCommands.e_Hlx_Cmd_Sys_Status:
                             {
-                                var messages = new List<BaseHlxMessage>();
-                                if (network.Info is HLX20PanelInfo)
-                                    for(int i = 0; i < 4; i++)
-                                    {
-                                        var msg = new SystemStatusRequestMessage(e.ID, network.Info.AuthCode.ToArray(),i+1);
-                                        messages.Add(msg);
-                                    }
-                                else
-                                {
-                                  var msg = new SystemStatusRequestMessage(e.ID, network.Info.AuthCode.ToArray());
-                                  messages.Add(msg);
-                                }
-                                var errors = network.AddMessages(messages.ToArray());
+                                var errors = network.AddMessages(SystemStatusRequests(e.ID, network));
                                 foreach (var error in errors)
                                     OnHlxTimeoutNow(network, new TimeOutNowEventArgs(error));
                             }
