@@ -135,6 +135,7 @@ namespace Brarenix.Musketeer.Server
                     EmployeesDB.Instance.bExternalFiles = run.bExternalPhotos;
                     strSnapshotFolder = Path.Combine(DataFolder, "Snapshots") + Path.DirectorySeparatorChar;
                     Directory.CreateDirectory(strSnapshotFolder);
+                    CameraSnapshotsDB.Instance.SnapshotFolder = strSnapshotFolder;
                 }
             }
             catch (Exception ex)

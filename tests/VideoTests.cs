@@ -187,6 +187,17 @@ namespace Brarenix.Musketeer.Server.Tests
             DB.Instance.DeleteCameraSnapshots(first.ID);
             Assert.False(File.Exists(first.tSnapLocation));
             Assert.Equal(0, DB.Instance.GetCameraSnapshotsById(first.ID).ID);
+
+            // only files of the snapshot folder are written, handed back or deleted
+            string other = Path.Combine(db.Folder, "other.jpg");
+            DB.Instance.InsertCameraSnapshots(new CameraSnapshotsInfo { IdEvent = 7, tSnapLocation = other, Snapshot = new byte[] { 5 } });
+            Assert.False(File.Exists(other));
+            File.WriteAllBytes(other, new byte[] { 6 });
+            DB.Instance.InsertCameraSnapshots(new CameraSnapshotsInfo { IdEvent = 7, tSnapLocation = other });
+            CameraSnapshotsInfo outside = DB.Instance.GetFirstCameraSnapshotByEventId(7);
+            Assert.Null(outside.Snapshot);
+            DB.Instance.DeleteCameraSnapshots(outside.ID);
+            Assert.True(File.Exists(other));
         }
 
         [Fact]

@@ -7,11 +7,14 @@ namespace Brarenix.Musketeer.Server.ACDAL
     /// <summary>
     /// Snapshots of the events: the image is the file tSnapLocation in the server's snapshot folder, the row says
     /// whose it is. A snapshot inserted with its image writes the file; the queries of one snapshot or of an event's
-    /// snapshots hand the image back; deleting a snapshot deletes its file.
+    /// snapshots hand the image back; deleting a snapshot deletes its file. Only files inside the folder are touched.
     /// </summary>
     public sealed class CameraSnapshotsDB : BaseDB<CameraSnapshotsDB>
     {
         private const string Columns = "ID, tDesc, IdEvent, IdHlxEvent, CameraId, eCameraType, tCompName, tSnapLocation, dtSnapshot";
+
+        /// <summary>The server's snapshot folder.</summary>
+        public string SnapshotFolder { get; set; }
 
         public CameraSnapshotsInfo[] GetCameraSnapshots()
         {
@@ -54,12 +57,17 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return WithImage(Where("IdEvent = @p0 AND UPPER(tCompName) = UPPER(@p1)", idEvent, pcName ?? ""));
         }
 
-        /// <summary>Stores the snapshot (dated now when it has no date); an image it carries is written to its file unless the file exists.</summary>
+        /// <summary>Stores the snapshot (dated now when it has no date); an image it carries is written to its file unless the file exists,
+        /// and refused when the file is outside the snapshot folder.</summary>
         public void InsertCameraSnapshots(CameraSnapshotsInfo info)
         {
             if (info.dtSnapshot == default(DateTime))
             {
                 info.dtSnapshot = DateTime.Now;
+            }
+            if (info.Snapshot != null && !string.IsNullOrEmpty(info.tSnapLocation) && !InFolder(info.tSnapLocation))
+            {
+                throw new UnauthorizedAccessException("Snapshot file outside the snapshot folder: " + info.tSnapLocation);
             }
             if (info.Snapshot != null && !string.IsNullOrEmpty(info.tSnapLocation) && !File.Exists(info.tSnapLocation))
             {
@@ -84,7 +92,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
         {
             string file = GetEntityById<CameraSnapshotsInfo>(id).tSnapLocation;
             DeleteEntity(TableName, id);
-            if (!string.IsNullOrEmpty(file) && File.Exists(file))
+            if (InFolder(file) && File.Exists(file))
             {
                 File.Delete(file);
             }
@@ -95,7 +103,7 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return Query<CameraSnapshotsInfo>("SELECT " + Columns + " FROM CameraSnapshots WHERE " + condition + " ORDER BY dtSnapshot, ID", args);
         }
 
-        private static CameraSnapshotsInfo WithImage(CameraSnapshotsInfo[] snapshots)
+        private CameraSnapshotsInfo WithImage(CameraSnapshotsInfo[] snapshots)
         {
             if (snapshots.Length == 0)
             {
@@ -105,9 +113,15 @@ namespace Brarenix.Musketeer.Server.ACDAL
             return snapshots[0];
         }
 
-        private static byte[] Image(string file)
+        private byte[] Image(string file)
         {
-            return !string.IsNullOrEmpty(file) && File.Exists(file) ? File.ReadAllBytes(file) : null;
+            return InFolder(file) && File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+
+        private bool InFolder(string file)
+        {
+            return !string.IsNullOrEmpty(file) && !string.IsNullOrEmpty(SnapshotFolder)
+                && Path.GetFullPath(file).StartsWith(Path.GetFullPath(SnapshotFolder), StringComparison.OrdinalIgnoreCase);
         }
     }
 }
