@@ -214,9 +214,9 @@ namespace Brarenix.Musketeer.Server
         {
             return plate.Info;
         }
-        private static bool IsGroupMatchingCamera(VehicleAccessGrpCameraTZInfo tz)
+        private static bool IsGroupMatchingCamera(VehicleAccessGrpCameraTZInfo tz, int idVehicleAccessGroup, int idLprCamera)
         {
-            return tz.IdVehicleAccessGroup == tz.IdLPRCamera;
+            return tz.IdVehicleAccessGroup == idVehicleAccessGroup && tz.IdLPRCamera == idLprCamera;
         }
 
         private static int GetTimeZoneId(VehicleAccessGrpCameraTZInfo tz)
