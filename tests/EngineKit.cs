@@ -276,8 +276,15 @@ namespace Brarenix.Musketeer.Server.Tests
             }
         }
 
-        /// <summary>The engine runs: its queue is open and its thread alive.</summary>
-        public bool Works => Get<bool>("bEngineWorks") && MainEngine.Instance.Engine != null && MainEngine.Instance.Engine.IsAlive;
+        /// <summary>The engine runs: its queue is open, its thread alive and its start through.</summary>
+        public bool Works => Get<bool>("bEngineWorks") && MainEngine.Instance.Engine != null && MainEngine.Instance.Engine.IsAlive && Started;
+
+        /// <summary>
+        /// StartEngine made its last subscription (to the TimeKeeper sync's status), after DB's events: a client's
+        /// request reaches the engine. The queue opens (bEngineWorks) before these.
+        /// </summary>
+        public static bool Started =>
+            typeof(TimeKeeperSync).GetField("StatusChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Get<TimeKeeperSync>("tksSync")) != null;
 
         /// <summary>
         /// Waits until the engine works with its panels connected: the AC-215 panel past its downloads, the HLX panel

@@ -74,8 +74,8 @@ namespace Brarenix.Musketeer.Server.Tests
             Client.Subscribe(Server);
         }
 
-        /// <summary>MainEngine's bEngineWorks: the engine takes messages.</summary>
-        internal static bool Works => (bool)Field("bEngineWorks");
+        /// <summary>MainEngine's bEngineWorks, once its start is through: the engine takes messages and the DB's events.</summary>
+        internal static bool Works => (bool)Field("bEngineWorks") && RunningEngine.Started;
 
         internal static object Field(string name) =>
             typeof(MainEngine).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MainEngine.Instance);
